@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace dr
+{
+public interface ISectorManager
+{
+  void AddLightProbeObject( GameObject gameObject, bool autoDestroy );
+  void RemoveLightProbeObject( GameObject gameObject );
+}
+}

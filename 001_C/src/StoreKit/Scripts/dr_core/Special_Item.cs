@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace evvevan
+{
+    public class SpecialItem : PrefabUID {
+        public SpecialItem.Type _Type;
+
+        public enum Type
+        {
+            NoAds, UnlimitedEnergy
+        };
+    }
+}

@@ -1,0 +1,5 @@
+namespace Game.Buffers{
+	public class SizedBuffer : BufferBase{
+		public SizedBuffer() : base(65536){}
+	}
+}

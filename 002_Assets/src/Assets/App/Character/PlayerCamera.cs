@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayerCamera : MonoBehaviour
+{
+	public dr.GeneratedLevel.Scene _Scene;
+    
+	// ###########################################################################
+	// ###########################################################################
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace dr
+{
+    public class AutoPickable : MonoBehaviour
+    {
+
+    }
+}

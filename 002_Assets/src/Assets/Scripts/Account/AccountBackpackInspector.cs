@@ -1,0 +1,6 @@
+using dr.Account;
+using UnityEngine;
+
+public class AccountBackpackInspector : InspectorBackpack {
+
+}

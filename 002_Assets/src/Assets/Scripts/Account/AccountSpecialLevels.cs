@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AccountSpecialLevels : dr.Account.InspectorSpecialLevels
+{
+
+}

@@ -1,0 +1,7 @@
+using dr;
+using UnityEngine;
+
+public class DR_Shocker : Shocker
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using dr;
+
+public class InAppProduct : dr.InAppProduct
+{
+    public string _FacebookProductURL;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GrenadeLauncher: Weapon
+{
+    public LauncherGrenade _Grenade;
+    public float _ShotImpulse;
+    public float _UpForce;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MachineGun: Weapon
+{
+    public float _RateOfFire;
+    public int _MinBurstLenght;
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+using dr;
+
+public class WeaponUpgrade: dr.WeaponUpgrade
+{}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using dr;
+
+public class Leaderboard : dr.Leaderboard
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using dr.render;
+
+public class ResourceTexture : dr.render.ResourceTexture
+{
+
+}

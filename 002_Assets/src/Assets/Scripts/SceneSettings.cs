@@ -1,0 +1,7 @@
+using UnityEngine;
+using dr;
+
+public class SceneSettings : dr.SceneSettings
+{
+
+}

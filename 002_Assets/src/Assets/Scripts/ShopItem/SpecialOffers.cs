@@ -1,0 +1,7 @@
+using UnityEngine;
+using dr.Account;
+
+public class SpecialOffers : InspectorSpecialOffers
+{
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ZombieAnimation_EventReceiver : dr.ZombieAnimation_EventReceiver
+{
+
+}

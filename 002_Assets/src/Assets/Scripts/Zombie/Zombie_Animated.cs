@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Zombie_Animated : dr.Zombie_Animated
+{
+
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace dr
+{
+    [Serializable]
+    public class DSector : MonoBehaviour
+    {
+    }
+}

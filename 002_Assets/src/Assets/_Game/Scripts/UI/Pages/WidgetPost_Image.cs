@@ -1,0 +1,26 @@
+using UnityEngine;
+
+using dr;
+using dr.ui.Fonts;
+using dr.ui;
+
+public class Widget_Post_Image : Widget_Post
+{
+	public ui.Image.InspectorParams2 _Background;
+	public UI_ImageGroup[] _ImageGroups;
+	public ui.StaticText.InspectorParams[] _Texts;
+	
+	public override void Init(object param, InspectorPos placement, Rect relative, Layer layer)
+	{
+		base.Init(param, placement, relative, layer);
+		
+		if (layer == null || m_widgetRect == null)
+			return;
+
+		m_widgetRect.CreateImage(_Background, layer);
+		foreach (UI_ImageGroup group in _ImageGroups)
+			m_widgetRect.CreateImageGroup(group, layer);
+		foreach (ui.StaticText.InspectorParams text in _Texts)
+			m_widgetRect.CreateText(text, layer);
+	}
+}

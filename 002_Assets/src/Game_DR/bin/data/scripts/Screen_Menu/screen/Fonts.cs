@@ -1,0 +1,5 @@
+using dr.ui;
+
+public class Fonts : dr.ui.Fonts
+{
+}

@@ -1,0 +1,3 @@
+public class Achievement : dr.Achievement
+{
+}

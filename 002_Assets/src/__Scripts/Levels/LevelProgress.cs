@@ -1,0 +1,5 @@
+using dr;
+
+public class LevelProgress : dr.LevelProgress {
+	public		LevelProgress() {}
+}

@@ -1,0 +1,5 @@
+using dr;
+
+public class LevelProgress_Distance : dr.LevelProgress_Distance {
+	public		LevelProgress_Distance() {}
+}

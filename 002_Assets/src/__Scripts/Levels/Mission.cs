@@ -1,0 +1,5 @@
+using dr;
+
+public class Mission : dr.Mission {
+	public		Mission() {}
+}

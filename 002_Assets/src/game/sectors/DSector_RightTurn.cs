@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace dr
+{
+    public class DSector_RightTurn : DSector
+    {
+    }
+}
