@@ -1,5 +1,6 @@
 using UnityEngine;
 using ui;
+using Screen = ui.Screen;
 
 public class Screen_MissionComplete: Screen
 {

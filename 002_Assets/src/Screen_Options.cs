@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ui;
+using Screen = ui.Screen;
 using pellavel;
 
 public class Screen_Options: Screen

@@ -1,6 +1,6 @@
 using UnityEngine;
 using dr;
-using dr.Multiplayer;
+using static dr.Multiplayer;
 
 public class Widget_TournamentInfo : Widget
 {

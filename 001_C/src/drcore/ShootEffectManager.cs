@@ -15,6 +15,13 @@ public class ShootEffectManager
 		public Vector3 direction;
 	}
 
+	// a line from the emiter to the target that follows both (shocker discharge)
+	public class EffectParams2
+	{
+		public Transform emiter;
+		public Transform target;
+	}
+
 	public class ShootLine : MonoBehaviour
 	{
 		public float _Speed;
@@ -38,6 +45,9 @@ public class ShootEffectManager
 		public float hitTime;
 		public Vector3 hitPoint;
 		public Vector3 reflectDirection;
+
+		public Transform emiter;
+		public Transform target;
 	}
 	class RicochetState
 	{
@@ -178,6 +188,43 @@ public class ShootEffectManager
 		_BusyEffects.Add(effect);
 	}
 
+	public void CreateEffect(EffectParams2 e)
+	{
+		if (!inited || e == null || !e.emiter || !e.target)
+			return;
+		
+		if (_FreeEffects.Count == 0)
+		{
+			DebugLog.Log( StringTable.GetString429() );
+			return;
+		}
+
+		int last = _FreeEffects.Count - 1;
+		LineState effect = _FreeEffects[last];
+		_FreeEffects.RemoveAt(last);
+
+		effect.emiter = e.emiter;
+		effect.target = e.target;
+		effect.elapsed = 0.0f;
+		effect.hasHit = false;
+
+		FollowEmiterAndTarget(effect);
+		effect.lineTransform.gameObject.SetActive(true);
+
+		_BusyEffects.Add(effect);
+	}
+
+	void FollowEmiterAndTarget(LineState effect)
+	{
+		Vector3 point = effect.emiter.position;
+		Vector3 direction = effect.target.position - point;
+
+		effect.lineTransform.position = point;
+		if (direction.sqrMagnitude > 0.0f)
+			effect.lineTransform.rotation = Quaternion.LookRotation(direction);
+		effect.lineTransform.localScale = new Vector3(1.0f, 1.0f, direction.magnitude);
+	}
+
 	public void ManualUpdate (float dt) 
 	{	
 		if (!inited)
@@ -207,8 +254,15 @@ public class ShootEffectManager
 			else if (effect.elapsed >= _LifeTime)
 			{
 				effect.lineTransform.gameObject.SetActive(false);
+				effect.emiter = null;
+				effect.target = null;
 				_FreeEffects.Add(effect);
 				_BusyEffects.RemoveAt(i);
+			}
+			else if ((object)effect.emiter != null)
+			{
+				if (effect.emiter && effect.target)
+					FollowEmiterAndTarget(effect);
 			}
 			else
 			{

@@ -48,7 +48,7 @@ public class PlayerSceneLoader
         }
     }
 
-    public void Init(string sceneName, dr.Level level, bool doNotInitPlayer)
+    public void Init(string sceneName, dr.Level level, bool doNotInitPlayer = false)
     {
         if (m_initialized)
         {

@@ -9,6 +9,7 @@ namespace dr
 	public class WeaponState
 	{
 		public enum ParamType { Damage, Accuracy, Range, Clip, None }
+		public static readonly WeaponState EMPTY = new WeaponState((Weapon)null, null);
 		private UID m_prefabUID = UID.EMPTY;
 		private int[] m_currentUpgrades = new int[4];
 		private Weapon.Param m_damage, m_accuracy, m_range, m_clip;
@@ -34,6 +35,7 @@ namespace dr
 			else
 				invalidate();
 		}
+		public WeaponState(Weapon w) : this(w, null) { }
 		public WeaponState(UID uid, int[] _updates)
 		{
 			if (uid && _updates != null && _updates.Length == m_currentUpgrades.Length)
@@ -60,7 +62,7 @@ namespace dr
 
 		public bool valid { get { return m_valid; } }
 		public UID	uid { get { return m_prefabUID; } }
-		public Weapon weapon { get { return Game.Track.AppRoot.GlobalParameters().GetWeaponByUID(m_prefabUID); } }
+		public Weapon weapon { get { return dri.App.globalParams.GetWeaponByUID(m_prefabUID); } }
 		public int damage { get { return m_currentUpgrades[0]; } }
 		public int accuracy { get { return m_currentUpgrades[1]; } }
 		public int range { get { return m_currentUpgrades[2]; } }
@@ -79,7 +81,7 @@ namespace dr
 			if (p == null || p._UpgradeCount == 0)
 				return 0;
 
-			Dictionary<WeaponUpgrade.Type, UID> upgrades = m_upgrades != null ? m_upgrades : Game.Track.AppRoot.CurrentAccount().GetEquippedWeaponUpgrades();
+			Dictionary<WeaponUpgrade.Type, UID> upgrades = m_upgrades != null ? m_upgrades : dri.App.account.GetEquippedWeaponUpgrades();
 			switch (type)
 			{
 			case WeaponState.ParamType.Accuracy:
@@ -93,7 +95,7 @@ namespace dr
 		}
 		public UID GetUpgrade(WeaponUpgrade.Type type)
 		{
-			Dictionary<WeaponUpgrade.Type, UID> upgrades = m_upgrades != null ? m_upgrades : Game.Track.AppRoot.CurrentAccount().GetEquippedWeaponUpgrades();
+			Dictionary<WeaponUpgrade.Type, UID> upgrades = m_upgrades != null ? m_upgrades : dri.App.account.GetEquippedWeaponUpgrades();
 			UID upgrade;
 			upgrades.TryGetValue(type, out upgrade);
 			return upgrade;
@@ -111,6 +113,10 @@ namespace dr
 			}
 
 			return null;
+		}
+		public Weapon.Param GetParamByType(ParamType type)
+		{
+			return GetParam(type);
 		}
 		public float GetParamValueByType(ParamType type)
 		{

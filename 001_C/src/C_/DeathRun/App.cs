@@ -7,7 +7,7 @@ using Game.Track;
 namespace dri
 {
 ////////////////////////////////////////////////////////////////////////////////
-public class App : AppRoot
+public class App : DR_APP
 {
 // Data
   public class InitData
@@ -19,70 +19,70 @@ public class App : AppRoot
 // Init
   protected static void InitializeCore( InitData data )
   {
-    AppRoot.Initialize( data );
+    DR_APP.InitializeCore( data );
   }
 
 // ***
-  protected static void AuthenticateSocial()
+  public static void AuthenticateSocial()
   {
-    AppRoot.AuthenticateSocial2();
+    DR_APP.AuthenticateSocial();
   }
 
   public static void Account_ResetToInitial()
   {
-    AppRoot.ResetAccount();
+    DR_APP.Account_ResetToInitial();
   }
 
   public static bool Reload( string data )
   {
-    return AppRoot.LoadAccount( data );
+    return DR_APP.Reload( data );
   }
 
 // ***
   protected static void OnBeginFrame()
   {
-    AppRoot.UpdateTimers();
+    DR_APP.OnBeginFrame();
   }
 
   protected static void OnEndFrame()
   {
-    AppRoot.UpdateSocialAndSound();
+    DR_APP.OnEndFrame();
   }
 
   protected static void OnApplicationPause( bool pause )
   {
-    AppRoot.OnApplicationPause2( pause );
+    DR_APP.OnApplicationPause( pause );
   }
 
   protected static void OnApplicationQuit()
   {
-    AppRoot.OnApplicationQuit2();
+    DR_APP.OnApplicationQuit();
   }
 
 // ***
   public static void PauseGame( bool pause )
   {
-    AppRoot.SetPaused( pause );
+    DR_APP.PauseGame( pause );
   }
 
   protected static GameObject PrepareSectorPrefabs()
   {
-    return AppRoot.FindSectorRoot();
+    return DR_APP.PrepareSectorPrefabs();
   }
 
   protected static void CollectGarbage()
   {
-    AppRoot.CollectGarbage2();
+    DR_APP.CollectGarbage();
   }
 
   protected static void PlayGameMusic( float crossfadeTime )
   {
-    AppRoot.PlayNextMusic( crossfadeTime );
+    DR_APP.PlayGameMusic( crossfadeTime );
   }
 
   protected static void StopMusic()
   {
-    AppRoot.StopMusic2();
+    DR_APP.StopMusic();
   }
 
 // ***
@@ -90,74 +90,74 @@ public class App : AppRoot
 // constants
   public static string deviceID
   {
-    get { return AppRoot.DeviceId(); }
+    get { return DR_APP.deviceID; }
   }
 
   public static string bundleVersion
   {
-    get { return AppRoot.BundleVersion(); }
+    get { return DR_APP.bundleVersion; }
   }
 
-  public static GlobalParams globalParams
+  public static dr.GlobalParams globalParams
   {
-    get { return AppRoot.GlobalParameters(); }
+    get { return DR_APP.globalParams; }
   }
 
 
 // components
   public static Account account
   {
-    get { return AppRoot.CurrentAccount(); }
+    get { return DR_APP.account; }
   }
   public static dr.Social social
   {
-    get { return AppRoot.SocialService(); }
+    get { return DR_APP.social; }
   }
   public static PlayerPreferences prefs
   {
-    get { return AppRoot.PlayerPrefs(); }
+    get { return DR_APP.prefs; }
   }
 
 // time
   public static float gameDeltaTime
   {
-    get { return AppRoot.DeltaTime(); }
+    get { return DR_APP.gameDeltaTime; }
   }
 
   public static float gameTime
   {
-    get { return AppRoot.TotalPlayTime(); }
+    get { return DR_APP.gameTime; }
   }
 
   public static float levelTime
   {
-    get { return AppRoot.TimeSinceLevelLoad(); }
+    get { return DR_APP.levelTime; }
   }
 
   public static float realDeltaTime
   {
-    get { return AppRoot.FrameDelta(); }
+    get { return DR_APP.realDeltaTime; }
   }
 
   public static float realTime
   {
-    get { return AppRoot.SessionTime(); }
+    get { return DR_APP.realTime; }
   }
 
   public static DateTime timeUTC
   {
-    get { return AppRoot.ServerTime(); }
+    get { return DR_APP.timeUTC; }
   }
 
   public static bool onTimeSynk
   {
-    get { return AppRoot.IsClockReady(); }
+    get { return DR_APP.onTimeSynk; }
   }
 
 // ***
   public static bool gamePaused
   {
-    get { return AppRoot.IsPaused(); }
+    get { return DR_APP.gamePaused; }
   }
 
 // Debug
@@ -177,7 +177,7 @@ public class App : AppRoot
   }
 
 // statistics
-  public static void Stat_AddSystem( dr.stat.IStatisticsSystem statSystem ) { Analytics.AddSystem( statSystem ); }
-  public static void Stat_SendCheckedInstall() { Analytics.TrackFirstLaunch(); }
+  public static void Stat_AddSystem( dr.stat.IStatisticsSystem statSystem ) { dr.StatSystem.AddSystem( statSystem ); }
+  public static void Stat_SendCheckedInstall() { dr.StatSystem.SendCheckedInstall(); }
 }
 }

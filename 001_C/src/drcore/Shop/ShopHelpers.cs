@@ -27,38 +27,38 @@ namespace dr
 			if (!uid)
 				return ItemType.None;
 			
-			if (AppRoot.GlobalParameters().GetSuitByUID(uid))
+			if (dri.App.globalParams.GetSuitByUID(uid))
 				return ItemType.Suit;
 			
-			if (AppRoot.GlobalParameters().GetLocationByUID(uid))
+			if (dri.App.globalParams.GetLocationByUID(uid))
 				return ItemType.Location;
 
-			if (AppRoot.GlobalParameters().GetWeaponByUID(uid))
+			if (dri.App.globalParams.GetWeaponByUID(uid))
 				return ItemType.Weapon;
 
-			if (AppRoot.GlobalParameters().GetWeaponUpgradeByUID(uid))
+			if (dri.App.globalParams.GetWeaponUpgradeByUID(uid))
 				return ItemType.WeaponUpgrade;
 
-			if (AppRoot.GlobalParameters().GetSpecialItemByUID(uid))
+			if (dri.App.globalParams.GetSpecialItemByUID(uid))
 				return ItemType.SpecialItem;
 
-			if (AppRoot.GlobalParameters().GetAmmoByUID(uid))
+			if (dri.App.globalParams.GetAmmoByUID(uid))
 				return ItemType.Ammo;
 
-			if (AppRoot.GlobalParameters().GetGrenadeByUID(uid))
+			if (dri.App.globalParams.GetGrenadeByUID(uid))
 				return ItemType.Grenade;
 
-			Medic med = AppRoot.GlobalParameters().GetMedicByUID(uid);
+			Medic med = dri.App.globalParams.GetMedicByUID(uid);
 			if (med)
-				return (med._Type == MedicType.Medkit) ? ItemType.Medkit : ItemType.Adrenaline;
+				return (med._Type == Medic.Type.Kit) ? ItemType.Medkit : ItemType.Adrenaline;
 
-			if (AppRoot.GlobalParameters().GetBatteryByUID(uid))
+			if (dri.App.globalParams.GetBatteryByUID(uid))
 				return ItemType.Battery;
 
-			if (AppRoot.GlobalParameters().GetBackpackByUID(uid))
+			if (dri.App.globalParams.GetBackpackByUID(uid))
 				return ItemType.Backpack;
 
-			if (AppRoot.GlobalParameters().GetFunItemByUID(uid))
+			if (dri.App.globalParams.GetFunItemByUID(uid))
 				return ItemType.FunItem;
 
 			return ItemType.None;
@@ -78,22 +78,22 @@ namespace dr
 
 		public static Suit GetSuit(UID uid)
 		{
-			return AppRoot.GlobalParameters().GetSuitByUID(uid);
+			return dri.App.globalParams.GetSuitByUID(uid);
 		}
 
 		public static Location GetLocation(UID uid)
 		{
-			return AppRoot.GlobalParameters().GetLocationByUID(uid);
+			return dri.App.globalParams.GetLocationByUID(uid);
 		}
 
 		public static ShopItemBase GetItem(UID uid)
 		{
-			return AppRoot.GlobalParameters().GetShopItemByUID(uid);
+			return dri.App.globalParams.GetShopItemByUID(uid);
 		}
 
 		public static ShopItemBase GetProduct(string id)
 		{
-			return AppRoot.GlobalParameters().GetProductByID(id);
+			return dri.App.globalParams.GetProductByID(id);
 		}
 
 		public static bool IsNonConsumable(UID uid)

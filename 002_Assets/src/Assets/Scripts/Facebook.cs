@@ -194,7 +194,7 @@ namespace dr
         {
             internal delegate void ResultDelegate(string data, bool error);
 
-            private const string FB_URL = @"https://graph.facebook.com/v2.2/";
+            private static readonly string FB_URL = (Environment.GetEnvironmentVariable("DEATHRUN_SERVER") ?? "http://127.0.0.1:5080") + "/graph/v2.2/";
 
             private string m_url;
             private Permissions m_permissions;

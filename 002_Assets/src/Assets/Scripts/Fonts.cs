@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using evvevan.render;
+using dr.render;
 using UnityEngine;
 
-namespace evvevan.ui
+namespace dr.ui
 {
 	public class Fonts : MonoBehaviour
 	{

@@ -155,7 +155,7 @@ public class HUD_Swipe : HUD
     private Player m_player;
     private LevelDesc m_level;
     private GeneratedLevel m_generatedLevel;
-    private LevelProgress m_levelProgress;
+    private dr.LevelProgress m_levelProgress;
     private LevelProgress.LevelType m_levelType;
     private int m_levelTargetValue;
     private float m_currentProgress;
@@ -219,7 +219,7 @@ public class HUD_Swipe : HUD
     {
         get { return m_paused; }
     }
-    public override void Init(Player player, LevelDesc level, GeneratedLevel generatedLevel, LevelProgress levelProgress, int levelTargetValue)
+    public override void Init(Player player, LevelDesc level, GeneratedLevel generatedLevel, dr.LevelProgress levelProgress, int levelTargetValue)
     {
         if (m_initialized || player == null || levelProgress == null || generatedLevel == null || m_hudLayer == null)
             return;

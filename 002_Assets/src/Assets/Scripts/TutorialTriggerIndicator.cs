@@ -60,7 +60,7 @@ public class HasItemIndicator : Widget
         get { return m_energyIndicator && !m_energyIndicator.chargingBlinkShown; }
     }
     //==========================================================================================
-    public void Init(ui.Layer layer, bool lockButtons)
+    public void Init(ui.Layer layer, bool lockButtons = false)
     {
         if (layer == null)
             return;

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace dr;
+
 public class Achievement : MonoBehaviour
 {
 	public string _AchievementIDGoogle;

@@ -20,7 +20,7 @@ namespace pellavel.ads
         {
             get { return m_initialized ? Advertisement.isShowing : false; }
         }
-        bool IRewardedVideoAdSystem.IsVideoAvailable(string reward)
+        bool IRewardedVideoAdSystem.IsVideoAvailable(VideoReward reward)
         {
             if (!m_initialized)
                 return false;
@@ -31,21 +31,21 @@ namespace pellavel.ads
 
             return Advertisement.isReady(zone.id);
         }
-        int IRewardedVideoAdSystem.GetVideoReward(string reward)
+        int IRewardedVideoAdSystem.GetVideoReward(VideoReward reward)
         {
-            if (!m_initialized || !m_videoRewards.ContainsKey(reward))
+            if (!m_initialized || !m_videoRewards.ContainsKey(reward.ToString()))
                 return 0;
 
-            return m_videoRewards[reward];
+            return m_videoRewards[reward.ToString()];
         }
-        void IRewardedVideoAdSystem.DropVideoReward(string reward)
+        void IRewardedVideoAdSystem.DropVideoReward(VideoReward reward)
         {
-            if (!m_initialized || !m_videoRewards.ContainsKey(reward))
+            if (!m_initialized || !m_videoRewards.ContainsKey(reward.ToString()))
                 return;
 
-            m_videoRewards[reward] = 0;
+            m_videoRewards[reward.ToString()] = 0;
         }
-        string IRewardedVideoAdSystem.GetVideoRewardCurrencyName(string reward)
+        string IRewardedVideoAdSystem.GetVideoRewardCurrencyName(VideoReward reward)
         {
             if (!m_initialized)
                 return string.Empty;
@@ -56,7 +56,7 @@ namespace pellavel.ads
 
             return zone.currency;
         }
-        int IRewardedVideoAdSystem.GetVideoRewardAmount(string reward)
+        int IRewardedVideoAdSystem.GetVideoRewardAmount(VideoReward reward)
         {
             if (!m_initialized)
                 return 0;
@@ -65,7 +65,7 @@ namespace pellavel.ads
 
             return zone ? 1 : 0;
         }
-        bool IRewardedVideoAdSystem.ShowRewardedVideo(string reward)
+        bool IRewardedVideoAdSystem.ShowRewardedVideo(VideoReward reward)
         {
             if (!(m_initialized) || Advertisement.isShowing)
                 return false;
@@ -157,6 +157,10 @@ namespace pellavel.ads
         {
         }
 
+        static VideoZone GetZone(VideoReward reward)
+        {
+            return GetZone(reward.ToString());
+        }
         static VideoZone GetZone(string name)
         {
             VideoZone zone;

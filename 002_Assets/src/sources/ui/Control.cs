@@ -297,7 +297,7 @@ namespace ui
 			return CalcRect(r.rect, r.HAlign, r.VAlign, scale);
 		}
 
-		public static Rect CalcRect(Rect r, HAlign halign, VAlign valign, SizeScale scale)
+		public static Rect CalcRect(Rect r, HAlign halign, VAlign valign, SizeScale scale = SizeScale.Default)
 		{
 			float scaleH = GetScaleH (scale);
 			float scaleV = GetScaleV (scale);
@@ -718,7 +718,7 @@ namespace ui
 			return new Rect (uv.x * w, uv.y * h, uv.width*w, uv.height*h);			
 		}
 		
-		public static Rect CalcUVRect(Rect uv, ResourceTexture texture)
+		public static Rect CalcUVRect(Rect uv, dr.render.ResourceTexture texture)
 		{
 			if (!texture)
 			{

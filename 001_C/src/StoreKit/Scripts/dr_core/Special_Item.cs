@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace evvevan
+namespace dr
 {
     public class SpecialItem : PrefabUID {
         public SpecialItem.Type _Type;

@@ -1,4 +1,4 @@
-using dr.Account;
+using static dr.Account;
 using UnityEngine;
 
 public class AccountBackpackInspector : InspectorBackpack {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using dr.Account;
+using static dr.Account;
 
 public class SpecialOffers : InspectorSpecialOffers
 {

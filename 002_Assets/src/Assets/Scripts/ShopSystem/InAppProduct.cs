@@ -1,6 +1,8 @@
 using UnityEngine;
 using dr;
 
+namespace dr;
+
 public class InAppProduct : ShopItem
 {
 	public static string RemoveIAPPrefix(string productID)

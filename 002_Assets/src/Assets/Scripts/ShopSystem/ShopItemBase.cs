@@ -1,6 +1,8 @@
 using UnityEngine;
 using dr.ui;
 
+namespace dr;
+
 public class ShopItemBase : MonoBehaviour
 {
 	public virtual bool valid { get { return false; } }
@@ -24,7 +26,7 @@ public class ShopItemBase : MonoBehaviour
 	public virtual Money money { get { return new Money(0, 0); } }
 	public virtual int itemCount { get { return 0; } }
 
-	public virtual UID GetItemUID(int index) {
+	public virtual UID GetItemUID(int index = 0) {
 		return null;
 	}
 	

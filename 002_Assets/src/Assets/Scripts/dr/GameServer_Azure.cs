@@ -103,8 +103,8 @@ namespace dr
 
 		#region class data
 
-		private const string SERVER_URL = "https://game-server.example";
-		private const string TOURNAMENTS_URL = "https://game-webapp.example/shared/tournaments.json";
+		private static readonly string SERVER_URL = Environment.GetEnvironmentVariable( "DEATHRUN_SERVER" ) ?? "http://127.0.0.1:5080";
+		private static readonly string TOURNAMENTS_URL = SERVER_URL + "/shared/tournaments.json";
 
 		private static string m_apiName = string.Empty;
 

@@ -207,9 +207,9 @@ namespace dr
 				}
 				else
 				{
-					SkinnedMeshBonesProvider.AddSkinPrefab(_NoHeadPrefab, _NoHeadMesh);
+					Game.Track.MeshBoneCache.CacheBoneNames(_NoHeadPrefab, _NoHeadMesh);
 
-					string[] names = SkinnedMeshBonesProvider.GetMeshBones(_NoHeadMesh);
+					string[] names = Game.Track.MeshBoneCache.GetBoneNames(_NoHeadMesh);
 					if (names == null)
 					{
 						Log.Error("unable to get bones for mesh " + _NoHeadMesh.name);

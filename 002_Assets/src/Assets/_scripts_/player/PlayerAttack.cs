@@ -176,7 +176,7 @@ public class PlayerAttack : MonoBehaviour
             m_aimQuads = new Renderer2D.Quad[4];
             for( int i = 0; i < 4; ++i )
             {
-                Renderer2D.Quad q = m_renderer.CreateQuad( _AimTexture );
+                Renderer2D.Quad q = m_renderer.CreateQuad( _AimTexture, 0 );
                 if( q == null )
                 {
                     m_aimQuads = null;
@@ -487,7 +487,7 @@ public class PlayerAttack : MonoBehaviour
 		
 		m_weapons[index].CreateClip();
         
-        WeaponUpgrade lsPrefab = dri.App.globalParams.GetWeaponUpgradeByUID( weaponState.GetUpgrade( WeaponUpgrade.Type.LaserSight ) );
+        dr.WeaponUpgrade lsPrefab = dri.App.globalParams.GetWeaponUpgradeByUID( weaponState.GetUpgrade( WeaponUpgrade.Type.LaserSight ) );
         if( lsPrefab && weaponObject._LaserSightPoint )
         {
             WeaponUpgrade wup = Instantiate( lsPrefab ) as WeaponUpgrade;

@@ -256,7 +256,7 @@ public static class DR_STAT
 		props.AddProperty("resurrect", lstates.Player_Resurrect);
 		props.AddProperty("hc", cost);
 
-		LevelProgress p = LevelProgressHelper.GetProgress(level);
+		dr.LevelProgress p = LevelProgressHelper.GetProgress(level);
 		if (LevelProgressHelper.IsTournament(p))
 			StatSystem.SendEvent("resurrectTournament", props);
 		else if (LevelProgressHelper.IsSurvival(p))
@@ -536,7 +536,7 @@ public static class DR_STAT
 	static EventPropertyCollection CreateLevelStatEvents(Level level, LevelStates lstates, Inventory inventory)
 	{
 		var weaponState = DR_APP.account.equippedWeapon;
-		Weapon gun = weaponState != null ? DR_APP.globalParams.GetWeaponByUID(weaponState.uid) : null;
+		dr.Weapon gun = weaponState != null ? DR_APP.globalParams.GetWeaponByUID(weaponState.uid) : null;
 		int gunDmg = weaponState != null ? weaponState.damage : -1;
 		int gunAccur = weaponState != null ? weaponState.accuracy : -1;
 		int gunRange = weaponState != null ? weaponState.range : -1;

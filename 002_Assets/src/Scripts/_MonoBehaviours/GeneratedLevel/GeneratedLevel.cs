@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using dr;
+using Time = UnityEngine.Time;
 
 public class GeneratedLevel : dr.GeneratedLevel
 {
@@ -551,19 +552,19 @@ public class GeneratedLevel : dr.GeneratedLevel
 		}
 		
 		WeaponState weaponState	= null;
-		Grenade grenade			= null;
+		dr.Grenade grenade			= null;
 		dr.Suit suit			= null;
-		List<FunItem> funItems	= null;
+		List<dr.FunItem> funItems	= null;
 		GetEquippedItems(tutorial, out weaponState, out grenade, out suit, out funItems);
 		
 		if (_LevelProgress.levelType == LevelProgress.LevelType.NoWeapon_Survival)
 		{
 			weaponState = null;
-			foreach(Weapon weapon in dri.App.globalParams._Weapons)
+			foreach(dr.Weapon weapon in dri.App.globalParams._Weapons)
 			{
 				if (weapon == null)
 					continue;
-				if (weapon._Type != Weapon.WeaponType.Stub)
+				if (weapon._Type != dr.Weapon.WeaponType.Stub)
 					continue;
 				
 				weaponState = new WeaponState(weapon);
@@ -1003,7 +1004,7 @@ public class GeneratedLevel : dr.GeneratedLevel
 		}
 	}
 	
-	private void				GetEquippedItems(bool tutorial, out WeaponState weaponState, out Grenade grenade, out dr.Suit suit, out List<FunItem> funItems)
+	private void				GetEquippedItems(bool tutorial, out WeaponState weaponState, out dr.Grenade grenade, out dr.Suit suit, out List<dr.FunItem> funItems)
 	{
 		weaponState				= null;
 		grenade					= null;
@@ -1061,21 +1062,21 @@ public class GeneratedLevel : dr.GeneratedLevel
 			break;
 		case dr.LevelProgress.LevelType.Distance:
 			{
-				LevelProgress_Distance ld	= _LevelProgress.GetComponent<dr.LevelProgress_Distance>();
+				dr.LevelProgress_Distance ld	= _LevelProgress.GetComponent<dr.LevelProgress_Distance>();
 				_SectorManager.SetShowFinishSectorInMeters(ld.distance);
 				_LevelWithFinishSector	= true;
 			}
 			break;
 		case dr.LevelProgress.LevelType.Sweep:
 			{
-				LevelProgress_Sweep ls	= _LevelProgress.GetComponent<dr.LevelProgress_Sweep>();
+				dr.LevelProgress_Sweep ls	= _LevelProgress.GetComponent<dr.LevelProgress_Sweep>();
 				_SectorManager.SetShowFinishSectorInMeters(ls.distance);
 				_LevelWithFinishSector	= true;
 			}
 			break;
 		case dr.LevelProgress.LevelType.Tutorial:
 			{
-				LevelProgress_Tutorial t	= _LevelProgress.GetComponent<dr.LevelProgress_Tutorial>();
+				dr.LevelProgress_Tutorial t	= _LevelProgress.GetComponent<dr.LevelProgress_Tutorial>();
 				_SectorManager.SetShowFinishSectorInMeters(t._Distance);
 				_LevelWithFinishSector		= true;
 			}
@@ -1101,9 +1102,9 @@ public class GeneratedLevel : dr.GeneratedLevel
 	private float GetInteractDistance(bool tutorial)
 	{
 		WeaponState weaponState	= null;
-		Grenade grenade			= null;
+		dr.Grenade grenade			= null;
 		dr.Suit suit			= null;
-		List<FunItem> funItems	= null;
+		List<dr.FunItem> funItems	= null;
 		GetEquippedItems(tutorial, out weaponState, out grenade, out suit, out funItems);
 		
 		float interactDistance		= 0;

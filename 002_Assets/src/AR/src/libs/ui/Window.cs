@@ -31,7 +31,7 @@ namespace ui
 
         protected void InitWindow(CreateLayer createLayer, DestroyLayer destroyLayer)
         {
-            Init(createLayer, destroyLayer, null);
+            base.Init(createLayer, destroyLayer, null);
             m_windowRect = UI.CalcRect(_WindowRect._Rect);
         }
 

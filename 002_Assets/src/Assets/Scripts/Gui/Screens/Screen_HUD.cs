@@ -8,6 +8,7 @@ public class Screen_HUD : ui.Screen
 		{
 			Pause,
 			Defeat,
+			Death = Defeat,
 		}
 		
 		public Type        type;

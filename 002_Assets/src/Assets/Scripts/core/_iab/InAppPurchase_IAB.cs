@@ -232,7 +232,7 @@ namespace dr
 			m_billingSupported = false;
 		}
 		
-		void QueryInventorySucceededEvent(Inventory inventory)
+		void QueryInventorySucceededEvent(OnePF.Inventory inventory)
 		{
 			m_hasProductList = true;
 			m_productsRequested = false;

@@ -81,7 +81,7 @@ public class Window_BuyOrUpgrade : Window
 		{
 			if (wsb.price.coins == 0) continue;
 
-			Weapon w = dri.App.globalParams.GetWeaponByUID(wsb.GetItemUID(0));
+			dr.Weapon w = dri.App.globalParams.GetWeaponByUID(wsb.GetItemUID(0));
 			if (!w || w._Damage._UpgradeCount < level) continue;
 
 			purchasablesWithPrice.Add(wsb);

@@ -2,7 +2,6 @@ using UnityEngine;
 using ui;
 using dr;
 using System.Globalization;
-using IFacebook;
 using Event = ui.Event;
 using Screen = ui.Screen;
 

@@ -68,7 +68,7 @@ public class Window_DefeatSurvival : Window
 		CreateCloseButton(_ButtonMap, m_layer);
 		m_buttonRestart = CreateButton(_ButtonRestart, new Event("restart_defeatWindow"), m_layer);
 
-		LevelProgress lp = LevelProgressHelper.GetProgress(level);
+		dr.LevelProgress lp = LevelProgressHelper.GetProgress(level);
 		bool isBattery = LevelProgressHelper.IsBattery(lp);
 		bool isTournament = LevelProgressHelper.IsTournament(lp);
 

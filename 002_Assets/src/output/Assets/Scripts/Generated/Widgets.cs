@@ -583,7 +583,7 @@ public class Widget_RewardsBonus : Widget
 		{
 			return;
 		}
-		LevelProgress progress = LevelProgressHelper.GetProgress(level);
+		dr.LevelProgress progress = LevelProgressHelper.GetProgress(level);
 		if (!progress)
 		{
 			return;
@@ -635,7 +635,7 @@ public class Widget_RewardsSurvivial : Widget
 		{
 			return;
 		}
-		LevelProgress progress = LevelProgressHelper.GetProgress(level);
+		dr.LevelProgress progress = LevelProgressHelper.GetProgress(level);
 		if (!progress)
 		{
 			return;

@@ -199,9 +199,9 @@ public class Screen_Progress : Screen
         }
 
         WeaponState weapon;
-        Grenade grenade;
+        dr.Grenade grenade;
         Suit suit;
-        List<FunItem> items;
+        List<dr.FunItem> items;
         Player.GetEquippedItems(null, out weapon, out grenade, out suit, out items);
 
         if (weapon != null)
@@ -226,9 +226,9 @@ public class Screen_Progress : Screen
                 m_layer.CreateImage(iconParams);
             }
         }
-        FunItem bracelets = null;
-        foreach (FunItem funItem in items)
-            if (funItem._Type == FunItem.Type.Bracelets)
+        dr.FunItem bracelets = null;
+        foreach (dr.FunItem funItem in items)
+            if (funItem._Type == dr.FunItem.Type.Bracelets)
                 bracelets = funItem;
         if (bracelets != null)
         {

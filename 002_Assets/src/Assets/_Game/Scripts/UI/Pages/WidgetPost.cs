@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using dr;
-using dr.ui;
+using ui;
 
 public class Widget_Post : Widget
 {

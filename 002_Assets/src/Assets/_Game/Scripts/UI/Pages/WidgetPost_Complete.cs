@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using dr;
-using dr.ui.Fonts;
+using ui;
 using dr.ui;
 
 public class Widget_Post_Complete : Widget_Post

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 using dr;
-using dr.ui.Fonts;
+using ui;
 using dr.ui;
 
 public class Widget_Post_LevelResults : Widget_Post

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using dr;
-using dr.ui.Fonts;
+using ui;
 using dr.ui;
 
 public class Widget_Post_SurvivalResults : Widget_Post
@@ -47,7 +47,7 @@ public class Widget_Post_SurvivalResults : Widget_Post
 			image.SetRect(rect);
 		}
 		
-		LevelProgress progress = LevelProgressHelper.GetProgress(p.level);
+		dr.LevelProgress progress = LevelProgressHelper.GetProgress(p.level);
 		if (progress == null)
 			return;
 		

@@ -4,7 +4,7 @@ using System;
 
 using dr;
 using dr.ui;
-using dr.ui.Fonts;
+using ui;
 using dri;
 using Opponent = dr.Opponents.Opponent;
 
@@ -251,11 +251,11 @@ public class Widget_Ranks : Widget
 		Opponent data = null;
 		
 		Suit mySuit = App.globalParams.GetSuitByUID(App.account.equippedSuit);
-		Weapon myWeapon = App.account.equippedWeapon.weapon;
+		dr.Weapon myWeapon = App.account.equippedWeapon.weapon;
 		List<string> myUpgrades = new List<string>();
 		foreach (var entry in App.account.GetEquippedWeaponUpgrades())
 		{
-			WeaponUpgrade upgrade = App.globalParams.GetWeaponUpgradeByUID(entry.Value);
+			dr.WeaponUpgrade upgrade = App.globalParams.GetWeaponUpgradeByUID(entry.Value);
 			if (upgrade)
 				myUpgrades.Add(upgrade._WeaponUpgadeID);
 		}
@@ -263,7 +263,7 @@ public class Widget_Ranks : Widget
 		List<string> myFunItems = new List<string>();
 		foreach (var entry in App.account.GetEquippedFunItems())
 		{
-			FunItem item = App.globalParams.GetFunItemByUID(entry.Value);
+			dr.FunItem item = App.globalParams.GetFunItemByUID(entry.Value);
 			if (item)
 				myFunItems.Add(item._ItemID);
 		}
@@ -298,7 +298,7 @@ public class Widget_Ranks : Widget
 		
 		Dictionary<string, Player> playerss = new Dictionary<string, Player>();
 
-		Dictionary<string, LevelProgress> plevels = new Dictionary<string, LevelProgress>();
+		Dictionary<string, dr.LevelProgress> plevels = new Dictionary<string, dr.LevelProgress>();
 
 		foreach (var entry in levels)
 		{
@@ -320,7 +320,7 @@ public class Widget_Ranks : Widget
 				}
 				p.places[i]++;
 				
-				LevelProgress progress;
+				dr.LevelProgress progress;
 				string levelID = entry.Key;
 				if (!plevels.TryGetValue(levelID, out progress))
 				{

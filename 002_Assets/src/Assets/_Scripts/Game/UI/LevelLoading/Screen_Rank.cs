@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ui;
+using Screen = ui.Screen;
 using dr;
 using pellavel.ads;
 
@@ -150,7 +151,7 @@ public class Screen_Rank : Screen
             m_buttonProgress.enabled = false;
         }
 
-        Mission currentMission = (App.account.initialParams != null ? App.account.initialParams._Mission : null);
+        dr.Mission currentMission = (App.account.initialParams != null ? App.account.initialParams._Mission : null);
         int mrank = App.account.mission.rank;
 
         StaticText  rankText = m_layer.CreateText(_RankNumber);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ui;
+using Screen = ui.Screen;
 using dr;
 using pellavel.ads;
 
@@ -267,7 +268,7 @@ public class Screen_Results : Screen
         if (m_params != null)
         {
             // Charge energy
-            LevelProgress levelProgress = LevelProgressHelper.GetProgress(m_params.level);
+            dr.LevelProgress levelProgress = LevelProgressHelper.GetProgress(m_params.level);
             if (levelProgress && levelProgress.levelType != LevelProgress.LevelType.Backpack_Survival)
             {
                 Screen_Map.ShowBlinkCharging(App.account.energy);

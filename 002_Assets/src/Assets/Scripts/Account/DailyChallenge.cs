@@ -1,0 +1,6 @@
+using static dr.Account;
+using UnityEngine;
+
+public class DailyChallenge : InspectorDailyChallenge {
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace dr
+{
+	/// <summary>
+	/// Ammo
+	/// </summary>
+	public class Ammo : PrefabUID
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace dr
+{
+	/// <summary>
+	/// Backpack
+	/// </summary>
+	public class Backpack : PrefabUID
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace dr
+{
+	/// <summary>
+	/// Battery
+	/// </summary>
+	public class Battery : PrefabUID
+	{
+	}
+}
