@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (Unity 4.x): WWW, an HTTP request (HttpClient) that runs in the background from the
-// constructor on. `yield return www` in a coroutine waits until isDone (UnityPlayer's coroutine runner checks
-// isDone). error is set when nothing answers or the server answers with an error status. Only this machine is reached (127.0.0.1 / localhost): another host reports
+// constructor on. As time is simulated, the network is too: asking isDone waits for the answer (the client's
+// timeout bounds it), so a request is answered by the first frame that looks, and runs repeat. `yield return www`
+// in a coroutine waits until isDone (UnityPlayer's coroutine runner checks isDone). error is set when nothing answers or the server answers with an error status. Only this machine is reached (127.0.0.1 / localhost): another host reports
 // an error without any connection being made.
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ namespace UnityEngine
 		byte[] m_bytes;
 		string m_error;
 		volatile bool m_isDone;
+		Task m_task;
 		Texture2D m_texture;
 
 		public WWW(string url)
@@ -35,7 +37,15 @@ namespace UnityEngine
 			Begin(url, form.data, form.headers);
 		}
 
-		public bool isDone { get { return m_isDone; } }
+		public bool isDone
+		{
+			get
+			{
+				if (m_task != null)
+					m_task.Wait();
+				return m_isDone;
+			}
+		}
 
 		// null while running and on success
 		public string error { get { return m_isDone ? m_error : null; } }
@@ -112,7 +122,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			Task.Run(() => Send(request));
+			m_task = Task.Run(() => Send(request));
 		}
 
 		async Task Send(HttpRequestMessage request)
