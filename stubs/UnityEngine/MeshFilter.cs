@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity 4.x): MeshFilter, the mesh of an object. `mesh` makes the filter its own copy
-// of the shared mesh the first time (as Unity does); `sharedMesh` is the asset itself.
+// of the shared mesh the first time, or a new mesh when none is assigned (as Unity does); `sharedMesh` is the asset.
 namespace UnityEngine
 {
 	public sealed class MeshFilter : Component
@@ -17,7 +17,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_mesh != null && !m_ownsMesh)
+				if (m_mesh == null)
+				{
+					m_mesh = new Mesh();
+					m_ownsMesh = true;
+				}
+				else if (!m_ownsMesh)
 				{
 					Mesh copy = (Mesh)m_mesh.CloneAsset();
 					copy.name = m_mesh.name + " Instance";
