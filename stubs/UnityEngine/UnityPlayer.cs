@@ -30,6 +30,8 @@ namespace UnityEngine
 		static readonly List<List<Touch>> s_touchQueue = new List<List<Touch>>();
 		static readonly List<HashSet<KeyCode>> s_keyQueue = new List<HashSet<KeyCode>>();
 		static readonly Dictionary<int, Vector2> s_fingersDown = new Dictionary<int, Vector2>();
+		// frames each finger has been held still since its last change (Touch.deltaTime is the time since then)
+		static readonly Dictionary<int, int> s_fingersStill = new Dictionary<int, int>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_messages = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<Type, PropertyInfo> s_isDone = new Dictionary<Type, PropertyInfo>();
 
@@ -149,8 +151,13 @@ namespace UnityEngine
 				touches = s_touchQueue[0];
 				s_touchQueue.RemoveAt(0);
 			}
-			foreach (Touch t in touches)
+			for (int i = 0; i < touches.Count; i++)
 			{
+				Touch t = touches[i];
+				int still;
+				s_fingersStill.TryGetValue(t.fingerId, out still);
+				touches[i] = new Touch(t.fingerId, t.position, (still + 1) * FixedStep, t.phase);
+				s_fingersStill.Remove(t.fingerId);
 				if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
 					s_fingersDown.Remove(t.fingerId);
 				else
@@ -158,7 +165,12 @@ namespace UnityEngine
 			}
 			foreach (KeyValuePair<int, Vector2> finger in s_fingersDown)
 				if (!touches.Exists(t => t.fingerId == finger.Key))
-					touches.Add(new Touch(finger.Key, finger.Value, FixedStep, TouchPhase.Stationary));
+				{
+					int still;
+					s_fingersStill.TryGetValue(finger.Key, out still);
+					s_fingersStill[finger.Key] = still + 1;
+					touches.Add(new Touch(finger.Key, finger.Value, (still + 1) * FixedStep, TouchPhase.Stationary));
+				}
 			HashSet<KeyCode> keys = null;
 			if (s_keyQueue.Count > 0)
 			{
@@ -213,6 +225,7 @@ namespace UnityEngine
 			s_touchQueue.Clear();
 			s_keyQueue.Clear();
 			s_fingersDown.Clear();
+			s_fingersStill.Clear();
 			Input.SetFrame(new Touch[0], null);
 			s_frameCount = 0;
 			s_inFrame = false;

@@ -70,6 +70,7 @@ public class App : dri.App
 		m_started = true;
 
 		InitializeCore(new InitData());
+		ui.UI.Init();
 		// a new account is built from Common/NewPlayerParams; keep it (and the session number)
 		account.SaveLocalSettings();
 

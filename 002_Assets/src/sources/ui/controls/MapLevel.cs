@@ -97,17 +97,12 @@ namespace ui
 		}
 
 		//------------------------------------------------------------------------------------------
+		// a disabled level (a New one, a special one that waits) still takes taps: Screen_Map opens
+		// Window_Level for it, which tells the player; disabled only keeps it from looking pressed
 		public override bool enabled
 		{
-			get { return m_enabled; }
-			set
-			{
-				if (!value && m_onTouch) // then touch aborted
-				{
-					AbortTouch();
-				}
-				m_enabled = value;
-			}
+			get { return true; }
+			set { m_enabled = value; }
 		}
 
 		//------------------------------------------------------------------------------------------
@@ -143,7 +138,6 @@ namespace ui
 		//------------------------------------------------------------------------------------------
 		public override bool OnTouchBegin(int x, int y)
 		{
-			if (!m_enabled) return false;
 			if (m_onTouch)
 			{
 				OnTouchAbort(x, y);
@@ -161,7 +155,6 @@ namespace ui
 		//------------------------------------------------------------------------------------------
 		public override bool OnTouchMove(int x, int y)
 		{
-			if (!m_enabled) return false;
 
 			SetOnButton(m_onTouch && Pick(x, y));
 
@@ -171,7 +164,6 @@ namespace ui
 		//------------------------------------------------------------------------------------------
 		public override bool OnTouchEnd(int x, int y)
 		{
-			if (!m_enabled) return false;
 
 			if (!m_onTouch) return false;
 
@@ -194,7 +186,6 @@ namespace ui
 		//------------------------------------------------------------------------------------------
 		public override bool OnTouchAbort(int x, int y)
 		{
-			if (!m_enabled) return false;
 			return AbortTouch();
 		}
 
@@ -221,7 +212,7 @@ namespace ui
 			if (m_onButton == onButton) return;
 
 			m_onButton = onButton;
-			if (m_quad != null) m_quad.rect = m_onButton ? m_pressedRect : m_rect;
+			if (m_quad != null) m_quad.rect = (m_onButton && m_enabled) ? m_pressedRect : m_rect;
 		}
 	}
 }
