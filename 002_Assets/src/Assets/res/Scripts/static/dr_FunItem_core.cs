@@ -12,7 +12,6 @@ namespace dr
 		{
 			Bracelets,
 			Hat,
-			Glasses,
 		}
 
 		public string _ItemID;

@@ -13,13 +13,7 @@ namespace dr
 			Stub,
 			Pistol,
 			Revolver,
-			SMG,
-			Rifle,
 			Shotgun,
-			MachineGun,
-			Freezer,
-			StakeGun,
-			GrenadeLauncher,
 		}
 
 		[System.Serializable]
