@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+using static HostProcess;
+
+// the game's data in the cloud: two installs of one player (the sign-in stand-in's player) against the server
+// stand-in (stubs/GameServer)
+public class CloudSyncTests
+{
+	// the server stand-in on a free port, its data in a new file
+	static Process StartServer(out string url)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		string data = Path.Combine(Path.GetTempPath(), "deathrun-server-" + Guid.NewGuid().ToString("N") + ".json");
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --port {port} --data \"{data}\"");
+		psi.RedirectStandardOutput = true;
+		Process server = Process.Start(psi);
+		server.StandardOutput.ReadLine();		// "game server stand-in on ...": it listens
+		server.StandardOutput.ReadToEndAsync();		// its log of requests, read so that it never blocks
+		url = "http://127.0.0.1:" + port;
+		return server;
+	}
+
+	// past the daily bonus (continue, bottom centre), install A signs in from the main menu's Facebook prompt (LOGIN,
+	// left at the bottom of the window) and the game uploads its data; install B signs in too, is told of A's data (the
+	// cloud sync window), DOWNLOAD (left at the bottom) and B's saved game is A's (the prefs' guid, the install's stat
+	// id); OK closes each dialog
+	[Fact]
+	public void UploadedGameData_ComesBackOnAnotherInstall()
+	{
+		string url;
+		Process server = StartServer(out url);
+		try
+		{
+			string a = NewDataFolder(), b = NewDataFolder();
+			string first = Run(a, "frames 10\ntap 480 80\ntap 320 150\nframes 10\ntap 480 210\nquit\n", url);
+			string second = Run(b, "frames 10\ntap 480 80\ntap 320 150\nframes 10\ntap 480 210\ntap 320 150\nquit\n", url);
+
+			Assert.Contains("@renderer2d[loginToFacebook_window]", After(first, "tap 480 80"));
+			Assert.DoesNotContain("Exception:", second);
+			Assert.Contains("@renderer2d[cloudSynk_window]", After(second, "tap 480 210"));
+			Assert.Equal(Prefs(a, null)["guid"].GetValue<string>(), Prefs(b, null)["guid"].GetValue<string>());
+			Assert.Equal(Prefs(a, "stat")["userID"].GetValue<string>(), Prefs(b, "stat")["userID"].GetValue<string>());
+		}
+		finally
+		{
+			server.Kill();
+			server.WaitForExit();
+		}
+	}
+}
