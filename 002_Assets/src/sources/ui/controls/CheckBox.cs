@@ -56,8 +56,8 @@ namespace ui
 			m_rect = UI.CalcRelativeRect(param._Position, (int)size.width, (int)size.height, relative);
 			m_touchRect = UI.CalcTouchRect(m_rect);
 
-			m_uncheckedQuad = CreateQuad(param._Unchecked, param._Position._Order, renderer);
-			m_checkedQuad = CreateQuad(param._Checked, param._Position._Order, renderer);
+			m_uncheckedQuad = Image.CreateQuad(param._Unchecked, m_rect, param._Position._Order, renderer);
+			m_checkedQuad = Image.CreateQuad(param._Checked, m_rect, param._Position._Order, renderer);
 
 			Show();
 		}
@@ -165,20 +165,6 @@ namespace ui
 			if (!m_visible) return false;
 
 			return m_touchRect.Contains(new Vector2((float)x, (float)y));
-		}
-
-		//------------------------------------------------------------------------------------------
-		private Renderer2D.Quad CreateQuad(dr.ui.Style_Image style, int order, Renderer2D renderer)
-		{
-			if (!style) return null;
-
-			Renderer2D.Quad q = renderer.CreateQuad(style._Texture, order);
-			if (q == null) return null;
-
-			q.rect = m_rect;
-			q.uv = UI.CalcUVRect(style._UV, style._Texture);
-
-			return q;
 		}
 
 		//------------------------------------------------------------------------------------------

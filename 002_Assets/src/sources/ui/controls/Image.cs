@@ -77,12 +77,25 @@ namespace ui
 
 			m_rect = UI.CalcRelativeRect(param._Position, (int)size.width, (int)size.height, relative);
 
-			m_quad = renderer.CreateQuad(style._Texture, param._Position._Order);
+			m_quad = CreateQuad(style, m_rect, param._Position._Order, renderer);
 			if (m_quad == null) return;
 
-			m_quad.rect = m_rect;
-			m_quad.uv = UI.CalcUVRect(style._UV, style._Texture);
 			m_quad.visible = true;
+		}
+
+		//------------------------------------------------------------------------------------------
+		// a quad of a style's texture and UV over a rect (the controls draw their styles with it)
+		internal static Renderer2D.Quad CreateQuad(dr.ui.Style_Image style, Rect rect, int order, Renderer2D renderer)
+		{
+			if (!style) return null;
+
+			Renderer2D.Quad q = renderer.CreateQuad(style._Texture, order);
+			if (q == null) return null;
+
+			q.rect = rect;
+			q.uv = UI.CalcUVRect(style._UV, style._Texture);
+
+			return q;
 		}
 
 		//------------------------------------------------------------------------------------------

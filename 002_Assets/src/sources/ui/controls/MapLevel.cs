@@ -60,13 +60,8 @@ namespace ui
 			m_pressedRect = UI.ScaleRect(m_rect, PRESSED_SCALE);
 			m_touchRect = UI.CalcTouchRect(m_rect);
 
-			m_quad = renderer.CreateQuad(style._Texture, param.pos._Order);
-			if (m_quad != null)
-			{
-				m_quad.rect = m_rect;
-				m_quad.uv = UI.CalcUVRect(style._UV, style._Texture);
-				m_quad.visible = true;
-			}
+			m_quad = Image.CreateQuad(style, m_rect, param.pos._Order, renderer);
+			if (m_quad != null) m_quad.visible = true;
 
 			if (param.icon != null && param.icon._Image)
 			{

@@ -61,8 +61,8 @@ namespace ui
 			m_rect = UI.CalcRelativeRect(param._Position, (int)size.width, (int)size.height, relative);
 			m_touchRect = UI.CalcTouchRect(m_rect);
 
-			m_quad = CreateQuad(param._Image, param._Position._Order, renderer);
-			m_selectedQuad = CreateQuad(param._SelectedImage, param._Position._Order, renderer);
+			m_quad = Image.CreateQuad(param._Image, m_rect, param._Position._Order, renderer);
+			m_selectedQuad = Image.CreateQuad(param._SelectedImage, m_rect, param._Position._Order, renderer);
 
 			if (!string.IsNullOrEmpty(param._Text))
 			{
@@ -176,20 +176,6 @@ namespace ui
 			if (!m_visible) return false;
 
 			return m_touchRect.Contains(new Vector2((float)x, (float)y));
-		}
-
-		//------------------------------------------------------------------------------------------
-		private Renderer2D.Quad CreateQuad(dr.ui.Style_Image style, int order, Renderer2D renderer)
-		{
-			if (!style) return null;
-
-			Renderer2D.Quad q = renderer.CreateQuad(style._Texture, order);
-			if (q == null) return null;
-
-			q.rect = m_rect;
-			q.uv = UI.CalcUVRect(style._UV, style._Texture);
-
-			return q;
 		}
 
 		//------------------------------------------------------------------------------------------

@@ -68,16 +68,8 @@ namespace ui
 			m_pressedRect = UI.ScaleRect(m_rect, PRESSED_SCALE);
 			m_touchRect = UI.CalcTouchRect(m_rect);
 
-			if (style)
-			{
-				m_quad = renderer.CreateQuad(style._Texture, param._Position._Order);
-				if (m_quad != null)
-				{
-					m_quad.rect = m_rect;
-					m_quad.uv = UI.CalcUVRect(style._UV, style._Texture);
-					m_quad.visible = true;
-				}
-			}
+			m_quad = Image.CreateQuad(style, m_rect, param._Position._Order, renderer);
+			if (m_quad != null) m_quad.visible = true;
 
 			if (!string.IsNullOrEmpty(param._Text))
 			{
