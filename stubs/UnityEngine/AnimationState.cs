@@ -75,11 +75,6 @@ namespace UnityEngine
 			return m_animation != null ? m_animation.m_wrapMode : WrapMode.Default;
 		}
 
-		internal void Rewind()
-		{
-			m_time = 0f;
-		}
-
 		internal void Stop()
 		{
 			m_enabled = false;

@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		static string s_persistentDataPath;
 		static readonly List<string> s_levelNames = new List<string> { "" };
-		static int s_loadedLevel;
 
 		Application()
 		{
@@ -60,17 +59,9 @@ namespace UnityEngine
 
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
-		public static int loadedLevel { get { return s_loadedLevel; } }
-		public static string loadedLevelName { get { return s_levelNames[s_loadedLevel]; } }
-
 		public static void LoadLevel(string name)
 		{
 			UnityPlayer.RequestLevel(name, LevelIndex(name), false);
-		}
-
-		public static void LoadLevel(int index)
-		{
-			UnityPlayer.RequestLevel(index < s_levelNames.Count ? s_levelNames[index] : "", index, false);
 		}
 
 		public static void LoadLevelAdditive(string name)
@@ -99,19 +90,11 @@ namespace UnityEngine
 			return i;
 		}
 
-		internal static void SetLoadedLevel(int index)
-		{
-			while (s_levelNames.Count <= index)
-				s_levelNames.Add("");
-			s_loadedLevel = index;
-		}
-
 		internal static void Reset()
 		{
 			s_persistentDataPath = null;
 			s_levelNames.Clear();
 			s_levelNames.Add("");
-			s_loadedLevel = 0;
 		}
 	}
 

@@ -13,7 +13,6 @@ namespace UnityEngine
 		int m_cullingMask = -1;
 		float m_depth;
 		DepthTextureMode m_depthTextureMode;
-		float m_nearClipPlane = 0.3f;
 		float m_farClipPlane = 1000f;
 		float m_fieldOfView = 60f;
 		bool m_orthographic;
@@ -30,7 +29,6 @@ namespace UnityEngine
 		public int cullingMask { get { return m_cullingMask; } set { m_cullingMask = value; } }
 		public float depth { get { return m_depth; } set { m_depth = value; } }
 		public DepthTextureMode depthTextureMode { get { return m_depthTextureMode; } set { m_depthTextureMode = value; } }
-		internal float nearClipPlane { get { return m_nearClipPlane; } set { m_nearClipPlane = value; } }
 		public float farClipPlane { get { return m_farClipPlane; } set { m_farClipPlane = value; } }
 		internal float fieldOfView { get { return m_fieldOfView; } set { m_fieldOfView = value; } }
 		public bool orthographic { get { return m_orthographic; } set { m_orthographic = value; } }

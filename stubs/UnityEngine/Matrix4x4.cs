@@ -59,14 +59,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		internal Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
 		// translation * rotation * scale
 		internal static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{

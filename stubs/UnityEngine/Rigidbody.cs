@@ -10,13 +10,11 @@ namespace UnityEngine
 		Vector3 m_angularVelocity;
 		float m_mass = 1f;
 		bool m_isKinematic;
-		bool m_useGravity = true;
 
 		public Vector3 velocity { get { return m_velocity; } set { m_velocity = value; } }
 		public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
 		public float mass { get { return m_mass; } set { m_mass = value; } }
 		public bool isKinematic { get { return m_isKinematic; } set { m_isKinematic = value; } }
-		internal bool useGravity { get { return m_useGravity; } set { m_useGravity = value; } }
 
 		// the centre of mass is the object's origin
 		public Vector3 worldCenterOfMass { get { return transform.position; } }
@@ -80,8 +78,7 @@ namespace UnityEngine
 			Transform t = transform;
 			if (!m_isKinematic && dt > 0f)
 			{
-				if (m_useGravity)
-					m_velocity += Physics.gravity * dt;
+				m_velocity += Physics.gravity * dt;
 				t.position = t.position + m_velocity * dt;
 				float angle = m_angularVelocity.magnitude * dt * Mathf.Rad2Deg;
 				if (angle > 0f)

@@ -188,10 +188,5 @@ namespace UnityEngine
 		{
 			return worldToLocalMatrix.MultiplyPoint(point);
 		}
-
-		internal Vector3 TransformDirection(Vector3 direction)
-		{
-			return rotation * direction;
-		}
 	}
 }

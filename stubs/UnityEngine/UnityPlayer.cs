@@ -728,7 +728,6 @@ namespace UnityEngine
 				foreach (GameObject go in s_objects.ToArray())
 					if (!go.m_destroyed && (object)go.transform.m_parent == null && !go.m_dontDestroyOnLoad)
 						DestroyNow(go);
-				Application.SetLoadedLevel(s_pendingLevelIndex);
 				Time.LevelLoaded();
 				s_levelWasLoaded = s_pendingLevelIndex;
 			}

@@ -67,11 +67,6 @@ namespace dr
 			return JsonData.ToString(m_value, out value);
 		}
 
-		public bool GetValue_Int(out int value)
-		{
-			return JsonData.ToInt(m_value, out value);
-		}
-
 		public bool GetValue_Float(out float value)
 		{
 			return JsonData.ToFloat(m_value, out value);
