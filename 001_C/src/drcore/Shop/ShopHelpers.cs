@@ -27,38 +27,38 @@ namespace dr
 			if (!uid)
 				return ItemType.None;
 			
-			if (dri.App.globalParams.GetSuitByUID(uid))
+			if (AppRoot.GlobalParameters().GetSuitByUID(uid))
 				return ItemType.Suit;
 			
-			if (dri.App.globalParams.GetLocationByUID(uid))
+			if (AppRoot.GlobalParameters().GetLocationByUID(uid))
 				return ItemType.Location;
 
-			if (dri.App.globalParams.GetWeaponByUID(uid))
+			if (AppRoot.GlobalParameters().GetWeaponByUID(uid))
 				return ItemType.Weapon;
 
-			if (dri.App.globalParams.GetWeaponUpgradeByUID(uid))
+			if (AppRoot.GlobalParameters().GetWeaponUpgradeByUID(uid))
 				return ItemType.WeaponUpgrade;
 
-			if (dri.App.globalParams.GetSpecialItemByUID(uid))
+			if (AppRoot.GlobalParameters().GetSpecialItemByUID(uid))
 				return ItemType.SpecialItem;
 
-			if (dri.App.globalParams.GetAmmoByUID(uid))
+			if (AppRoot.GlobalParameters().GetAmmoByUID(uid))
 				return ItemType.Ammo;
 
-			if (dri.App.globalParams.GetGrenadeByUID(uid))
+			if (AppRoot.GlobalParameters().GetGrenadeByUID(uid))
 				return ItemType.Grenade;
 
-			Medic med = dri.App.globalParams.GetMedicByUID(uid);
+			Medic med = AppRoot.GlobalParameters().GetMedicByUID(uid);
 			if (med)
-				return (med._Type == Medic.Type.Kit) ? ItemType.Medkit : ItemType.Adrenaline;
+				return (med._Type == MedicType.Medkit) ? ItemType.Medkit : ItemType.Adrenaline;
 
-			if (dri.App.globalParams.GetBatteryByUID(uid))
+			if (AppRoot.GlobalParameters().GetBatteryByUID(uid))
 				return ItemType.Battery;
 
-			if (dri.App.globalParams.GetBackpackByUID(uid))
+			if (AppRoot.GlobalParameters().GetBackpackByUID(uid))
 				return ItemType.Backpack;
 
-			if (dri.App.globalParams.GetFunItemByUID(uid))
+			if (AppRoot.GlobalParameters().GetFunItemByUID(uid))
 				return ItemType.FunItem;
 
 			return ItemType.None;
@@ -78,22 +78,22 @@ namespace dr
 
 		public static Suit GetSuit(UID uid)
 		{
-			return dri.App.globalParams.GetSuitByUID(uid);
+			return AppRoot.GlobalParameters().GetSuitByUID(uid);
 		}
 
 		public static Location GetLocation(UID uid)
 		{
-			return dri.App.globalParams.GetLocationByUID(uid);
+			return AppRoot.GlobalParameters().GetLocationByUID(uid);
 		}
 
 		public static ShopItemBase GetItem(UID uid)
 		{
-			return dri.App.globalParams.GetShopItemByUID(uid);
+			return AppRoot.GlobalParameters().GetShopItemByUID(uid);
 		}
 
 		public static ShopItemBase GetProduct(string id)
 		{
-			return dri.App.globalParams.GetProductByID(id);
+			return AppRoot.GlobalParameters().GetProductByID(id);
 		}
 
 		public static bool IsNonConsumable(UID uid)

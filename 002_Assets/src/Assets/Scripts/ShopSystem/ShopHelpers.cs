@@ -1,5 +1,7 @@
 using dr;
 
+namespace dr
+{
 public class ShopHelpers
 {
 	public enum ItemType {
@@ -88,4 +90,5 @@ public class ShopHelpers
 		var type = GetType(uid);
 		return type == ItemType.Weapon || type == ItemType.Suit || type == ItemType.Location || type == ItemType.FunItem || type == ItemType.WeaponUpgrade || type == ItemType.SpecialItem;
 	}
+}
 }
