@@ -1,7 +1,7 @@
 using UnityEngine;
 
-namespace dr;
-
+namespace dr
+{
 public class Achievement : MonoBehaviour
 {
 	public string _AchievementIDGoogle;
@@ -36,4 +36,5 @@ public class Achievement : MonoBehaviour
 		Kill_OneGrenade,
 		Rank
 	}
+}
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 using dr;
 
-namespace dr;
-
+namespace dr
+{
 public class InAppProduct : ShopItem
 {
 	public static string RemoveIAPPrefix(string productID)
@@ -116,4 +116,5 @@ public class InAppProduct : ShopItem
 	string GetProductID(string id) {
 		return IAP_PREFIX + id;
 	}
+}
 }

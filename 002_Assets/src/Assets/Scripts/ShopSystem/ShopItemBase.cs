@@ -1,8 +1,8 @@
 using UnityEngine;
 using dr.ui;
 
-namespace dr;
-
+namespace dr
+{
 public class ShopItemBase : MonoBehaviour
 {
 	public virtual bool valid { get { return false; } }
@@ -41,4 +41,5 @@ public class ShopItemBase : MonoBehaviour
 	public virtual Style_Image shopIcon { get { return null; } }
 	public virtual Style_Image shopBanner { get { return null; } }
 	public virtual Style_Image shopAbilityIcon { get { return null; } }
+}
 }

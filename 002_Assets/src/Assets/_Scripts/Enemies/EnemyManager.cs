@@ -3,11 +3,12 @@ using UnityEngine;
 
 namespace dr
 {
-	/// <summary>
-	/// EnemyManager: the enemies that are active on the track (App.enemies).
-	/// The sectors add them when the player comes near and remove them when they are unloaded;
-	/// the level updates them every frame.
-	/// </summary>
+	//--------------------------------------------------------------------------------
+	//EnemyManager
+	//the enemies that are active on the track (App.enemies).
+	//The sectors add them when the player comes near and remove them when they are unloaded;
+	//the level updates them every frame.
+	//--------------------------------------------------------------------------------
 	public class EnemyManager
 	{
 		private List<Enemy> m_enemies = new List<Enemy>(64);

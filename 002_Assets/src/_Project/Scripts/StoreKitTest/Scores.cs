@@ -5,10 +5,11 @@ using UnityEngine;
 
 namespace dr
 {
-	/// <summary>
-	/// Scores: the local player's best results on the survival levels (App.scores),
-	/// kept in the player preferences ("scores").
-	/// </summary>
+	//--------------------------------------------------------------------------------
+	//Scores
+	//the local player's best results on the survival levels (App.scores),
+	//kept in the player preferences ("scores")
+	//--------------------------------------------------------------------------------
 	public class Scores
 	{
 		// Public
