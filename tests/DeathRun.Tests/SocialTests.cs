@@ -1,9 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static HostProcess;
 
 // progress, social and settings jobs in the one menu session: each taps the real controls of its screen or window
 [Collection("menu")]
@@ -31,14 +37,12 @@ public class SocialTests
 		Assert.IsType<Screen_Map>(m_game.screen);
 	}
 
-	// Progress: GAMES opens the Google Play window, LEADERBOARDS shows them and closes it
+	// Progress (Google Play signed in at the start): GAMES opens the Google Play window, LEADERBOARDS shows them and closes it
 	[Fact]
 	public void GooglePlayWindow_ShowsLeaderboards()
 	{
 		m_game.ShowMain();
 		m_game.Fire("screen_progress");
-		if (!App.social.authenticated)
-			m_game.TapControl("signGooglePlus_progressScreen");
 		m_game.TapControl("showGameCenter_progressScreen");
 		Assert.NotNull(m_game.Layer("window_googlePlay"));
 		string log = m_game.Log(() => m_game.TapControl("leaderboards_googlePlayWindow"));
@@ -46,7 +50,7 @@ public class SocialTests
 		Assert.Null(m_game.Layer("window_googlePlay"));
 	}
 
-	// Options: INVITE, FACEBOOK, the player comes back to the game: the social reward cash, once
+	// Options: INVITE, MAIL, the player comes back to the game (pause, resume): the social reward cash, saved
 	[Fact]
 	public void InviteFriends_ComingBack_GivesRewardCash()
 	{
@@ -63,7 +67,7 @@ public class SocialTests
 		m_game.TapControl("closeThisWindow");
 		UnityPlayer.Frames(3);
 		Assert.Equal(dr.RewardManager.RewardState.Given, dr.RewardManager.inviteState);
-		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, (int)HostProcess.Prefs(DataFolder, "account")["money"]["cash"]);
+		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, (int)Prefs(DataFolder, "account")["money"]["cash"]);
 	}
 
 	// Options: SOUND's check box and GAME's swipe-to-turn, kept in the saved account
@@ -78,7 +82,7 @@ public class SocialTests
 		m_game.TapControl("switch_sound");
 		m_game.TapControl("game_tab");
 		m_game.TapControl("swipeToTurn_optionsScreen");
-		var saved = HostProcess.Prefs(DataFolder, "account");
+		var saved = Prefs(DataFolder, "account");
 		Assert.False((bool)saved["soundEnabled"]);
 		Assert.True((bool)saved["swipeToTurn"]);
 	}
@@ -95,7 +99,7 @@ public class SocialTests
 		m_game.TapControl("resetProgress_optionsScreen");
 		m_game.TapControl("doResetProgress_optionsScreen");
 		Assert.Equal(new[] { dr.Account.LevelState.State.New }, App.account.levels.Select(l => l.state));
-		var saved = HostProcess.Prefs(DataFolder, "account");
+		var saved = Prefs(DataFolder, "account");
 		Assert.Equal(1, (int)saved["levelCount"]);
 		Assert.Equal(0, (int)saved["map"]["levelCount"]);
 	}
@@ -146,5 +150,107 @@ public class SocialTests
 	static void Invoke(object o, string method, params object[] args)
 	{
 		o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(o, args);
+	}
+
+	//---------------------------------------------------------------------------------------------
+	// against the game server stand-in (stubs/GameServer), one host process per start; the player signs in from the
+	// main menu's Facebook prompt of a new install (past the daily bonus; LOGIN, then OK)
+
+	const string SignIn = "frames 10\ntap 480 80\ntap 320 150\nframes 60\ntap 480 210\nquit\n";
+
+	// a friend (DEATHRUN_FRIENDS) who plays (the server keeps their data): the game asks for the friends' data with
+	// its next post, a minute later; SOCIAL, the friend's row of the ranking, COLLECT: 5 coins, once
+	[Fact]
+	public void FriendsRankingReward_Collected()
+	{
+		string server = NewServerData("{\"players\":{\"Facebook:200\":{\"products\":[],\"scores\":{},\"shared\":{\"rank\":3,\"suit\":\"\",\"weapon\":\"\",\"weaponUpgrades\":[],\"funItems\":[]}}}}");
+		string url;
+		Process process = StartServer(server, null, out url);
+		Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", "200:Friend One");
+		try
+		{
+			string data = NewDataFolder();
+			Run(data, SignIn, url);
+			int coins = (int)Prefs(data, "account")["money"]["coins"];
+			string output = Run(data, "frames 1900\ntap 602 75\ntap 782 199\nquit\n", url);
+
+			Assert.Contains("@renderer2d[window_dialogOk]", After(output, "tap 782 199"));
+			Assert.Equal(coins + 5, (int)Prefs(data, "account")["money"]["coins"]);
+			Assert.True((bool)Prefs(data, "rankWidget")["rewardCollected"]["200"]);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", null);
+			process.Kill();
+			process.WaitForExit();
+		}
+	}
+
+	// SOCIAL, EVENTS, JOIN for coins: the server enters the player, the coins are spent and the tournament's level
+	// starts; once the results are out (the server started again on the same data, the tournament over), the social
+	// screen shows them and TAKE gives the prize
+	[Fact]
+	public void Tournament_JoinedForItsCost_PrizeClaimed()
+	{
+		string server = NewServerData("{}");
+		string url;
+		Process process = StartServer(server, Tournament(-1, 1, 2), out url);
+		try
+		{
+			string data = NewDataFolder();
+			Run(data, SignIn, url);
+			JsonNode money = Prefs(data, "account")["money"];
+			string joined = Run(data, "frames 60\ntap 602 75\ntap 480 504\ntap 667 245\nframes 30\nquit\n", url);
+
+			Assert.Contains("Tournament_1(Clone)", After(joined, "frames 30"));
+			Assert.Equal((int)money["cash"], (int)Prefs(data, "account")["money"]["cash"]);
+			Assert.Equal((int)money["coins"] - 3, (int)Prefs(data, "account")["money"]["coins"]);
+
+			process.Kill();
+			process.WaitForExit();
+			process = StartServer(server, Tournament(-3, -2, -1), out url);
+			string claimed = Run(data, "frames 60\ntap 602 75\ntap 330 160\nquit\n", url);
+
+			Assert.Contains("@renderer2d[tournamentResults_window]", After(claimed, "tap 602 75"));
+			Assert.Equal((int)money["cash"] + 2000, (int)Prefs(data, "account")["money"]["cash"]);
+			Assert.Equal((int)money["coins"] - 3 + 10, (int)Prefs(data, "account")["money"]["coins"]);
+		}
+		finally
+		{
+			process.Kill();
+			process.WaitForExit();
+		}
+	}
+
+	static string NewServerData(string json)
+	{
+		string path = Path.Combine(Path.GetTempPath(), "deathrun-server-" + Guid.NewGuid().ToString("N") + ".json");
+		File.WriteAllText(path, json);
+		return path;
+	}
+
+	// a tournaments file of one tournament on tournament_1 (start, end and results in hours from now) that costs 500
+	// cash or 3 coins, places 1 to 3 win 2000 cash and 10 coins
+	static string Tournament(int start, int end, int results)
+	{
+		Func<int, string> time = h => DateTime.UtcNow.AddHours(h).ToString("yyyy-MM-ddTHH:mm:ssZ");
+		return NewServerData("{\"t1\":{\"version\":1,\"platforms\":\"android\",\"level\":\"tournament_1\",\"startTime\":\"" + time(start) + "\",\"endTime\":\"" + time(end) +
+			"\",\"resultsTime\":\"" + time(results) + "\",\"joinCostCash\":500,\"joinCostCoins\":3,\"prizes\":[{\"fromPlace\":1,\"toPlace\":3,\"cash\":2000,\"coins\":10,\"item\":\"\"}]}}");
+	}
+
+	// the server stand-in on a free port, as CloudSyncTests starts it, with its data file and tournaments file
+	static Process StartServer(string data, string tournaments, out string url)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --port {port} --data \"{data}\"" + (tournaments != null ? $" --tournaments \"{tournaments}\"" : ""));
+		psi.RedirectStandardOutput = true;
+		Process server = Process.Start(psi);
+		server.StandardOutput.ReadLine();
+		server.StandardOutput.ReadToEndAsync();
+		url = "http://127.0.0.1:" + port;
+		return server;
 	}
 }

@@ -106,6 +106,7 @@ public class Screen_Social : ui.Screen
 	int m_meIndex;
 	
 	dr.GameServer_Azure.IRequest m_joinTournamentRequest;
+	dr.Money m_joinCost;
 	dr.Multiplayer.Tournament m_tournament;
 	bool m_tournamentAlive;
 	
@@ -327,6 +328,7 @@ public class Screen_Social : ui.Screen
 					m_joinTournamentRequest = dr.GameServerHelper.JoinTournament(m_tournament.id);
 					if(m_joinTournamentRequest)
 					{
+						m_joinCost = cost;
 						dri.App.account.OnJoinTournament(m_tournament.id, cost);
 						Wait(WaitFor.JoinTournament);
 					}					
@@ -414,7 +416,7 @@ public class Screen_Social : ui.Screen
 				case dr.GameServer_Azure.RequestStatus.Done:
 					if(m_tournament.joined)
 					{
-						dri.App.account.SpendMoney(m_tournament.joinCost);
+						dri.App.account.SpendMoney(m_joinCost);
 						dr.Multiplayer.SetJoinedTournament(m_tournament.id);
 						dri.App.account.Save();
 						m_joinTournamentRequest = null;					
