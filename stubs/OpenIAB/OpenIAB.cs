@@ -1,12 +1,15 @@
 // Stand-in for the OpenIAB Unity plugin (namespace OnePF): OpenIAB, OpenIAB_Android, Options, SearchStrategy,
 // Purchase, SkuDetails, Inventory. The store answers unpaid: init reports billing supported, queryInventory
-// reports an empty inventory (no product details; only purchases still owned), and every purchase is
+// reports the details of each asked-for sku that the store's listing holds (StoreListing.json, copied beside
+// the build: Google Play's SkuDetails JSON of each product) and the purchases still owned, and every purchase is
 // cancelled by the user. Only a test's own call, OpenIAB.TestMarkPaid(sku), makes the next purchase of that
 // sku succeed; the paid purchase is then owned until consumed. Answers reach the game through
 // OpenIABEventManager's events on a following frame, as the native plugin's UnitySendMessage does.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Text.Json;
 using UnityEngine;
 
 namespace OnePF
@@ -57,9 +60,26 @@ namespace OnePF
 				return;
 			}
 			var inventory = new Inventory();
+			int listed = 0;
+			using (JsonDocument listing = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "OpenIAB", "StoreListing.json")),
+				new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })) {
+				foreach (JsonElement e in listing.RootElement.EnumerateArray()) {
+					string sku = e.GetProperty("productId").GetString();
+					if (Array.IndexOf(skus, sku) < 0)
+						continue;
+					var d = new SkuDetails();
+					d.Type = e.GetProperty("type").GetString();
+					d.Price = e.GetProperty("price").GetString();
+					d.Title = e.GetProperty("title").GetString();
+					d.Description = e.GetProperty("description").GetString();
+					d.Json = e.GetRawText();
+					inventory.AddSkuDetails(sku, d);
+					listed++;
+				}
+			}
 			foreach (var p in s_owned)
 				inventory.AddPurchase(p);
-			Log("queryInventory: " + inventory.GetAllPurchases().Count + " purchases owned");
+			Log("queryInventory: " + listed + " of " + skus.Length + " skus listed, " + inventory.GetAllPurchases().Count + " purchases owned");
 			OpenIABEventManager.Send(delegate { OpenIABEventManager.SendQueryInventorySucceeded(inventory); });
 		}
 
@@ -207,6 +227,11 @@ namespace OnePF
 	{
 		readonly Dictionary<string, SkuDetails> m_skuMap = new Dictionary<string, SkuDetails>();
 		readonly Dictionary<string, Purchase> m_purchaseMap = new Dictionary<string, Purchase>();
+
+		internal void AddSkuDetails(string sku, SkuDetails d)
+		{
+			m_skuMap[sku] = d;
+		}
 
 		internal void AddPurchase(Purchase p)
 		{

@@ -35,8 +35,14 @@ public class OpenIABEventManager : MonoBehaviour
 	{
 		var answers = s_pending.ToArray();
 		s_pending.Clear();
-		foreach (var a in answers)
-			a();
+		foreach (var a in answers) {
+			// each answer is a message of its own (UnitySendMessage): one that throws does not stop the others
+			try {
+				a();
+			} catch (Exception e) {
+				Debug.LogException(e);
+			}
+		}
 	}
 
 	internal static void SendBillingSupported()
