@@ -2107,7 +2107,7 @@ public class Account
 	
 	bool CheckShowDays(bool set)
 	{
-		if((DR_APP.timeUTC - m_rateUs.m_lastPromptDate).TotalDays >= 3.0) return false;
+		if((DR_APP.timeUTC - m_rateUs.m_lastPromptDate).TotalDays < 3.0) return false;
 		if(set) m_rateUs.m_lastPromptDate = DR_APP.timeUTC;
 		return true;
 	}
