@@ -133,7 +133,7 @@ public class ShopTests
 		Assert.Null(App.account.upgradingWeapon);
 		Assert.True(App.account.money.coins < 100);
 		Assert.Equal(damage + 1, App.account.GetWeaponState(pistol).upgrades[(int)dr.WeaponState.ParamType.Damage]);
-		Assert.Equal(damage + 1, SavedItem("weapon", pistol)["upgrade"]["0"]		/* damage */.GetValue<int>());
+		Assert.Equal(damage + 1, SavedItem("weapon", pistol)["upgrade"]["0"].GetValue<int>());		// damage
 		m_game.TapControl("close_weaponUpgrade_window");
 	}
 
