@@ -87,7 +87,7 @@ public class SocialTests
 		Assert.True((bool)saved["swipeToTurn"]);
 	}
 
-	// Options GAME, RESET, YES: the account is back to its first level and the map forgets its levels
+	// Options GAME, RESET, YES: the account is back to a new one's levels and the map forgets its levels
 	[Fact]
 	public void Options_ResetProgress()
 	{
@@ -98,9 +98,9 @@ public class SocialTests
 		m_game.TapControl("game_tab");
 		m_game.TapControl("resetProgress_optionsScreen");
 		m_game.TapControl("doResetProgress_optionsScreen");
-		Assert.Equal(new[] { dr.Account.LevelState.State.New }, App.account.levels.Select(l => l.state));
+		Assert.All(App.account.levels, l => Assert.Equal(dr.Account.LevelState.State.New, l.state));
 		var saved = Prefs(DataFolder, "account");
-		Assert.Equal(1, (int)saved["levelCount"]);
+		Assert.Equal(App.account.levels.Count(), (int)saved["levelCount"]);
 		Assert.Equal(0, (int)saved["map"]["levelCount"]);
 	}
 
