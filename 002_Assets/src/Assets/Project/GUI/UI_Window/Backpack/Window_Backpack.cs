@@ -189,6 +189,7 @@ public class Window_Backpack : Window
 		m_slotLayer = m_createLayer("backpack_window_slots", Renderer2D.RenderLayer.Layer2);
 		if (m_slotLayer == null)
 			return;
+		m_slotLayer.SetOrder(1);
 
 		int itemIndex = 0;
 		for (int i = 0; i < dri.App.globalParams._Backpack.Length && i < _SlotPos.Length; ++i)
