@@ -15,6 +15,8 @@ public class App : dri.App
 {
 	const string MENU_SCENE = "Menu";
 	const string MENU_PREFAB = "Menu/DR_Menu";
+	//the loading screen shown while a level loads (its params and tips)
+	const string LEVEL_LOADING = "Common/LevelLoading";
 	//the game server's custom API (GameServer_Azure: <server>/api/<name>)
 	const string GAME_SERVER_API = "deadroute";
 	//the billing key as the build carries it (see Startup)
@@ -46,10 +48,12 @@ public class App : dri.App
 	static LevelStates m_lstates = new LevelStates();
 	static EnemyManager m_enemies = new EnemyManager();
 	static GameObject m_sectorPrefabsObject = null;
+	static Loading_Level m_levelLoading = null;
 
 	static InAppPurchase_IAB m_inApp = new InAppPurchase_IAB();
 	static Opponents m_opponents = new Opponents();
 	static Scores m_scores = new Scores();
+	static pellavel.stat.Facebook m_facebookStat = null;
 
 	static bool m_backButtonPressed = false;
 	static float m_waitDeltaTime = 0.0f;
@@ -86,6 +90,7 @@ public class App : dri.App
 		SaleManager.Init();
 		NotificationCenter.Init();
 		pellavel.ads.AdManager.Init();
+		pellavel.ads.AdManager.LoadAppLaunch();
 		Stat_SendCheckedInstall();
 
 		LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
@@ -102,6 +107,13 @@ public class App : dri.App
 		m_waitDeltaTime = Mathf.Min(realDeltaTime, MAX_WAIT_DELTA_TIME);
 
 		Facebook.ManualUpdate();
+		// the Facebook statistics system, once Facebook is initialised
+		if (m_facebookStat == null && Facebook.initialized)
+		{
+			m_facebookStat = new pellavel.stat.Facebook();
+			m_facebookStat.Init();
+			Stat_AddSystem(m_facebookStat);
+		}
 		UpdateGameServer();
 		GameServer_Azure.ManualUpdate();
 		Multiplayer.ManualUpdate();
@@ -117,6 +129,11 @@ public class App : dri.App
 				m_lstates = new LevelStates();
 				m_currentLevel.Restart();
 			}
+		}
+
+		if (m_levelLoading != null)
+		{
+			m_levelLoading.ManualUpdate();
 		}
 
 		if (m_menu)
@@ -189,6 +206,12 @@ public class App : dri.App
 			}
 			break;
 		}
+		// the level is up: its loading screen goes
+		if (m_levelLoading != null)
+		{
+			m_levelLoading.ManualDestroy();
+			m_levelLoading = null;
+		}
 		m_menuParams = null;
 		CollectGarbage();
 	}
@@ -198,6 +221,10 @@ public class App : dri.App
 		dri.App.OnApplicationPause(pause);
 		GameServer_Azure.OnPause(pause);
 		pellavel.ads.AdManager.OnPause(pause);
+		if (!pause)
+		{
+			pellavel.ads.AdManager.ShowAppResume();
+		}
 		NotificationCenter.OnPause(pause);
 		if (pause && m_currentLevel)
 		{
@@ -247,6 +274,12 @@ public class App : dri.App
 		m_menu = null;
 		m_onMenu = false;
 		m_currentLevelPrefab = level;
+		if (m_levelLoading == null)
+		{
+			Inspector_LevelLoading loadingParams = Resources.Load<Inspector_LevelLoading>(LEVEL_LOADING);
+			m_levelLoading = new Loading_Level();
+			m_levelLoading.Init(loadingParams ? loadingParams._LevelLoading : null, level);
+		}
 		m_loading = Loading.Level;
 		Application.LoadLevel(level._GeneratedLevel ? level._GeneratedLevel._Scene.ToString() : level.name);
 	}
@@ -272,6 +305,7 @@ public class App : dri.App
 			Error("no tutorial level");
 			return;
 		}
+		pellavel.ads.AdManager.LoadTutorialStart();
 		StartGameLevel(level);
 	}
 
