@@ -1,11 +1,13 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 namespace pellavel.ads
 {
 	//----------------------------------------------------------------------------------------------------
 	// PlayHaven: interstitial content at the ad places, "more games" content, and a statistics system.
 	// No PlayHaven SDK is in the project: a content request is kept per placement, shown content is a
-	// view object that closes on the next frame and reports its dismissal.
+	// view object that closes on the next frame and reports its dismissal. Statistics events are kept and
+	// sent (printed) when flushed, as the session pauses or ends.
 	//----------------------------------------------------------------------------------------------------
 	public class PlayHaven : IAdSystem, IMoreAppAd, dr.stat.IStatisticsSystem
 	{
@@ -15,6 +17,7 @@ namespace pellavel.ads
 		private static bool[] m_contentLoaded = new bool[11];
 		private static bool[] m_moreAppLoaded = new bool[11];
 		private static ContentView m_contentView = null;
+		private static List<string> m_events = new List<string>();
 
 		const string MORE_GAMES_PLACEMENT = "more_games";
 
@@ -92,18 +95,30 @@ namespace pellavel.ads
 		//----------------------------------------------------------------------------------------------------
 		public void OnPause(bool pause)
 		{
+			if(pause)
+				FlushEvents();
 		}
 
 		public void OnQuit()
 		{
+			FlushEvents();
 		}
 
 		public void SendEvent(string eventName, dr.stat.EventPropertyCollection properties)
 		{
+			if(!m_initialized)
+				return;
+
+			m_events.Add(eventName);
 		}
 
 		public void FlushEvents()
 		{
+			if(!m_initialized || m_events.Count == 0)
+				return;
+
+			Debug.Log("PlayHaven: events " + string.Join(", ", m_events.ToArray()));
+			m_events.Clear();
 		}
 
 		//----------------------------------------------------------------------------------------------------
