@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity 4.x): AndroidJavaClass, a Java class reached through JNI
-// (nothing on this platform; see AndroidJavaObject).
+// (a plain object named by the class; see AndroidJavaObject).
 namespace UnityEngine
 {
 	public class AndroidJavaClass : AndroidJavaObject
