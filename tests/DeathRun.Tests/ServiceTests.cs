@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -37,5 +39,91 @@ public class ServiceTests
 		m_game.TapControl("continue_backpackWindow");
 		m_game.TapControl("weapon_tab");		// the shop opens on the tab it was left on
 		m_game.Fire("screen_main");
+	}
+
+	// a level started from its window on the map: the loading screen is up, with one of the game's tips, until the
+	// level is
+	[Fact]
+	public void LevelStart_ShowsLoadingScreenWithTip()
+	{
+		m_game.ShowMain();
+		m_game.Fire("screen_map");
+		UnityPlayer.Frames(30);		// past the map's effect for a newly opened level, which holds the taps
+		App.account.ChargeFullEnergyFree();
+		m_game.TapControl("level_0");
+		m_game.TapControl("startLevel_levelWindow");
+		object loading = null;
+		for (int i = 0; i < 60 && loading == null; ++i)
+		{
+			UnityPlayer.Frame();
+			loading = StaticField(typeof(App), "m_levelLoading");
+		}
+
+		ui.Layer layer = (ui.Layer)GameSession.Field(loading, "m_layer");
+		string[] tips = Resources.Load<LoadingTips>("Common/LoadingTips")._Tips;
+		Assert.Contains(layer.controls.OfType<ui.StaticText>(), t => tips.Contains((string)GameSession.Field(t, "m_text")));
+		UnityPlayer.Frames(3);
+		Assert.Null(StaticField(typeof(App), "m_levelLoading"));
+		Assert.Null(GameObject.Find("@renderer2d[@level_loading]"));
+		App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
+		UnityPlayer.Frames(5);
+	}
+
+	// a DR_STAT event (the menu entered) reaches the Facebook statistics system, which logs it to Facebook's app events
+	[Fact]
+	public void StatEvent_ReachesFacebookAppEvents()
+	{
+		m_game.ShowMain();
+		string log = m_game.Log(() => m_game.Fire("screen_options"));
+		Assert.Contains("FB: app event menu_Options", log);
+	}
+
+	// share from Options: the picture is posted (the device's share activity started) and the first share's reward
+	// is paid once; the next share ends Shared with no reward
+	[Fact]
+	public void ShareFromOptions_EndsSharedWithOneTimeReward()
+	{
+		App.prefs.GetPrefs("reward").SetInt((int)dr.RewardManager.RewardState.None, "share");
+		m_game.ShowMain();
+		m_game.Fire("screen_options");
+		int cash = App.account.money.cash;
+
+		m_game.TapControl("share_optionsScreen");
+		string log = m_game.Log(() => m_game.TapControl("post_picturePostScreen"));
+		Assert.Contains("Android: com.unity3d.player.UnityPlayer.currentActivity.startActivity(android.content.Intent)", log);
+		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, App.account.money.cash);
+
+		m_game.TapControl("closeThisWindow");
+		Assert.IsType<Screen_Options>(m_game.screen);
+		m_game.TapControl("share_optionsScreen");
+		m_game.TapControl("post_picturePostScreen");
+		Assert.Contains(m_game.Layer("window_dialogOk").controls.OfType<ui.StaticText>(), t => (string)GameSession.Field(t, "m_text") == "Shared");
+		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, App.account.money.cash);
+		m_game.Fire("screen_main");
+	}
+
+	// a player of rank 3 (Core/dr_data's ad rank: the third mission done) starts the game: the main menu shows the
+	// app-launch ad, and a resume the app-resume ad (shown content reaches the statistics as playHavenDisplay_<place>)
+	[Fact]
+	public void Interstitials_AppLaunchOnMainMenu_AppResumeOnResume()
+	{
+		string data = HostProcess.NewDataFolder();
+		HostProcess.Run(data, "frames 10\ntap 480 80\nquit\n");
+		JsonNode file = JsonNode.Parse(File.ReadAllText(HostProcess.PrefsFile(data)));
+		JsonNode account = HostProcess.Prefs(data, "account");
+		account["currentMission"] = JsonNode.Parse("{\"uid\":\"" + Resources.Load<dr.Mission>("Missions/Mission_3").prefabUID.GetAsString()
+			+ "\",\"missionCompleteShown\":true,\"taskValue\":{\"0\":10,\"1\":1,\"2\":200}}");
+		file["prefs.account"] = account.ToJsonString();
+		File.WriteAllText(HostProcess.PrefsFile(data), file.ToJsonString());
+
+		string output = HostProcess.Run(data, "frames 10\npause\nresume\nquit\n");
+
+		Assert.Contains("FB: app event playHavenDisplay_app_launch", output);
+		Assert.Contains("FB: app event playHavenDisplay_app_resume", output.Substring(output.IndexOf("== after pause:")));
+	}
+
+	static object StaticField(Type type, string name)
+	{
+		return type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 	}
 }
