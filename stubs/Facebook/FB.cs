@@ -132,7 +132,7 @@ public sealed class FB
 				return string.Empty;
 			var sb = new StringBuilder(" {");
 			foreach (var kv in parameters)
-				sb.Append(' ').Append(kv.Key).Append('=').Append(kv.Value);
+				sb.Append(' ').Append(kv.Key).Append('=').Append(kv.Value is Dictionary<string, object> ? Describe((Dictionary<string, object>)kv.Value).Trim() : kv.Value);
 			return sb.Append(" }").ToString();
 		}
 	}
