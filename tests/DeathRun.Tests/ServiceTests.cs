@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -42,7 +41,7 @@ public class ServiceTests
 	}
 
 	// a level started from its window on the map: the loading screen is up, with one of the game's tips, until the
-	// level is
+	// level is up
 	[Fact]
 	public void LevelStart_ShowsLoadingScreenWithTip()
 	{
