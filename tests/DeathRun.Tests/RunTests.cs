@@ -1,0 +1,372 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using dr;
+using Object = UnityEngine.Object;
+
+// runs: a level started as the map starts it (App.StartGameLevel with a stage), the player and the HUD from the
+// project's prefabs (GlobalParams._Player, _HUD); the level's scene content, which is engine scene content, is built
+// here: the object tagged sector_prefabs with a straight street and a finish, and the sector container and start sector
+// that the stage names (sector prefabs of the scene, not written either)
+[Collection("menu")]
+public class RunTests
+{
+	readonly GameSession m_game;
+
+	public RunTests(GameSession game)
+	{
+		m_game = game;
+	}
+
+	// a sector of the scene, inactive, along +z from 0 to length: its ground (a collider's box, its top at y 0) and, beside
+	// it, its prepared data (no respawns)
+	static T CreateSector<T>(Transform parent, string name, float length) where T : Sector
+	{
+		GameObject go = new GameObject(name);
+		go.tag = "sector";
+		go.SetActive(false);
+		go.transform.parent = parent;
+		CapsuleCollider ground = go.AddComponent<CapsuleCollider>();
+		ground.radius = length / 2;
+		ground.center = new Vector3(0, -length / 2, length / 2);
+		T sector = go.AddComponent<T>();
+		GameObject preparedObject = new GameObject(name + "_prepared");		// the editor's data of the sector, beside it
+		preparedObject.transform.parent = parent;
+		SectorPrepared prepared = preparedObject.AddComponent<SectorPrepared>();
+		for (int side = 0; side < 4; side++)
+			prepared.SetSortedRespawns(side, new Respawn[0]);
+		sector.SetPreparedSector(prepared);
+		return sector;
+	}
+
+	// a connection point at the sector's edge and its track point 5 m inside (the track's segments have a length)
+	static dr.Sector_InspectorPoint Point(Sector sector, string name, float z, float inside)
+	{
+		GameObject connection = new GameObject(name);
+		connection.transform.parent = sector.transform;
+		connection.transform.localPosition = new Vector3(0, 0, z);
+		return new dr.Sector_InspectorPoint { connectionPoint = connection.AddComponent<dr.SectorConnectionPoint>(), trackPoint = TrackPoint(sector, name + "_track", z + inside) };
+	}
+
+	static dr.TrackPoint TrackPoint(Sector sector, string name, float z)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = sector.transform;
+		go.transform.localPosition = new Vector3(0, 0, z);
+		return go.AddComponent<dr.TrackPoint>();
+	}
+
+	static GameObject s_scene;
+	static GameObject s_sectors;
+
+	// the scene as the engine loads it with the level: kept over the level's load, gone with the test
+	static void BuildScene(LevelDesc stage)
+	{
+		s_scene = new GameObject("sector_prefabs");
+		s_scene.tag = "sector_prefabs";
+		Object.DontDestroyOnLoad(s_scene);
+		SectorPrefabs prefabs = s_scene.AddComponent<SectorPrefabs>();
+		prefabs._LineCount = 3;
+		prefabs._LineDistance = 2;
+
+		Sector_Street street = CreateSector<Sector_Street>(s_scene.transform, "street", 130);
+		street._Points.Down = Point(street, "down", 0, 5);
+		street._Points.Up = Point(street, "up", 130, -5);
+		street._Points.Down.trackPoint.ForwardPoint = street._Points.Up.trackPoint;		// it may be laid either way
+		street._Points.Up.trackPoint.ForwardPoint = street._Points.Down.trackPoint;
+		AutoPickable[] slots = new AutoPickable[3];		// a pick-up slot on each line
+		for (int line = 0; line < 3; line++)
+		{
+			slots[line] = new GameObject("bonus").AddComponent<AutoPickable>();
+			slots[line].transform.parent = street.PreparedSector.transform;
+			slots[line].transform.localPosition = new Vector3(line * 2 - 2, 0, 30);
+		}
+		street.PreparedSector.SetAutoPickables(slots);
+		Sector_Finish finish = CreateSector<Sector_Finish>(s_scene.transform, "finish", 30);
+		finish._Points.Down = Point(finish, "down", 0, 5);
+		finish._StartCharAnimationPoint = TrackPoint(finish, "end", 25);
+		finish._Points.Down.trackPoint.ForwardPoint = finish._StartCharAnimationPoint;
+		GameObject trigger = new GameObject("finish_trigger");
+		trigger.transform.parent = finish.transform;
+		trigger.transform.localPosition = new Vector3(0, 1, 10);
+		trigger.tag = "Finish";
+		trigger.layer = LayerMask.NameToLayer("player_trigger");
+		CapsuleCollider box = trigger.AddComponent<CapsuleCollider>();
+		box.isTrigger = true;
+		box.radius = 4;
+
+		s_sectors = new GameObject("sectors");
+		Object.DontDestroyOnLoad(s_sectors);
+		SectorContainer sectors = s_sectors.AddComponent<SectorContainer>();
+		DSector_Street dstreet = new GameObject("street").AddComponent<DSector_Street>();
+		dstreet.transform.parent = s_sectors.transform;
+		sectors._StreetSectors = new dr.SectorContainer.Street[] { new dr.SectorContainer.Street { _Sector = dstreet, _Weight = 1 } };
+		sectors._FinishSector = new GameObject("finish").AddComponent<DSector_Finish>();
+		sectors._FinishSector.transform.parent = s_sectors.transform;
+		stage._GeneratedLevel._Sectors = sectors;
+		stage._GeneratedLevel._StartSector = dstreet;
+	}
+
+	// the stage started as the map starts it, on a built scene; the game is on the level when it returns
+	void StartRun(string stageName)
+	{
+		m_game.ShowMain();
+		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
+		BuildScene(stage);
+		App.StartGameLevel(stage);
+		UnityPlayer.Frames(3);
+	}
+
+	// back to the menu, the scene and the stage's container gone
+	void EndRun(string stageName)
+	{
+		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
+		stage._GeneratedLevel._Sectors = null;
+		stage._GeneratedLevel._StartSector = null;
+		Object.Destroy(s_scene);
+		Object.Destroy(s_sectors);
+		if (!App.onMenu)
+			App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
+		UnityPlayer.Frames(3);
+		m_game.ShowMain();
+	}
+
+	static GeneratedLevel level { get { return (GeneratedLevel)App.currentLevel._GeneratedLevel; } }
+	static Player player { get { return (Player)GameSession.Field(level, "_Player"); } }
+	static HUD_Swipe hud { get { return (HUD_Swipe)GameSession.Field(level, "_HUD"); } }
+
+	static void SetEnergy(int energy)
+	{
+		while (App.account.energy > energy)
+			App.account.SpendEnergy();
+		App.account.ChargeEnergy(energy - App.account.energy);
+	}
+
+	// the HUD's live control that sends this event, and its layer
+	static ui.Control HudControl(string eventName, out ui.Layer layer)
+	{
+		object layerManager = GameSession.Field(hud, "m_layerManager");
+		foreach (ui.Layer l in (System.Collections.Generic.List<ui.Layer>)GameSession.Field(layerManager, "m_sortedLayers"))
+			foreach (ui.Control c in l.controls)
+			{
+				ui.Event e = GameSession.Field(c, "m_event") as ui.Event;
+				if (e != null && e.name == eventName && c.enabled)
+				{
+					layer = l;
+					return c;
+				}
+			}
+		layer = null;
+		return null;
+	}
+
+	static bool HudHas(string eventName)
+	{
+		ui.Layer layer;
+		return HudControl(eventName, out layer) != null;
+	}
+
+	// a tap at the centre of the HUD's control that sends this event
+	void TapHud(string eventName)
+	{
+		ui.Layer layer;
+		ui.Control c = HudControl(eventName, out layer);
+		if (c == null)
+			throw new Exception("no HUD control sends " + eventName);
+		m_game.TapAt(layer, (c.touchRect.width > 0 ? c.touchRect : c.rect).center);
+	}
+
+	// the stage run through body, the game back on the menu whatever happens, and the stage's state in the account as
+	// it was (a completed stage leaves the map's buttons, which other tests count)
+	void Run(string stageName, Action body)
+	{
+		Account.LevelState state = App.account.levels.FirstOrDefault(l => l.level.name == Resources.Load<LevelDesc>(stageName).name);
+		object saved = state == null ? null : GameSession.Field(state, "m_state");
+		StartRun(stageName);
+		try
+		{
+			body();
+		}
+		finally
+		{
+			EndRun(stageName);
+			if (state != null)
+				typeof(Account.LevelState).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(state, saved);
+		}
+	}
+
+	// frames until the condition holds (at most n)
+	static bool FramesUntil(Func<bool> condition, int n)
+	{
+		for (int i = 0; i < n && !condition(); i++)
+			UnityPlayer.Frame();
+		return condition();
+	}
+
+	// a started run, then restarted from the pause window: a new player at the start, one energy spent
+	[Fact]
+	public void Run_SetUpAndRestart_SpendsEnergy()
+	{
+		SetEnergy(5);
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(60);
+			Assert.True(player.Motor.distanceMoved > 10);
+			Player first = player;
+			TapHud("pause");
+			TapHud("restart_pauseWindow");
+			TapHud("doRestart_pauseWindow");
+			Assert.True(FramesUntil(() => player != first, 100));
+			Assert.True(player.Motor.distanceMoved < 5);
+			Assert.Equal(4, App.account.energy);
+		});
+	}
+
+	// hurt, then the medkit button: healed, one medkit spent
+	[Fact]
+	public void Run_MedkitFromHud_Heals()
+	{
+		App.account.SetFirstAidKit(1);
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(30);
+			player.Health.Hurt(1, Vector3.forward, false);
+			Assert.True(player.Health.health < player.Health.maxHealth);
+			TapHud("firstAidKit");
+			Assert.Equal(player.Health.maxHealth, player.Health.health);
+			Assert.Equal(0, player.Inventory.firstAidKit);
+		});
+	}
+
+	// the stage's cash bonus, laid on the sector's pick-up slot, is picked up by the running player
+	[Fact]
+	public void Run_PicksUpBonus()
+	{
+		Run("Stages/City_1", () => Assert.True(FramesUntil(() => App.LStates.cashPicked > 0, 900)));
+	}
+
+	// killed: the defeat window, then resurrection for coins: the run goes on
+	[Fact]
+	public void Run_Death_DefeatWindow_ResurrectForCoins()
+	{
+		App.account.AddMoney(new Money(0, 100));
+		int coins = App.account.money.coins;
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(30);
+			player.Health.Hurt(1000, Vector3.forward, false);
+			Assert.True(FramesUntil(() => HudHas("buy_item"), 300));
+			TapHud("buy_item");
+			Assert.False(App.LStates.Player_Dead);
+			Assert.Equal(coins - 4, App.account.money.coins);
+			float d = player.Motor.distanceMoved;
+			UnityPlayer.Frames(30);
+			Assert.True(player.Motor.distanceMoved > d);
+		});
+	}
+
+	// a swipe on the screen: the player runs on the next line, if there is one (the stage starts on the first)
+	[Theory]
+	[InlineData(300, 600, 1)]		// right
+	[InlineData(600, 300, 0)]		// left: no line left of the first
+	public void Run_SwipeMovesPlayerToNextLine(float x1, float x2, int expectedLine)
+	{
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(10);
+			UnityPlayer.Swipe(x1, 320, x2, 320);
+			UnityPlayer.Frames(30);
+			Assert.Equal(expectedLine, player.Motor.TrackFollower.CurrentLine);
+			Assert.Equal((expectedLine - 1) * 2f, player.transform.position.x, 2);
+		});
+	}
+
+	// a zombie ahead on the player's line and a tap on the screen: the pistol (less than 100 a hit) kills a normal zombie,
+	// counted in the level's states; a fat one takes no headshot
+	[Theory]
+	[InlineData(Enemy.EnemyType.Normal, 1, 1)]
+	[InlineData(Enemy.EnemyType.Fat, 100, 0)]
+	public void Run_TapShootsZombie(Enemy.EnemyType type, int health, int kills)
+	{
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(10);
+			GameObject go = new GameObject("zombie");
+			go.SetActive(false);
+			GameObject head = new GameObject("Head");
+			head.transform.parent = go.transform;
+			head.transform.localPosition = new Vector3(0, 1.7f, 0);
+			dr.Zombie_Animated zombie = go.AddComponent<dr.Zombie_Animated>();
+			zombie._EnemyType = type;
+			zombie._Health = health;
+			go.SetActive(true);
+			zombie.transform.position = player.transform.position + new Vector3(0, 0, 10);
+			zombie.Reset(1f);
+			App.enemies.AddEnemy(zombie);
+			UnityPlayer.Frames(2);		// the player takes aim
+			m_game.Tap(480, 400);
+			Assert.True(zombie.health < health);		// hit
+			Assert.Equal(kills == 0, zombie.Alive);
+			Assert.Equal(kills, App.LStates.totalZombieKilled);
+		});
+	}
+
+	// through the finish: the stage's reward in the saved account, the results screen, then the map with 2 energy more
+	[Fact]
+	public void Run_Finish_Reward_Results_MapWithEnergy()
+	{
+		SetEnergy(5);
+		int cash = App.account.money.cash;
+		Run("Stages/City_1", () =>
+		{
+			int version = App.prefs.versionCounter;
+			Assert.True(FramesUntil(() => App.onMenu, 3000));
+			UnityPlayer.Frames(5);
+			Assert.IsType<Screen_Results>(m_game.screen);
+			Assert.True(App.account.money.cash >= cash + 300);
+			Assert.True(App.prefs.versionCounter > version);
+			m_game.TapControl("continue_resultsScreen");
+			UnityPlayer.Frames(5);
+			Assert.IsType<Screen_Map>(m_game.screen);
+			Assert.Equal(7, App.account.energy);
+		});
+	}
+
+	// pause stops the run, resume goes on, and the pause window's map button leaves for the map
+	[Fact]
+	public void Run_PauseResumeAndLeaveToMap()
+	{
+		Run("Stages/City_1", () =>
+		{
+			UnityPlayer.Frames(10);
+			TapHud("pause");
+			float d = player.Motor.distanceMoved;
+			UnityPlayer.Frames(10);
+			Assert.Equal(d, player.Motor.distanceMoved);
+			TapHud("closeThisWindow");
+			UnityPlayer.Frames(10);
+			Assert.True(player.Motor.distanceMoved > d);
+			TapHud("pause");
+			TapHud("map_pauseWindow");
+			TapHud("go_map");
+			UnityPlayer.Frames(5);
+			Assert.IsType<Screen_Map>(m_game.screen);
+		});
+	}
+
+	// the tutorial's skip button and its dialog: back on the map, the tutorial marked as shown
+	[Fact]
+	public void Tutorial_Skip_SetsTutorialShown()
+	{
+		Run("Stages/Tutorial", () =>
+		{
+			UnityPlayer.Frames(10);
+			TapHud("skip_tutorial");
+			TapHud("do_skip_tutorial");
+			UnityPlayer.Frames(5);
+			Assert.True(App.account.settings.tutorialShown);
+			Assert.IsType<Screen_Map>(m_game.screen);
+		});
+	}
+}
