@@ -369,4 +369,41 @@ public class RunTests
 			Assert.IsType<Screen_Map>(m_game.screen);
 		});
 	}
+
+	// the current mission a metre short of complete (its tasks done, a run task one metre short): the run completes it
+	// and the HUD shows the mission banner
+	[Fact]
+	public void Run_CompletesMission_ShowsBanner()
+	{
+		MissionState mission = App.account.mission;
+		for (int i = 0; i < 3; i++)
+			mission.taskValues[i] = mission.GetTask(i)._Value - (mission.GetTask(i)._Type == Mission.Task.Type.Run ? 1 : 0);
+		Run("Stages/City_1", () =>
+		{
+			Assert.True(FramesUntil(() => GameObject.Find("Widget_MissionComplete(Clone)") != null, 300));		// after the task's
+			Assert.True(App.account.mission.complete);
+		});
+	}
+
+	// a complete mission: the menu shows its screen first, which gives the reward and the next rank; continue: the
+	// rank screen
+	[Fact]
+	public void MissionComplete_RankScreen_RankUpAndReward()
+	{
+		m_game.ShowMain();
+		MissionState mission = App.account.mission;
+		for (int i = 0; i < 3; i++)
+			mission.taskValues[i] = mission.GetTask(i)._Value;
+		Money money = App.account.money;
+		Money.Inspector reward = mission.mission._Reward._Money;
+
+		m_game.Fire("screen_map");
+		Assert.IsType<Screen_MissionComplete>(m_game.screen);
+		Assert.Equal(mission.missionNumber + 1, App.account.mission.missionNumber);
+		Assert.Equal(money.cash + reward._Cash, App.account.money.cash);
+		Assert.Equal(money.coins + reward._Coins, App.account.money.coins);
+		m_game.TapControl("continue");
+		Assert.IsType<Screen_Rank>(m_game.screen);
+		m_game.ShowMain();
+	}
 }
