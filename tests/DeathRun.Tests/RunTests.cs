@@ -406,4 +406,37 @@ public class RunTests
 		Assert.IsType<Screen_Rank>(m_game.screen);
 		m_game.ShowMain();
 	}
+
+	// one touch from (100, 100) to (100 + dx, 100 + dy) in screen pixels (y goes down), lasting t seconds: what the run
+	// jobs (a swipe to the side, a tap) don't take
+	[Theory]
+	[InlineData(10, -80, 0.1f, "Up")]
+	[InlineData(0, 80, 0.1f, "Down")]
+	[InlineData(5, 5, 1.0f, "")]		// held too long for a tap
+	[InlineData(30, 0, 0.1f, "")]		// moved too far for a tap, too little for a swipe
+	public void Gestures_TellSwipesFromTaps(int dx, int dy, float t, string expected)
+	{
+		Gestures gestures = new Gestures(50f, 20f, 0.5f);
+		gestures.AddTouch(new ui.Touch { id = 0, x = 100, y = 100, phase = ui.Touch.Phase.Begin });
+		gestures.AddTouch(new ui.Touch { id = 0, x = 100 + dx, y = 100 + dy, deltaTime = t, phase = ui.Touch.Phase.End });
+
+		string found = string.Join(",", Array.ConvertAll(gestures.Swipes, s => s.type.ToString()));
+		found += string.Join(",", Array.ConvertAll(gestures.Taps, tap => "Tap"));
+		Assert.Equal(expected, found);
+	}
+
+	// a zombie that its sector took out of the update queue and spawned again is updated again (the test's scene has no
+	// respawns)
+	[Fact]
+	public void EnemyManager_TakesBackRespawnedZombie()
+	{
+		dr.Zombie_Animated zombie = new GameObject("zombie").AddComponent<dr.Zombie_Animated>();
+		EnemyManager enemies = new EnemyManager();
+		enemies.AddEnemy(zombie);
+		enemies.RemoveEnemy(zombie);
+		enemies.AddEnemy(zombie);
+		enemies.AddEnemy(zombie);
+		Assert.Equal(new Enemy[] { zombie }, enemies.Enemies);
+		Object.Destroy(zombie.gameObject);
+	}
 }
