@@ -108,30 +108,6 @@ public class RunTests
 		stage._GeneratedLevel._StartSector = dstreet;
 	}
 
-	// the stage started as the map starts it, on a built scene; the game is on the level when it returns
-	void StartRun(string stageName)
-	{
-		m_game.ShowMain();
-		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
-		BuildScene(stage);
-		App.StartGameLevel(stage);
-		UnityPlayer.Frames(3);
-	}
-
-	// back to the menu, the scene and the stage's container gone
-	void EndRun(string stageName)
-	{
-		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
-		stage._GeneratedLevel._Sectors = null;
-		stage._GeneratedLevel._StartSector = null;
-		Object.Destroy(s_scene);
-		Object.Destroy(s_sectors);
-		if (!App.onMenu)
-			App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
-		UnityPlayer.Frames(3);
-		m_game.ShowMain();
-	}
-
 	static GeneratedLevel level { get { return (GeneratedLevel)App.currentLevel._GeneratedLevel; } }
 	static Player player { get { return (Player)GameSession.Field(level, "_Player"); } }
 	static HUD_Swipe hud { get { return (HUD_Swipe)GameSession.Field(level, "_HUD"); } }
@@ -161,12 +137,6 @@ public class RunTests
 		return null;
 	}
 
-	static bool HudHas(string eventName)
-	{
-		ui.Layer layer;
-		return HudControl(eventName, out layer) != null;
-	}
-
 	// a tap at the centre of the HUD's control that sends this event
 	void TapHud(string eventName)
 	{
@@ -177,22 +147,39 @@ public class RunTests
 		m_game.TapAt(layer, (c.touchRect.width > 0 ? c.touchRect : c.rect).center);
 	}
 
-	// the stage run through body, the game back on the menu whatever happens, and the stage's state in the account as
-	// it was (a completed stage leaves the map's buttons, which other tests count)
+	// the stage started as the map starts it, on the built scene, and run through body; then the game back on the menu
+	// whatever happens, the scene gone and the stage's state in the account as it was (a completed stage leaves the
+	// map's buttons, which other tests count)
 	void Run(string stageName, Action body)
 	{
-		Account.LevelState state = App.account.levels.FirstOrDefault(l => l.level.name == Resources.Load<LevelDesc>(stageName).name);
+		m_game.ShowMain();
+		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
+		Account.LevelState state = App.account.levels.FirstOrDefault(l => l.level == stage);
 		object saved = state == null ? null : GameSession.Field(state, "m_state");
-		StartRun(stageName);
+		BuildScene(stage);
+		App.StartGameLevel(stage);
+		UnityPlayer.Frames(3);
 		try
 		{
 			body();
 		}
 		finally
 		{
-			EndRun(stageName);
-			if (state != null)
+			stage._GeneratedLevel._Sectors = null;
+			stage._GeneratedLevel._StartSector = null;
+			Object.Destroy(s_scene);
+			Object.Destroy(s_sectors);
+			if (!App.onMenu)
+				App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
+			UnityPlayer.Frames(3);
+			m_game.ShowMain();
+			if (state != null && !state.state.Equals(saved))
+			{
 				typeof(Account.LevelState).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(state, saved);
+				m_game.Fire("screen_map");		// which shows the stage as new again, once
+				FramesUntil(() => !(bool)GameSession.Field(m_game.screen, "m_onEffect"), 300);
+				m_game.ShowMain();
+			}
 		}
 	}
 
@@ -256,7 +243,8 @@ public class RunTests
 		{
 			UnityPlayer.Frames(30);
 			player.Health.Hurt(1000, Vector3.forward, false);
-			Assert.True(FramesUntil(() => HudHas("buy_item"), 300));
+			ui.Layer layer;
+			Assert.True(FramesUntil(() => HudControl("buy_item", out layer) != null, 300));		// the defeat window's
 			TapHud("buy_item");
 			Assert.False(App.LStates.Player_Dead);
 			Assert.Equal(coins - 4, App.account.money.coins);
