@@ -1,8 +1,4 @@
-using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 using static HostProcess;
 
@@ -10,23 +6,6 @@ using static HostProcess;
 // stand-in (stubs/GameServer)
 public class CloudSyncTests
 {
-	// the server stand-in on a free port, its data in a new file
-	static Process StartServer(out string url)
-	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		string data = Path.Combine(Path.GetTempPath(), "deathrun-server-" + Guid.NewGuid().ToString("N") + ".json");
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --port {port} --data \"{data}\"");
-		psi.RedirectStandardOutput = true;
-		Process server = Process.Start(psi);
-		server.StandardOutput.ReadLine();		// "game server stand-in on ...": it listens
-		server.StandardOutput.ReadToEndAsync();		// its log of requests, read so that it never blocks
-		url = "http://127.0.0.1:" + port;
-		return server;
-	}
-
 	// past the daily bonus (continue, bottom centre), install A signs in from the main menu's Facebook prompt (LOGIN,
 	// left at the bottom of the window) and the game uploads its data; install B signs in too, is told of A's data (the
 	// cloud sync window), DOWNLOAD (left at the bottom) and B's saved game is A's (the prefs' guid, the install's stat
@@ -35,7 +14,7 @@ public class CloudSyncTests
 	public void UploadedGameData_ComesBackOnAnotherInstall()
 	{
 		string url;
-		Process server = StartServer(out url);
+		Process server = StartServer(null, null, out url);
 		try
 		{
 			string a = NewDataFolder(), b = NewDataFolder();
@@ -50,8 +29,7 @@ public class CloudSyncTests
 		}
 		finally
 		{
-			server.Kill();
-			server.WaitForExit();
+			Stop(server);
 		}
 	}
 }

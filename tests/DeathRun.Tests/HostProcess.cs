@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -16,14 +18,17 @@ static class HostProcess
 		return Path.Combine(Path.GetTempPath(), "deathrun-start-" + Guid.NewGuid().ToString("N"));
 	}
 
-	// the host's output for a script of commands
-	public static string Run(string data, string script, string server = NoServer)
+	// the host's output for a script of commands; startupHook: an assembly whose StartupHook class .NET runs in the host
+	// before the game starts
+	public static string Run(string data, string script, string server = NoServer, string startupHook = null)
 	{
 		ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"");
 		psi.RedirectStandardInput = true;
 		psi.RedirectStandardOutput = true;
 		psi.Environment["DEATHRUN_DATA"] = data;
 		psi.Environment["DEATHRUN_SERVER"] = server;
+		if (startupHook != null)
+			psi.Environment["DOTNET_STARTUP_HOOKS"] = startupHook;
 		using (Process host = Process.Start(psi))
 		{
 			host.StandardInput.Write(script);
@@ -32,6 +37,56 @@ static class HostProcess
 			Assert.True(host.WaitForExit(60000));
 			return output;
 		}
+	}
+
+	// a new install past its first daily bonus (its continue button), its saved account and stat changed by 'edit' as
+	// play or another day would leave them
+	public static string NewInstall(Action<JsonNode, JsonNode> edit)
+	{
+		string data = NewDataFolder();
+		Run(data, "frames 10\ntap 480 80\nquit\n");
+		JsonNode file = JsonNode.Parse(File.ReadAllText(PrefsFile(data)));
+		JsonNode account = Prefs(data, "account"), stat = Prefs(data, "stat");
+		edit(account, stat);
+		file["prefs.account"] = account.ToJsonString();
+		file["prefs.stat"] = stat.ToJsonString();
+		File.WriteAllText(PrefsFile(data), file.ToJsonString());
+		return data;
+	}
+
+	// the game server stand-in (stubs/GameServer) on a free port, with its data file (null: a new one) and tournaments
+	// file (null: none)
+	public static Process StartServer(string data, string tournaments, out string url)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		data = data ?? ServerData(null);
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --port {port} --data \"{data}\"" + (tournaments != null ? $" --tournaments \"{tournaments}\"" : ""));
+		psi.RedirectStandardOutput = true;
+		Process server = Process.Start(psi);
+		server.StandardOutput.ReadLine();		// "game server stand-in on ...": it listens
+		server.StandardOutput.ReadToEndAsync();		// its log of requests, read so that it never blocks
+		url = "http://127.0.0.1:" + port;
+		return server;
+	}
+
+	// a new file for the server stand-in (its data or tournaments), holding this json (null: none yet)
+	public static string ServerData(string json)
+	{
+		string path = Path.Combine(Path.GetTempPath(), "deathrun-server-" + Guid.NewGuid().ToString("N") + ".json");
+		if (json != null)
+			File.WriteAllText(path, json);
+		return path;
+	}
+
+	public static void Stop(Process server)
+	{
+		if (server.HasExited)
+			return;
+		server.Kill();
+		server.WaitForExit();
 	}
 
 	// the active root objects after a command

@@ -1,10 +1,9 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // in-app purchases through the billing stand-in (stubs/OpenIAB): its store listing gives each product its price and
 // title, and every purchase answers unpaid (cancelled by the user) unless the test itself marks it paid
@@ -18,16 +17,12 @@ public class InAppTests
 	public InAppTests(GameSession game)
 	{
 		m_game = game;
-	}
-
-	static string[] Texts(GameSession game, string layerName)
-	{
-		return game.Layer(layerName).controls.OfType<ui.StaticText>().Select(t => (string)GameSession.Field(t, "m_text")).ToArray();
+		m_game.Begin();
 	}
 
 	static bool Waiting(GameSession game)
 	{
-		return GameSession.Field(game.screen, "m_waitWindow") != null;
+		return Field(game.screen, "m_waitWindow") != null;
 	}
 
 	// the bank tab's BUY of a product (its price the store's): the wait window, the store's answer cancelled by the
@@ -35,25 +30,20 @@ public class InAppTests
 	[Fact]
 	public void BankBuy_Unpaid_CancelledByUser_NothingCredited()
 	{
-		m_game.ShowMain();
 		m_game.Fire("screen_shop");
 		m_game.TapControl("bank_tab");
 		UnityPlayer.Frames(3);
 		ui.Layer items = m_game.Layer("shop_screen_weapons");
-		ui.Control buy = items.controls.First(c =>
-		{
-			var e = GameSession.Field(c, "m_event") as ui.Event;
-			return e != null && e.name == "buy_product" && ((Screen_Shop.ItemToBuy)e.param).shopItem.inApp_productID == Coins50;
-		});
+		ui.Control buy = Control(items, "buy_product", p => ((Screen_Shop.ItemToBuy)p).shopItem.inApp_productID == Coins50);
 		Assert.True(buy.enabled);
-		Assert.Contains("$0.99", Texts(m_game, "shop_screen_weapons"));
+		Assert.Contains("$0.99", m_game.Texts("shop_screen_weapons"));
 		dr.Money before = App.account.money;
 
 		bool waited = false;
 		string log = m_game.Log(() =>
 		{
-			float scale = (float)GameSession.Field(items, "m_scale");
-			UnityPlayer.Tap((buy.rect.center.x + (int)GameSession.Field(items, "m_x")) / scale, 640 - (buy.rect.center.y + (int)GameSession.Field(items, "m_y")) / scale);
+			Vector2 p = ScreenPoint(items, buy.rect.center);
+			UnityPlayer.Tap(p.x, 640 - p.y);
 			for (int i = 0; i < 8; i++)
 			{
 				UnityPlayer.Frame();
@@ -65,7 +55,7 @@ public class InAppTests
 		Assert.Contains("purchase of " + Coins50 + " cancelled by the user", log);
 		Assert.DoesNotContain("Exception:", log);
 		Assert.False(Waiting(m_game));
-		Assert.Null(GameSession.Field(m_game.screen, "m_dialog"));
+		Assert.Null(Field(m_game.screen, "m_dialog"));
 		Assert.Equal(before.cash, App.account.money.cash);
 		Assert.Equal(before.coins, App.account.money.coins);
 		Assert.False(dr.InAppPurchase.onBuyProduct);
@@ -76,11 +66,10 @@ public class InAppTests
 	[Fact]
 	public void LocationWindow_ShowsStorePrice_UnlockReachesBilling()
 	{
-		m_game.ShowMain();
-		m_game.Fire("screen_map");
+		m_game.ShowMap();
 		m_game.TapControl("show_location_unlock_window");
-		Assert.Contains("$0.99", Texts(m_game, "location_level"));
-		Assert.Contains("Park", Texts(m_game, "location_level"));
+		Assert.Contains("$0.99", m_game.Texts("location_level"));
+		Assert.Contains("Park", m_game.Texts("location_level"));
 
 		string log = m_game.Log(() => m_game.TapControl("purchaseLocation_locationWindow"));
 
@@ -98,13 +87,12 @@ public class InAppTests
 		Assert.False(App.account.HasWeapon(shotgun));
 		App.account.AddMoney(new dr.Money(2000, 0));
 		int cash = App.account.money.cash;
-		m_game.ShowMain();
 		App.LoadMainMenu(DR_Menu.MenuScreen.Results, new Screen_Results.Params { level = Resources.Load<LevelDesc>("Stages/Special_1"), levelStates = App.LStates }, true);
 		UnityPlayer.Frames(5);
 		m_game.TapControl("continue_resultsScreen");
 		UnityPlayer.Frames(3);
 		Assert.NotNull(m_game.screen.GetComponentInChildren<Window_BuyOrDie>());
-		Assert.Contains("SHOTGUN", Texts(m_game, "window_buyOrDieItem0"));
+		Assert.Contains("SHOTGUN", m_game.Texts("window_buyOrDieItem0"));
 
 		m_game.TapControl("buy_item");
 
@@ -114,14 +102,14 @@ public class InAppTests
 	}
 
 	// a new install: the daily bonus, Facebook later, PLAY, the map's shop, the bank tab, BUY of the coin pack, which
-	// this test marks paid (StartupHook below). The game hands the paid purchase to its receipt check (ABV.CheckABV),
+	// this test marks paid (StartupHook below, the host's startup hook). The game hands the paid purchase to its receipt check (ABV.CheckABV),
 	// whose placeholder store key verifies no signature: the check fails (its key decodes to nothing and it throws),
 	// so nothing is credited; the purchase stays pending, the wait window up until the shop's purchase timeout (60 s)
 	[Fact]
 	public void BankBuy_Paid_ReceiptCheckRefuses_NothingCredited()
 	{
 		string data = HostProcess.NewDataFolder();
-		string output = RunWithPaidCoins(data, "frames 10\ntap 480 80\ntap 630 160\ntap 480 359\ntap 784 64\ntap 658 495\ntap 160 133\nframes 30\nframes 1800\nquit\n");
+		string output = HostProcess.Run(data, "frames 10\ntap 480 80\ntap 630 160\ntap 480 359\ntap 784 64\ntap 658 495\ntap 160 133\nframes 30\nframes 1800\nquit\n", HostProcess.NoServer, typeof(StartupHook).Assembly.Location);
 
 		Assert.Contains("purchase of " + Coins50 + " paid", output);
 		Assert.Contains("Exception: System.IndexOutOfRangeException", output);
@@ -133,25 +121,6 @@ public class InAppTests
 		JsonNode purchase = HostProcess.Prefs(data, "iab")["0"];
 		Assert.Equal(Coins50, purchase["pid"].GetValue<string>());
 		Assert.Equal(0, purchase["state"].GetValue<int>());		// Pending
-	}
-
-	// HostProcess.Run with this test assembly as the host's startup hook
-	static string RunWithPaidCoins(string data, string script)
-	{
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"");
-		psi.RedirectStandardInput = true;
-		psi.RedirectStandardOutput = true;
-		psi.Environment["DEATHRUN_DATA"] = data;
-		psi.Environment["DEATHRUN_SERVER"] = HostProcess.NoServer;
-		psi.Environment["DOTNET_STARTUP_HOOKS"] = typeof(StartupHook).Assembly.Location;
-		using (Process host = Process.Start(psi))
-		{
-			host.StandardInput.Write(script);
-			host.StandardInput.Close();
-			string output = host.StandardOutput.ReadToEnd();
-			Assert.True(host.WaitForExit(60000));
-			return output;
-		}
 	}
 }
 

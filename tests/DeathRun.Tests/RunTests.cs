@@ -4,19 +4,26 @@ using UnityEngine;
 using Xunit;
 using dr;
 using Object = UnityEngine.Object;
+using static GameSession;
 
 // runs: a level started as the map starts it (App.StartGameLevel with a stage), the player and the HUD from the
 // project's prefabs (GlobalParams._Player, _HUD); the level's scene content, which is engine scene content, is built
 // here: the object tagged sector_prefabs with a straight street and a finish, and the sector container and start sector
 // that the stage names (sector prefabs of the scene, not written either)
 [Collection("menu")]
-public class RunTests
+public class RunTests : IDisposable
 {
 	readonly GameSession m_game;
 
 	public RunTests(GameSession game)
 	{
 		m_game = game;
+		m_game.Begin();
+	}
+
+	public void Dispose()
+	{
+		m_game.End();
 	}
 
 	// a sector of the scene, inactive, along +z from 0 to length: its ground (a collider's box, its top at y 0) and, beside
@@ -109,24 +116,17 @@ public class RunTests
 	}
 
 	static GeneratedLevel level { get { return (GeneratedLevel)App.currentLevel._GeneratedLevel; } }
-	static Player player { get { return (Player)GameSession.Field(level, "_Player"); } }
-	static HUD_Swipe hud { get { return (HUD_Swipe)GameSession.Field(level, "_HUD"); } }
-
-	static void SetEnergy(int energy)
-	{
-		while (App.account.energy > energy)
-			App.account.SpendEnergy();
-		App.account.ChargeEnergy(energy - App.account.energy);
-	}
+	static Player player { get { return (Player)Field(level, "_Player"); } }
+	static HUD_Swipe hud { get { return (HUD_Swipe)Field(level, "_HUD"); } }
 
 	// the HUD's live control that sends this event, and its layer
 	static ui.Control HudControl(string eventName, out ui.Layer layer)
 	{
-		object layerManager = GameSession.Field(hud, "m_layerManager");
-		foreach (ui.Layer l in (System.Collections.Generic.List<ui.Layer>)GameSession.Field(layerManager, "m_sortedLayers"))
+		object layerManager = Field(hud, "m_layerManager");
+		foreach (ui.Layer l in (System.Collections.Generic.List<ui.Layer>)Field(layerManager, "m_sortedLayers"))
 			foreach (ui.Control c in l.controls)
 			{
-				ui.Event e = GameSession.Field(c, "m_event") as ui.Event;
+				ui.Event e = Field(c, "m_event") as ui.Event;
 				if (e != null && e.name == eventName && c.enabled)
 				{
 					layer = l;
@@ -147,15 +147,10 @@ public class RunTests
 		m_game.TapAt(layer, (c.touchRect.width > 0 ? c.touchRect : c.rect).center);
 	}
 
-	// the stage started as the map starts it, on the built scene, and run through body; then the game back on the menu
-	// whatever happens, the scene gone and the stage's state in the account as it was (a completed stage leaves the
-	// map's buttons, which other tests count)
+	// the stage started as the map starts it, on the built scene, and run through body; then the scene gone
 	void Run(string stageName, Action body)
 	{
-		m_game.ShowMain();
 		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
-		Account.LevelState state = App.account.levels.FirstOrDefault(l => l.level == stage);
-		object saved = state == null ? null : GameSession.Field(state, "m_state");
 		BuildScene(stage);
 		App.StartGameLevel(stage);
 		UnityPlayer.Frames(3);
@@ -169,26 +164,7 @@ public class RunTests
 			stage._GeneratedLevel._StartSector = null;
 			Object.Destroy(s_scene);
 			Object.Destroy(s_sectors);
-			if (!App.onMenu)
-				App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
-			UnityPlayer.Frames(3);
-			m_game.ShowMain();
-			if (state != null && !state.state.Equals(saved))
-			{
-				typeof(Account.LevelState).GetField("m_state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(state, saved);
-				m_game.Fire("screen_map");		// which shows the stage as new again, once
-				FramesUntil(() => !(bool)GameSession.Field(m_game.screen, "m_onEffect"), 300);
-				m_game.ShowMain();
-			}
 		}
-	}
-
-	// frames until the condition holds (at most n)
-	static bool FramesUntil(Func<bool> condition, int n)
-	{
-		for (int i = 0; i < n && !condition(); i++)
-			UnityPlayer.Frame();
-		return condition();
 	}
 
 	// a started run, then restarted from the pause window: a new player at the start, one energy spent
@@ -378,7 +354,6 @@ public class RunTests
 	[Fact]
 	public void MissionComplete_RankScreen_RankUpAndReward()
 	{
-		m_game.ShowMain();
 		MissionState mission = App.account.mission;
 		for (int i = 0; i < 3; i++)
 			mission.taskValues[i] = mission.GetTask(i)._Value;
@@ -392,7 +367,6 @@ public class RunTests
 		Assert.Equal(money.coins + reward._Coins, App.account.money.coins);
 		m_game.TapControl("continue");
 		Assert.IsType<Screen_Rank>(m_game.screen);
-		m_game.ShowMain();
 	}
 
 	// one touch from (100, 100) to (100 + dx, 100 + dy) in screen pixels (y goes down), lasting t seconds: what the run

@@ -1,26 +1,31 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // the services the game starts itself: backpack slots, the loading screen, interstitials, statistics, sharing
 [Collection("menu")]
-public class ServiceTests
+public class ServiceTests : IDisposable
 {
 	readonly GameSession m_game;
 
 	public ServiceTests(GameSession game)
 	{
 		m_game = game;
+		m_game.Begin();
+	}
+
+	public void Dispose()
+	{
+		m_game.End();
 	}
 
 	// the shop's backpack window: a tap on a locked slot's OPEN button pays its price and unlocks it
 	[Fact]
 	public void BackpackSlot_UnlocksForItsPrice()
 	{
-		m_game.ShowMain();
 		m_game.Fire("screen_shop");
 		m_game.TapControl("inventory_tab");
 		m_game.TapControl("upgradeBackpack");
@@ -29,15 +34,10 @@ public class ServiceTests
 		App.account.AddMoney(cost);
 		dr.Money before = App.account.money;
 
-		ui.Layer slots = m_game.Layer("backpack_window_slots");
-		ui.Control button = slots.controls.First(c => GameSession.Field(c, "m_event") is ui.Event e && e.name == "unlockSlot_backpackWindow" && (int)e.param == slot);
-		m_game.TapAt(slots, button.rect.center);
+		m_game.TapIn("backpack_window_slots", "unlockSlot_backpackWindow", p => (int)p == slot);
 
 		Assert.True(App.account.IsBackpackSlotUnloked(slot));
 		Assert.Equal(before.coins - cost.coins, App.account.money.coins);
-		m_game.TapControl("continue_backpackWindow");
-		m_game.TapControl("weapon_tab");		// the shop opens on the tab it was left on
-		m_game.Fire("screen_main");
 	}
 
 	// a level started from its window on the map: the loading screen is up, with one of the game's tips, until the
@@ -45,34 +45,23 @@ public class ServiceTests
 	[Fact]
 	public void LevelStart_ShowsLoadingScreenWithTip()
 	{
-		m_game.ShowMain();
-		m_game.Fire("screen_map");
-		UnityPlayer.Frames(30);		// past the map's effect for a newly opened level, which holds the taps
-		App.account.ChargeFullEnergyFree();
+		m_game.ShowMap();
 		m_game.TapControl("level_0");
 		m_game.TapControl("startLevel_levelWindow");
-		object loading = null;
-		for (int i = 0; i < 60 && loading == null; ++i)
-		{
-			UnityPlayer.Frame();
-			loading = StaticField(typeof(App), "m_levelLoading");
-		}
+		Assert.True(FramesUntil(() => StaticField(typeof(App), "m_levelLoading") != null, 60));
 
-		ui.Layer layer = (ui.Layer)GameSession.Field(loading, "m_layer");
+		ui.Layer layer = (ui.Layer)Field(StaticField(typeof(App), "m_levelLoading"), "m_layer");
 		string[] tips = Resources.Load<LoadingTips>("Common/LoadingTips")._Tips;
-		Assert.Contains(layer.controls.OfType<ui.StaticText>(), t => tips.Contains((string)GameSession.Field(t, "m_text")));
+		Assert.Contains(layer.controls.OfType<ui.StaticText>(), t => tips.Contains((string)Field(t, "m_text")));
 		UnityPlayer.Frames(3);
 		Assert.Null(StaticField(typeof(App), "m_levelLoading"));
 		Assert.Null(GameObject.Find("@renderer2d[@level_loading]"));
-		App.LoadMainMenu(DR_Menu.MenuScreen.Main, null, true);
-		UnityPlayer.Frames(5);
 	}
 
 	// a DR_STAT event (the menu entered) reaches the Facebook statistics system, which logs it to Facebook's app events
 	[Fact]
 	public void StatEvent_ReachesFacebookAppEvents()
 	{
-		m_game.ShowMain();
 		string log = m_game.Log(() => m_game.Fire("screen_options"));
 		Assert.Contains("FB: app event menu_Options", log);
 	}
@@ -83,7 +72,6 @@ public class ServiceTests
 	public void ShareFromOptions_EndsSharedWithOneTimeReward()
 	{
 		App.prefs.GetPrefs("reward").SetInt((int)dr.RewardManager.RewardState.None, "share");
-		m_game.ShowMain();
 		m_game.Fire("screen_options");
 		int cash = App.account.money.cash;
 
@@ -96,9 +84,8 @@ public class ServiceTests
 		Assert.IsType<Screen_Options>(m_game.screen);
 		m_game.TapControl("share_optionsScreen");
 		m_game.TapControl("post_picturePostScreen");
-		Assert.Contains(m_game.Layer("window_dialogOk").controls.OfType<ui.StaticText>(), t => (string)GameSession.Field(t, "m_text") == "Shared");
+		Assert.Contains("Shared", m_game.Texts("window_dialogOk"));
 		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, App.account.money.cash);
-		m_game.Fire("screen_main");
 	}
 
 	// a player of rank 3 (Core/dr_data's ad rank: the third mission done) starts the game: the main menu shows the
@@ -106,23 +93,12 @@ public class ServiceTests
 	[Fact]
 	public void Interstitials_AppLaunchOnMainMenu_AppResumeOnResume()
 	{
-		string data = HostProcess.NewDataFolder();
-		HostProcess.Run(data, "frames 10\ntap 480 80\nquit\n");
-		JsonNode file = JsonNode.Parse(File.ReadAllText(HostProcess.PrefsFile(data)));
-		JsonNode account = HostProcess.Prefs(data, "account");
-		account["currentMission"] = JsonNode.Parse("{\"uid\":\"" + Resources.Load<dr.Mission>("Missions/Mission_3").prefabUID.GetAsString()
-			+ "\",\"missionCompleteShown\":true,\"taskValue\":{\"0\":10,\"1\":1,\"2\":200}}");
-		file["prefs.account"] = account.ToJsonString();
-		File.WriteAllText(HostProcess.PrefsFile(data), file.ToJsonString());
+		string data = HostProcess.NewInstall((account, stat) => account["currentMission"] = JsonNode.Parse("{\"uid\":\""
+			+ Resources.Load<dr.Mission>("Missions/Mission_3").prefabUID.GetAsString() + "\",\"missionCompleteShown\":true,\"taskValue\":{\"0\":10,\"1\":1,\"2\":200}}"));
 
 		string output = HostProcess.Run(data, "frames 10\npause\nresume\nquit\n");
 
 		Assert.Contains("FB: app event playHavenDisplay_app_launch", output);
 		Assert.Contains("FB: app event playHavenDisplay_app_resume", output.Substring(output.IndexOf("== after pause:")));
-	}
-
-	static object StaticField(Type type, string name)
-	{
-		return type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 	}
 }

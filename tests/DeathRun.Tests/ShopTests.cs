@@ -1,9 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static GameSession;
 
 // the shop, the account's goods and its timers, in the one game of the menu tests (GameSession)
 [Collection("menu")]
@@ -14,6 +14,7 @@ public class ShopTests
 	public ShopTests(GameSession game)
 	{
 		m_game = game;
+		m_game.Begin();
 	}
 
 	static void SetMoney(int cash, int coins)
@@ -22,46 +23,21 @@ public class ShopTests
 		App.account.AddMoney(new dr.Money(cash, coins));
 	}
 
-	static void SetEnergy(int energy)
-	{
-		App.account.ChargeEnergy(10);
-		while (App.account.energy > energy)
-			App.account.SpendEnergy();
-	}
-
-	// the account as the game saved it
-	static JsonNode Saved()
-	{
-		return HostProcess.Prefs(Environment.GetEnvironmentVariable("DEATHRUN_DATA"), "account");
-	}
-
 	// the saved entry of an item in a list of the account ("weapon", "funItem")
 	static JsonNode SavedItem(string list, dr.UID uid)
 	{
 		return Saved()[list].AsObject().Single(i => i.Value["uid"].GetValue<string>() == uid.GetAsString()).Value;
 	}
 
-	// a tap on the control of a layer that sends this event with a param that matches
-	void TapEvent(ui.Layer layer, string eventName, Func<object, bool> param)
-	{
-		ui.Control button = layer.controls.First(c =>
-		{
-			ui.Event e = GameSession.Field(c, "m_event") as ui.Event;
-			return e != null && e.name == eventName && param(e.param);
-		});
-		m_game.TapAt(layer, button.rect.center);
-	}
-
 	// a tap on the button of a shop item's widget that sends this event
 	void TapItem(string eventName, string productID)
 	{
-		TapEvent((ui.Layer)GameSession.Field(m_game.screen, "m_itemLayer"), eventName, p => ((Screen_Shop.ItemToBuy)p).shopItem.productID == productID);
+		m_game.TapIn((ui.Layer)Field(m_game.screen, "m_itemLayer"), eventName, p => ((Screen_Shop.ItemToBuy)p).shopItem.productID == productID);
 	}
 
 	[Fact]
 	public void Pause_SavesAccount()
 	{
-		m_game.ShowMain();
 		SetMoney(123, 7);
 		UnityPlayer.Pause(true);
 		Assert.Equal(123, Saved()["money"]["cash"].GetValue<int>());
@@ -73,7 +49,6 @@ public class ShopTests
 	[Fact]
 	public void Shop_BuysTwoItems_ThenNotEnoughMoney()
 	{
-		m_game.ShowMain();
 		SetMoney(1000, 5);
 		int medkits = App.account.firstAidKit;
 		m_game.Fire("screen_shop");
@@ -89,14 +64,11 @@ public class ShopTests
 		SetMoney(0, 0);
 		TapItem("buy_item", "medkit");
 		Assert.NotNull(m_game.Layer("window_dialogYesNo"));
-		m_game.TapControl("closeThisWindow");		// NO
-		m_game.TapControl("weapon_tab");		// the shop opens where it was left
 	}
 
 	[Fact]
 	public void Shop_EquipUnequip_Saved()
 	{
-		m_game.ShowMain();
 		dr.ShopItemBase cap = Resources.Load<dr.ShopItemBase>("Shop/Cap");
 		dr.UID uid = cap.GetItemUID(0);
 		App.account.AddShopItem(cap);
@@ -111,13 +83,11 @@ public class ShopTests
 		TapItem("equip_item", "cap");
 		Assert.True(App.account.IsFunItemEquipped(uid));
 		Assert.True(SavedItem("funItem", uid)["equipped"].GetValue<bool>());
-		m_game.TapControl("weapon_tab");
 	}
 
 	[Fact]
 	public void WeaponUpgrade_StartedForCash_FinishedForCoins()
 	{
-		m_game.ShowMain();
 		SetMoney(10000, 100);
 		dr.UID pistol = Resources.Load<dr.ShopItemBase>("Shop/Weapon_Pistol").GetItemUID(0);
 		int damage = App.account.GetWeaponState(pistol).upgrades[(int)dr.WeaponState.ParamType.Damage];
@@ -125,7 +95,7 @@ public class ShopTests
 		m_game.TapControl("weapon_tab");
 		TapItem("upgrade_weapon", "pistol");
 
-		TapEvent(m_game.Layer("weaponUpgrade_window"), "upgradeCash_weaponUpgradeWindow", p => (dr.WeaponState.ParamType)p == dr.WeaponState.ParamType.Damage);
+		m_game.TapIn("weaponUpgrade_window", "upgradeCash_weaponUpgradeWindow", p => (dr.WeaponState.ParamType)p == dr.WeaponState.ParamType.Damage);
 		Assert.NotNull(App.account.upgradingWeapon);
 		Assert.True(App.account.money.cash < 10000);
 
@@ -134,13 +104,11 @@ public class ShopTests
 		Assert.True(App.account.money.coins < 100);
 		Assert.Equal(damage + 1, App.account.GetWeaponState(pistol).upgrades[(int)dr.WeaponState.ParamType.Damage]);
 		Assert.Equal(damage + 1, SavedItem("weapon", pistol)["upgrade"]["0"].GetValue<int>());		// damage
-		m_game.TapControl("close_weaponUpgrade_window");
 	}
 
 	[Fact]
 	public void EnergyCharge_ForCoins_AndByVideo()
 	{
-		m_game.ShowMain();
 		SetMoney(0, 15);
 		SetEnergy(5);
 		m_game.Fire("screen_map");
@@ -162,7 +130,6 @@ public class ShopTests
 	[Fact]
 	public void FollowUsOnTwitter_RewardOnResume()
 	{
-		m_game.ShowMain();
 		int cash = App.account.money.cash;
 		m_game.Fire("screen_options");
 		m_game.TapControl("twitterFollowUs_optionsScreen");
@@ -174,26 +141,12 @@ public class ShopTests
 		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, Saved()["money"]["cash"].GetValue<int>());
 	}
 
-	// a new install past its first daily bonus, its saved data changed as another day would leave it
-	static string InstallEdited(Action<JsonNode, JsonNode> edit)
-	{
-		string data = HostProcess.NewDataFolder();
-		HostProcess.Run(data, "frames 10\ntap 480 80\nquit\n");
-		JsonNode file = JsonNode.Parse(File.ReadAllText(HostProcess.PrefsFile(data)));
-		JsonNode account = HostProcess.Prefs(data, "account"), stat = HostProcess.Prefs(data, "stat");
-		edit(account, stat);
-		file["prefs.account"] = account.ToJsonString();
-		file["prefs.stat"] = stat.ToJsonString();
-		File.WriteAllText(HostProcess.PrefsFile(data), file.ToJsonString());
-		return data;
-	}
-
 	// 5 energy, the last cell charged 31 minutes ago (the game's clock is the device's): the next start regains 2 (one
 	// each 15 minutes) on the map (PLAY), and pause saves them
 	[Fact]
 	public void Energy_RegeneratesOverTime()
 	{
-		string data = InstallEdited((account, stat) =>
+		string data = HostProcess.NewInstall((account, stat) =>
 		{
 			account["energy"]["value"] = 5;
 			account["energy"]["regenTime"] = DateTime.UtcNow.AddMinutes(-31).ToBinary();
@@ -206,7 +159,7 @@ public class ShopTests
 	[Fact]
 	public void DailyBonus_OfANewDay()
 	{
-		string data = InstallEdited((account, stat) => stat["lastTime"] = stat["lastTime"].GetValue<long>() - TimeSpan.TicksPerDay);
+		string data = HostProcess.NewInstall((account, stat) => stat["lastTime"] = stat["lastTime"].GetValue<long>() - TimeSpan.TicksPerDay);
 		string output = HostProcess.Run(data, "frames 10\ntap 480 80\nquit\n");
 		Assert.Contains("Screen_DailyBonus(Clone)", HostProcess.After(output, "frames 10"));
 		Assert.Contains("Screen_MainMenu(Clone)", HostProcess.After(output, "tap 480 80"));

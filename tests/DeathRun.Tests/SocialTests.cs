@@ -1,15 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using static HostProcess;
+using static GameSession;
 
 // progress, social and settings jobs in the one menu session: each taps the real controls of its screen or window
 [Collection("menu")]
@@ -20,15 +17,13 @@ public class SocialTests
 	public SocialTests(GameSession game)
 	{
 		m_game = game;
+		m_game.Begin();
 	}
-
-	static string DataFolder { get { return Environment.GetEnvironmentVariable("DEATHRUN_DATA"); } }
 
 	// the social screen's bottom buttons take their taps while the ranking is up
 	[Fact]
 	public void SocialScreen_RankTab_BottomButtonsTakeTaps()
 	{
-		m_game.ShowMain();
 		m_game.Fire("screen_social");
 		m_game.TapControl("inviteFriends_socialScreen");
 		Assert.NotNull(m_game.Layer("window_inviteFriends"));
@@ -41,7 +36,6 @@ public class SocialTests
 	[Fact]
 	public void GooglePlayWindow_ShowsLeaderboards()
 	{
-		m_game.ShowMain();
 		m_game.Fire("screen_progress");
 		m_game.TapControl("showGameCenter_progressScreen");
 		Assert.NotNull(m_game.Layer("window_googlePlay"));
@@ -55,7 +49,6 @@ public class SocialTests
 	public void InviteFriends_ComingBack_GivesRewardCash()
 	{
 		App.prefs.GetPrefs("reward").SetInt(0, "invite");
-		m_game.ShowMain();
 		m_game.Fire("screen_options");
 		int cash = App.account.money.cash;
 		m_game.TapControl("inviteFriends_optionsScreen");
@@ -67,14 +60,13 @@ public class SocialTests
 		m_game.TapControl("closeThisWindow");
 		UnityPlayer.Frames(3);
 		Assert.Equal(dr.RewardManager.RewardState.Given, dr.RewardManager.inviteState);
-		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, (int)Prefs(DataFolder, "account")["money"]["cash"]);
+		Assert.Equal(cash + dr.GlobalParams.SOCIAL_REWARD_CASH, (int)Saved()["money"]["cash"]);
 	}
 
 	// Options: SOUND's check box and GAME's swipe-to-turn, kept in the saved account
 	[Fact]
 	public void Options_SoundAndSwipeToTurn_Saved()
 	{
-		m_game.ShowMain();
 		dr.Sound.soundEnabled = true;
 		SetSettings((ref dr.Account.Settings s) => s.swipeToTurn = false);
 		m_game.Fire("screen_options");
@@ -82,7 +74,7 @@ public class SocialTests
 		m_game.TapControl("switch_sound");
 		m_game.TapControl("game_tab");
 		m_game.TapControl("swipeToTurn_optionsScreen");
-		var saved = Prefs(DataFolder, "account");
+		var saved = Saved();
 		Assert.False((bool)saved["soundEnabled"]);
 		Assert.True((bool)saved["swipeToTurn"]);
 	}
@@ -91,7 +83,6 @@ public class SocialTests
 	[Fact]
 	public void Options_ResetProgress()
 	{
-		m_game.ShowMain();
 		Invoke(App.account.levels[0], "SetState", dr.Account.LevelState.State.CompletedClosed);
 		SetSettings((ref dr.Account.Settings s) => s.map.levels = App.account.levels.Select(l => l.level.prefabUID).ToArray());
 		m_game.Fire("screen_options");
@@ -99,7 +90,7 @@ public class SocialTests
 		m_game.TapControl("resetProgress_optionsScreen");
 		m_game.TapControl("doResetProgress_optionsScreen");
 		Assert.All(App.account.levels, l => Assert.Equal(dr.Account.LevelState.State.New, l.state));
-		var saved = Prefs(DataFolder, "account");
+		var saved = Saved();
 		Assert.Equal(App.account.levels.Count(), (int)saved["levelCount"]);
 		Assert.Equal(0, (int)saved["map"]["levelCount"]);
 	}
@@ -108,14 +99,12 @@ public class SocialTests
 	[Fact]
 	public void Statistics_ShowsTheAccountsNumbers()
 	{
-		m_game.ShowMain();
 		dr.Account.Statistics stats = new dr.Account.Statistics { zombieKilled_Weapon = 1, zombieKilled_Grenade = 2, zombieKilled_Headshot = 4, metersRunned = 8, cashPicked = 16, cashErn = 32, coinsErn = 64 };
 		typeof(dr.Account).GetField("m_statistics", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(App.account, stats);
 		m_game.Fire("screen_options");
 		m_game.TapControl("screen_statistics");
-		ui.Layer layer = m_game.Layer("statistics_screen");
-		string[] texts = layer.controls.OfType<ui.StaticText>().Select(t => (string)GameSession.Field(t, "m_text")).ToArray();
-		int[] money = ((System.Collections.IEnumerable)GameSession.Field(layer, "m_baseControls")).OfType<ui.MoneyControl>().Select(m => m.Value).ToArray();
+		string[] texts = m_game.Texts("statistics_screen");
+		int[] money = ((System.Collections.IEnumerable)Field(m_game.Layer("statistics_screen"), "m_baseControls")).OfType<ui.MoneyControl>().Select(m => m.Value).ToArray();
 		Assert.Equal(new[] { "2", "4", "7", "8" }, texts.Skip(texts.Length - 4));
 		Assert.Equal(new[] { 16, 32, 64 }, money);
 	}
@@ -124,8 +113,6 @@ public class SocialTests
 	[Fact]
 	public void Map_TapToTurnInfo_ShownOnce()
 	{
-		m_game.ShowMain();
-		bool tutorialShown = App.account.settings.tutorialShown;
 		SetSettings((ref dr.Account.Settings s) => { s.swipeToTurn = false; s.tutorialShown = true; });
 		App.prefs.GetPrefs("screen").SetBool(false, "tapToTurnInfoShown");
 		m_game.Fire("screen_map");
@@ -135,7 +122,6 @@ public class SocialTests
 		m_game.Fire("screen_main");
 		m_game.Fire("screen_map");
 		Assert.Null(m_game.Layer("tapToTurnInfo_window"));
-		SetSettings((ref dr.Account.Settings s) => s.tutorialShown = tutorialShown);
 	}
 
 	delegate void SettingsChange(ref dr.Account.Settings s);
@@ -163,7 +149,7 @@ public class SocialTests
 	[Fact]
 	public void FriendsRankingReward_Collected()
 	{
-		string server = NewServerData("{\"players\":{\"Facebook:200\":{\"products\":[],\"scores\":{},\"shared\":{\"rank\":3,\"suit\":\"\",\"weapon\":\"\",\"weaponUpgrades\":[],\"funItems\":[]}}}}");
+		string server = ServerData("{\"players\":{\"Facebook:200\":{\"products\":[],\"scores\":{},\"shared\":{\"rank\":3,\"suit\":\"\",\"weapon\":\"\",\"weaponUpgrades\":[],\"funItems\":[]}}}}");
 		string url;
 		Process process = StartServer(server, null, out url);
 		Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", "200:Friend One");
@@ -181,8 +167,7 @@ public class SocialTests
 		finally
 		{
 			Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", null);
-			process.Kill();
-			process.WaitForExit();
+			Stop(process);
 		}
 	}
 
@@ -192,7 +177,7 @@ public class SocialTests
 	[Fact]
 	public void Tournament_JoinedForItsCost_PrizeClaimed()
 	{
-		string server = NewServerData("{}");
+		string server = ServerData("{}");
 		string url;
 		Process process = StartServer(server, Tournament(-1, 1, 2), out url);
 		try
@@ -206,8 +191,7 @@ public class SocialTests
 			Assert.Equal((int)money["cash"], (int)Prefs(data, "account")["money"]["cash"]);
 			Assert.Equal((int)money["coins"] - 3, (int)Prefs(data, "account")["money"]["coins"]);
 
-			process.Kill();
-			process.WaitForExit();
+			Stop(process);
 			process = StartServer(server, Tournament(-3, -2, -1), out url);
 			string claimed = Run(data, "frames 60\ntap 602 75\ntap 330 160\nquit\n", url);
 
@@ -217,16 +201,8 @@ public class SocialTests
 		}
 		finally
 		{
-			process.Kill();
-			process.WaitForExit();
+			Stop(process);
 		}
-	}
-
-	static string NewServerData(string json)
-	{
-		string path = Path.Combine(Path.GetTempPath(), "deathrun-server-" + Guid.NewGuid().ToString("N") + ".json");
-		File.WriteAllText(path, json);
-		return path;
 	}
 
 	// a tournaments file of one tournament on tournament_1 (start, end and results in hours from now) that costs 500
@@ -234,23 +210,7 @@ public class SocialTests
 	static string Tournament(int start, int end, int results)
 	{
 		Func<int, string> time = h => DateTime.UtcNow.AddHours(h).ToString("yyyy-MM-ddTHH:mm:ssZ");
-		return NewServerData("{\"t1\":{\"version\":1,\"platforms\":\"android\",\"level\":\"tournament_1\",\"startTime\":\"" + time(start) + "\",\"endTime\":\"" + time(end) +
+		return ServerData("{\"t1\":{\"version\":1,\"platforms\":\"android\",\"level\":\"tournament_1\",\"startTime\":\"" + time(start) + "\",\"endTime\":\"" + time(end) +
 			"\",\"resultsTime\":\"" + time(results) + "\",\"joinCostCash\":500,\"joinCostCoins\":3,\"prizes\":[{\"fromPlace\":1,\"toPlace\":3,\"cash\":2000,\"coins\":10,\"item\":\"\"}]}}");
-	}
-
-	// the server stand-in on a free port, as CloudSyncTests starts it, with its data file and tournaments file
-	static Process StartServer(string data, string tournaments, out string url)
-	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --port {port} --data \"{data}\"" + (tournaments != null ? $" --tournaments \"{tournaments}\"" : ""));
-		psi.RedirectStandardOutput = true;
-		Process server = Process.Start(psi);
-		server.StandardOutput.ReadLine();
-		server.StandardOutput.ReadToEndAsync();
-		url = "http://127.0.0.1:" + port;
-		return server;
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -11,14 +10,7 @@ public class StartTests
 	// a new install whose player took the day's bonus and finished the first mission (rank 1), as a run would leave it
 	static string FirstMissionDone()
 	{
-		string data = NewDataFolder();
-		Run(data, "frames 10\ntap 480 80\ntap 630 160\nquit\n");
-		JsonNode file = JsonNode.Parse(File.ReadAllText(PrefsFile(data)));
-		JsonNode account = Prefs(data, "account");
-		account["currentMission"]["uid"] = UnityEngine.Resources.Load<dr.Mission>("Missions/Mission_2").prefabUID.GetAsString();
-		file["prefs.account"] = account.ToJsonString();
-		File.WriteAllText(PrefsFile(data), file.ToJsonString());
-		return data;
+		return NewInstall((account, stat) => account["currentMission"]["uid"] = UnityEngine.Resources.Load<dr.Mission>("Missions/Mission_2").prefabUID.GetAsString());
 	}
 
 	// a new account from Common/NewPlayerParams (5 coins, 3 grenades), saved; the daily bonus (its continue button at
