@@ -96,8 +96,6 @@ public class MapTests : IDisposable
 		Assert.Equal(3, Saved()["dailyChallenge"]["state"].GetValue<int>());		// BonusCollected
 	}
 
-	static readonly string[] TenStages = { "City_1", "City_2", "City_3", "City_4", "City_5", "Park_1", "Park_2", "Park_3", "Park_4", "Park_5" };
-
 	// ten stages completed and no shotgun: the special level is on the map (past the special offer that six stages
 	// bring); its window shows what it lends, PLAY starts it, and the player it makes takes the shotgun
 	[Fact]
@@ -139,20 +137,5 @@ public class MapTests : IDisposable
 
 		Assert.Equal(1, Saved()["batteryCount"].GetValue<int>());
 		Assert.Equal(9, Saved()["energy"]["value"].GetValue<int>());
-	}
-
-	// rate-us after ten completed stages (and three days since a prompt); LATER waits for ten more
-	[Fact]
-	public void RateUs_PromptedAfterTenStages_LaterWaitsTenMore()
-	{
-		m_game.LoadGame(TenStages, a =>
-		{
-			a.SetInt(0, "rateUs", "state");
-			a.SetInt(0, "rateUs", "lastPromptCompleteLevel");
-			a.SetTime(new DateTime(0), "rateUs", "lastPromptDate");
-		});
-		Assert.True(App.account.promptRateUs);
-		App.account.RateUs_Later();
-		Assert.False(App.account.promptRateUs);
 	}
 }

@@ -297,6 +297,25 @@ public class RunTests : IDisposable
 		});
 	}
 
+	// ten stages completed and a run finished (the game's server answering): the results, CONTINUE, and the map asks to
+	// rate the game; LATER closes it, and the account waits for ten more stages
+	[Fact]
+	public void Run_Finish_MapShowsRateUs_LaterWaitsTenMore()
+	{
+		m_game.LoadGame(TenStages);
+		Run("Stages/City_1", () =>
+		{
+			Assert.True(FramesUntil(() => App.onMenu, 3000));
+			UnityPlayer.Frames(5);
+			m_game.TapControl("continue_resultsScreen");
+			UnityPlayer.Frames(5);
+			Assert.NotNull(m_game.Layer("rateUs_window"));
+			m_game.TapIn("rateUs_window", "closeThisWindow");
+			Assert.Null(m_game.Layer("rateUs_window"));
+			Assert.False(App.account.promptRateUs);
+		});
+	}
+
 	// pause stops the run, resume goes on, and the pause window's map button leaves for the map
 	[Fact]
 	public void Run_PauseResumeAndLeaveToMap()
