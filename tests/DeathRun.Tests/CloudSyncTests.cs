@@ -18,8 +18,8 @@ public class CloudSyncTests
 		try
 		{
 			string a = NewDataFolder(), b = NewDataFolder();
-			string first = Run(a, "frames 10\ntap 480 80\ntap 320 150\nframes 10\ntap 480 210\nquit\n", url);
-			string second = Run(b, "frames 10\ntap 480 80\ntap 320 150\nframes 10\ntap 480 210\ntap 320 150\nquit\n", url);
+			string first = Run(a, SignIn + "quit\n", url);
+			string second = Run(b, SignIn + "tap 320 150\nquit\n", url);
 
 			Assert.Contains("@renderer2d[loginToFacebook_window]", After(first, "tap 480 80"));
 			Assert.DoesNotContain("Exception:", second);

@@ -13,6 +13,10 @@ static class HostProcess
 {
 	public const string NoServer = "http://127.0.0.1:9";		// no server answers
 
+	// a new install's player signs in: past the daily bonus (continue, bottom centre), LOGIN on the main menu's Facebook
+	// prompt (left at the bottom of the window), the game's data uploaded, OK on its dialog
+	public const string SignIn = "frames 10\ntap 480 80\ntap 320 150\nframes 60\ntap 480 210\n";
+
 	public static string NewDataFolder()
 	{
 		return Path.Combine(Path.GetTempPath(), "deathrun-start-" + Guid.NewGuid().ToString("N"));

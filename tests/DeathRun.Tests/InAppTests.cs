@@ -87,7 +87,7 @@ public class InAppTests
 		Assert.False(App.account.HasWeapon(shotgun));
 		App.account.AddMoney(new dr.Money(2000, 0));
 		int cash = App.account.money.cash;
-		App.LoadMainMenu(DR_Menu.MenuScreen.Results, new Screen_Results.Params { level = Resources.Load<LevelDesc>("Stages/Special_1"), levelStates = App.LStates }, true);
+		App.LoadMainMenu(DR_Menu.MenuScreen.Results, new Screen_Results.Params { level = Stage("Special_1"), levelStates = App.LStates }, true);
 		UnityPlayer.Frames(5);
 		m_game.TapControl("continue_resultsScreen");
 		UnityPlayer.Frames(3);

@@ -119,38 +119,16 @@ public class RunTests : IDisposable
 	static Player player { get { return (Player)Field(level, "_Player"); } }
 	static HUD_Swipe hud { get { return (HUD_Swipe)Field(level, "_HUD"); } }
 
-	// the HUD's live control that sends this event, and its layer
-	static ui.Control HudControl(string eventName, out ui.Layer layer)
-	{
-		object layerManager = Field(hud, "m_layerManager");
-		foreach (ui.Layer l in (System.Collections.Generic.List<ui.Layer>)Field(layerManager, "m_sortedLayers"))
-			foreach (ui.Control c in l.controls)
-			{
-				ui.Event e = Field(c, "m_event") as ui.Event;
-				if (e != null && e.name == eventName && c.enabled)
-				{
-					layer = l;
-					return c;
-				}
-			}
-		layer = null;
-		return null;
-	}
-
-	// a tap at the centre of the HUD's control that sends this event
+	// a tap on the HUD's control that sends this event
 	void TapHud(string eventName)
 	{
-		ui.Layer layer;
-		ui.Control c = HudControl(eventName, out layer);
-		if (c == null)
-			throw new Exception("no HUD control sends " + eventName);
-		m_game.TapAt(layer, (c.touchRect.width > 0 ? c.touchRect : c.rect).center);
+		m_game.TapControl(eventName, Field(hud, "m_layerManager"));
 	}
 
 	// the stage started as the map starts it, on the built scene, and run through body; then the scene gone
 	void Run(string stageName, Action body)
 	{
-		LevelDesc stage = Resources.Load<LevelDesc>(stageName);
+		LevelDesc stage = Stage(stageName);
 		BuildScene(stage);
 		App.StartGameLevel(stage);
 		UnityPlayer.Frames(3);
@@ -172,7 +150,7 @@ public class RunTests : IDisposable
 	public void Run_SetUpAndRestart_SpendsEnergy()
 	{
 		SetEnergy(5);
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(60);
 			Assert.True(player.Motor.distanceMoved > 10);
@@ -191,7 +169,7 @@ public class RunTests : IDisposable
 	public void Run_MedkitFromHud_Heals()
 	{
 		App.account.SetFirstAidKit(1);
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(30);
 			player.Health.Hurt(1, Vector3.forward, false);
@@ -206,7 +184,7 @@ public class RunTests : IDisposable
 	[Fact]
 	public void Run_PicksUpBonus()
 	{
-		Run("Stages/City_1", () => Assert.True(FramesUntil(() => App.LStates.cashPicked > 0, 900)));
+		Run("City_1", () => Assert.True(FramesUntil(() => App.LStates.cashPicked > 0, 900)));
 	}
 
 	// killed: the defeat window, then resurrection for coins: the run goes on
@@ -215,12 +193,12 @@ public class RunTests : IDisposable
 	{
 		App.account.AddMoney(new Money(0, 100));
 		int coins = App.account.money.coins;
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(30);
 			player.Health.Hurt(1000, Vector3.forward, false);
 			ui.Layer layer;
-			Assert.True(FramesUntil(() => HudControl("buy_item", out layer) != null, 300));		// the defeat window's
+			Assert.True(FramesUntil(() => LiveControl(Field(hud, "m_layerManager"), "buy_item", out layer) != null, 300));		// the defeat window's
 			TapHud("buy_item");
 			Assert.False(App.LStates.Player_Dead);
 			Assert.Equal(coins - 4, App.account.money.coins);
@@ -236,7 +214,7 @@ public class RunTests : IDisposable
 	[InlineData(600, 300, 0)]		// left: no line left of the first
 	public void Run_SwipeMovesPlayerToNextLine(float x1, float x2, int expectedLine)
 	{
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(10);
 			UnityPlayer.Swipe(x1, 320, x2, 320);
@@ -253,7 +231,7 @@ public class RunTests : IDisposable
 	[InlineData(Enemy.EnemyType.Fat, 100, 0)]
 	public void Run_TapShootsZombie(Enemy.EnemyType type, int health, int kills)
 	{
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(10);
 			GameObject go = new GameObject("zombie");
@@ -282,7 +260,7 @@ public class RunTests : IDisposable
 	{
 		SetEnergy(5);
 		int cash = App.account.money.cash;
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			int version = App.prefs.versionCounter;
 			Assert.True(FramesUntil(() => App.onMenu, 3000));
@@ -303,7 +281,7 @@ public class RunTests : IDisposable
 	public void Run_Finish_MapShowsRateUs_LaterWaitsTenMore()
 	{
 		m_game.LoadGame(TenStages);
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			Assert.True(FramesUntil(() => App.onMenu, 3000));
 			UnityPlayer.Frames(5);
@@ -320,7 +298,7 @@ public class RunTests : IDisposable
 	[Fact]
 	public void Run_PauseResumeAndLeaveToMap()
 	{
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(10);
 			TapHud("pause");
@@ -342,7 +320,7 @@ public class RunTests : IDisposable
 	[Fact]
 	public void Tutorial_Skip_SetsTutorialShown()
 	{
-		Run("Stages/Tutorial", () =>
+		Run("Tutorial", () =>
 		{
 			UnityPlayer.Frames(10);
 			TapHud("skip_tutorial");
@@ -361,7 +339,7 @@ public class RunTests : IDisposable
 		MissionState mission = App.account.mission;
 		for (int i = 0; i < 3; i++)
 			mission.taskValues[i] = mission.GetTask(i)._Value - (mission.GetTask(i)._Type == Mission.Task.Type.Run ? 1 : 0);
-		Run("Stages/City_1", () =>
+		Run("City_1", () =>
 		{
 			Assert.True(FramesUntil(() => GameObject.Find("Widget_MissionComplete(Clone)") != null, 300));		// after the task's
 			Assert.True(App.account.mission.complete);

@@ -142,8 +142,6 @@ public class SocialTests
 	// against the game server stand-in (stubs/GameServer), one host process per start; the player signs in from the
 	// main menu's Facebook prompt of a new install (past the daily bonus; LOGIN, then OK)
 
-	const string SignIn = "frames 10\ntap 480 80\ntap 320 150\nframes 60\ntap 480 210\nquit\n";
-
 	// a friend (DEATHRUN_FRIENDS) who plays (the server keeps their data): the game asks for the friends' data with
 	// its next post, a minute later; SOCIAL, the friend's row of the ranking, COLLECT: 5 coins, once
 	[Fact]
@@ -156,7 +154,7 @@ public class SocialTests
 		try
 		{
 			string data = NewDataFolder();
-			Run(data, SignIn, url);
+			Run(data, SignIn + "quit\n", url);
 			int coins = (int)Prefs(data, "account")["money"]["coins"];
 			string output = Run(data, "frames 1900\ntap 602 75\ntap 782 199\nquit\n", url);
 
@@ -183,7 +181,7 @@ public class SocialTests
 		try
 		{
 			string data = NewDataFolder();
-			Run(data, SignIn, url);
+			Run(data, SignIn + "quit\n", url);
 			JsonNode money = Prefs(data, "account")["money"];
 			string joined = Run(data, "frames 60\ntap 602 75\ntap 480 504\ntap 667 245\nframes 30\nquit\n", url);
 
