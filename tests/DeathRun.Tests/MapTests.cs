@@ -78,19 +78,23 @@ public class MapTests : IDisposable
 		Assert.True(Saved()["energy"]["freeCharged"].GetValue<bool>());
 	}
 
-	// the day's challenge chosen on the map: its icon, PLAY starts it; its finish as the level ends one (the challenge
-	// complete, the menu loaded for the reward), a card picked on the reward screen: its bonus is the player's, saved
+	// the day's challenge chosen on the map: its icon, PLAY starts it; run to its finish, the level's end brings the
+	// reward screen, a card picked there: its bonus is the player's, saved
 	[Fact]
 	public void DailyChallenge_Played_BonusCollectedOnRewardScreen()
 	{
 		m_game.LoadGame(new string[0], a => a.SetInt(0, "dailyChallenge", "state"));
-		TapLevel(Stage("DailyChallenge"));
-		m_game.TapControl("startLevel_levelWindow");
-		WaitForLevel(Stage("DailyChallenge"));
-		App.account.DailyChallenge_OnComplete();
-		App.LoadMainMenu(DR_Menu.MenuScreen.Reward, null, true);
-		UnityPlayer.Frames(5);
-		m_game.TapControl("pick_rewardScreen");
+		RunTests.Run("DailyChallenge", () =>
+		{
+			Assert.True(FramesUntil(() => App.onMenu, 5000));
+			UnityPlayer.Frames(5);
+			m_game.TapControl("pick_rewardScreen");
+		}, () =>
+		{
+			TapLevel(Stage("DailyChallenge"));
+			m_game.TapControl("startLevel_levelWindow");
+			WaitForLevel(Stage("DailyChallenge"));
+		});
 
 		Assert.NotEqual(-1, (int)Field(m_game.screen, "m_wonCard"));
 		Assert.Equal(3, Saved()["dailyChallenge"]["state"].GetValue<int>());		// BonusCollected

@@ -125,12 +125,13 @@ public class RunTests : IDisposable
 		m_game.TapControl(eventName, Field(hud, "m_layerManager"));
 	}
 
-	// the stage started as the map starts it, on the built scene, and run through body; then the scene gone
-	void Run(string stageName, Action body)
+	// the stage started as the map starts it (or by start, as the player starts it), on the built scene, and run through
+	// body; then the scene gone
+	internal static void Run(string stageName, Action body, Action start = null)
 	{
 		LevelDesc stage = Stage(stageName);
 		BuildScene(stage);
-		App.StartGameLevel(stage);
+		(start ?? (() => App.StartGameLevel(stage)))();
 		UnityPlayer.Frames(3);
 		try
 		{
@@ -291,6 +292,27 @@ public class RunTests : IDisposable
 			m_game.TapIn("rateUs_window", "closeThisWindow");
 			Assert.Null(m_game.Layer("rateUs_window"));
 			Assert.False(App.account.promptRateUs);
+		});
+	}
+
+	// the backpack run, opened by the third City stage: the player swipes to the line of the random box laid ahead and
+	// picks it; killed, the level ends with the results and the box's random item given
+	[Fact]
+	public void BackpackRun_PickedBox_EndsWithRandomItems()
+	{
+		m_game.LoadGame(TenStages);
+		Run("City_Backpack", () =>
+		{
+			dr.Pickable box = GameObject.FindGameObjectsWithTag("sector").SelectMany(s => s.GetComponentsInChildren<dr.Pickable>())
+				.Where(p => p.type == dr.Pickable.Type.Random && p.transform.position.z > player.transform.position.z + 10).OrderBy(p => p.transform.position.z).First();
+			for (int line = 0; line < Mathf.RoundToInt(box.transform.position.x / 2) + 1; line++)
+				UnityPlayer.Swipe(300, 320, 600, 320);
+			Assert.True(FramesUntil(() => App.LStates.randomBoxPicked > 0, 900));
+			player.Health.Hurt(1000, Vector3.forward, false);
+			Assert.True(FramesUntil(() => App.onMenu, 600));
+			UnityPlayer.Frames(5);
+			Assert.IsType<Screen_Results>(m_game.screen);
+			Assert.Single(App.LStates.randomItems);
 		});
 	}
 

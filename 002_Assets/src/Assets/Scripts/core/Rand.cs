@@ -4,14 +4,13 @@ namespace dr
 {
 	//--------------------------------------------------------------------------------
 	//Rand
-	//the game's random numbers: one generator with a fixed seed, so that a run repeats
+	//the game's random numbers: one generator, seeded anew at each launch as Unity's Random is
 	//--------------------------------------------------------------------------------
 	public static class Rand
 	{
-		const int SEED = 20141;
 		const string CHARS = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
 
-		static System.Random m_random = new System.Random(SEED);
+		static System.Random m_random = new System.Random();
 
 		//--------------------------------------------------------------------------------
 		//Random
