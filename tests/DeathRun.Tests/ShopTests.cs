@@ -106,6 +106,34 @@ public class ShopTests
 		Assert.Equal(damage + 1, SavedItem("weapon", pistol)["upgrade"]["0"].GetValue<int>());		// damage
 	}
 
+	// the pistol's upgrade price set to zero in memory (as a cheat tool does; the game's own weapon object, restored
+	// after) while its upgrade window is up: UPGRADE (cash) is refused, no upgrade starts, the money is unchanged and
+	// the game reports the cheat (its "chd" statistics event, sent on to Facebook's app events)
+	[Fact]
+	public void WeaponUpgrade_PriceZeroedInMemory_RefusedAndReported()
+	{
+		SetMoney(10000, 100);
+		dr.UID pistol = Resources.Load<dr.ShopItemBase>("Shop/Weapon_Pistol").GetItemUID(0);
+		dr.Money.Inspector price = App.account.GetWeaponState(pistol).weapon._UpgradeCost;
+		int cash = price._Cash;
+		m_game.Fire("screen_shop");
+		m_game.TapControl("weapon_tab");
+		TapItem("upgrade_weapon", "pistol");
+		price._Cash = 0;
+		try
+		{
+			string log = m_game.Log(() => m_game.TapIn("weaponUpgrade_window", "upgradeCash_weaponUpgradeWindow", p => (dr.WeaponState.ParamType)p == dr.WeaponState.ParamType.Damage));
+			Assert.Null(App.account.upgradingWeapon);
+			Assert.Equal(10000, App.account.money.cash);
+			Assert.Equal(100, App.account.money.coins);
+			Assert.Contains("FB: app event chd", log);
+		}
+		finally
+		{
+			price._Cash = cash;
+		}
+	}
+
 	[Fact]
 	public void EnergyCharge_ForCoins_AndByVideo()
 	{
