@@ -156,9 +156,9 @@ public class SocialTests
 			string data = NewDataFolder();
 			Run(data, SignIn + "quit\n", url);
 			int coins = (int)Prefs(data, "account")["money"]["coins"];
-			string output = Run(data, "frames 1900\ntap 602 75\ntap 782 199\nquit\n", url);
+			string output = Run(data, "frames 1900\ntap 602 75\ntap 833 426\nquit\n", url);
 
-			Assert.Contains("@renderer2d[window_dialogOk]", After(output, "tap 782 199"));
+			Assert.Contains("@renderer2d[window_dialogOk]", After(output, "tap 833 426"));
 			Assert.Equal(coins + 5, (int)Prefs(data, "account")["money"]["coins"]);
 			Assert.True((bool)Prefs(data, "rankWidget")["rewardCollected"]["200"]);
 		}
