@@ -116,6 +116,7 @@ public class ShopTests
 		dr.UID pistol = Resources.Load<dr.ShopItemBase>("Shop/Weapon_Pistol").GetItemUID(0);
 		dr.Money.Inspector price = App.account.GetWeaponState(pistol).weapon._UpgradeCost;
 		int cash = price._Cash;
+		Assert.True(FramesUntil(() => App.account.CanUpgradeWeapon(pistol, dr.WeaponState.ParamType.Damage, true), 900));		// an earlier test's upgrade over: its end is kept in game time, which each load sets back to the clock
 		m_game.Fire("screen_shop");
 		m_game.TapControl("weapon_tab");
 		TapItem("upgrade_weapon", "pistol");
