@@ -127,10 +127,14 @@ public class InAppTests
 // run by .NET in the host process of BankBuy_Paid_ReceiptCheckRefuses_NothingCredited (DOTNET_STARTUP_HOOKS), before
 // the game starts: the test's own call that makes the next purchase of the coin pack paid. A paid purchase leaves
 // the game waiting on it for the rest of its process, so it gets a process of its own, not the shared menu session.
+// SocialTests.RankTab_TapOnFriendsName_SelectsThatRow starts it too, for its probe of the ranking (RankHighlightProbe).
 static class StartupHook
 {
 	public static void Initialize()
 	{
 		OnePF.OpenIAB.TestMarkPaid("com.zenmetor.deadroute.coins_50");
+		GameObject probe = new GameObject("@rankHighlightProbe");
+		probe.AddComponent<RankHighlightProbe>();
+		UnityEngine.Object.DontDestroyOnLoad(probe);
 	}
 }

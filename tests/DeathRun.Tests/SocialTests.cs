@@ -147,7 +147,7 @@ public class SocialTests
 	[Fact]
 	public void FriendsRankingReward_Collected()
 	{
-		string server = ServerData("{\"players\":{\"Facebook:200\":{\"products\":[],\"scores\":{},\"shared\":{\"rank\":3,\"suit\":\"\",\"weapon\":\"\",\"weaponUpgrades\":[],\"funItems\":[]}}}}");
+		string server = ServerData("{\"players\":{" + Friend(200, 3) + "}}");
 		string url;
 		Process process = StartServer(server, null, out url);
 		Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", "200:Friend One");
@@ -161,6 +161,32 @@ public class SocialTests
 			Assert.Contains("@renderer2d[window_dialogOk]", After(output, "tap 833 426"));
 			Assert.Equal(coins + 5, (int)Prefs(data, "account")["money"]["coins"]);
 			Assert.True((bool)Prefs(data, "rankWidget")["rewardCollected"]["200"]);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", null);
+			Stop(process);
+		}
+	}
+
+	// two friends who play, Alice (rank 3) and Bob (rank 2): the ranking lists Alice, Bob, the player. A tap on Bob's name
+	// selects his row: the highlight stands on his row, not on another (RankHighlightProbe prints what it covers)
+	[Fact]
+	public void RankTab_TapOnFriendsName_SelectsThatRow()
+	{
+		string url;
+		Process process = StartServer(ServerData("{\"players\":{" + Friend(200, 3) + "," + Friend(300, 2) + "}}"), null, out url);
+		Environment.SetEnvironmentVariable("DEATHRUN_FRIENDS", "200:Alice A,300:Bob B");
+		try
+		{
+			string data = NewDataFolder();
+			Run(data, SignIn + "quit\n", url);
+			string output = Run(data, "frames 1900\ntap 602 75\ntap 560 380\nquit\n", url, typeof(StartupHook).Assembly.Location);
+
+			string highlighted = output.Split('\n').Last(l => l.StartsWith("highlight on:"));
+			Assert.Contains("Bob B.", highlighted);
+			Assert.DoesNotContain("Alice A.", highlighted);
+			Assert.DoesNotContain("Local P.", highlighted);
 		}
 		finally
 		{
@@ -203,6 +229,12 @@ public class SocialTests
 		}
 	}
 
+	// a friend who plays, as the server's data file keeps them: their rank, no scores, the default look
+	static string Friend(int id, int rank)
+	{
+		return "\"Facebook:" + id + "\":{\"products\":[],\"scores\":{},\"shared\":{\"rank\":" + rank + ",\"suit\":\"\",\"weapon\":\"\",\"weaponUpgrades\":[],\"funItems\":[]}}";
+	}
+
 	// a tournaments file of one tournament on tournament_1 (start, end and results in hours from now) that costs 500
 	// cash or 3 coins, places 1 to 3 win 2000 cash and 10 coins
 	static string Tournament(int start, int end, int results)
@@ -210,5 +242,22 @@ public class SocialTests
 		Func<int, string> time = h => DateTime.UtcNow.AddHours(h).ToString("yyyy-MM-ddTHH:mm:ssZ");
 		return ServerData("{\"t1\":{\"version\":1,\"platforms\":\"android\",\"level\":\"tournament_1\",\"startTime\":\"" + time(start) + "\",\"endTime\":\"" + time(end) +
 			"\",\"resultsTime\":\"" + time(results) + "\",\"joinCostCash\":500,\"joinCostCoins\":3,\"prizes\":[{\"fromPlace\":1,\"toPlace\":3,\"cash\":2000,\"coins\":10,\"item\":\"\"}]}}");
+	}
+}
+
+// put in the host's game by its startup hook (StartupHook, InAppTests.cs): when the game quits, it prints the texts of
+// the social screen's ranking that the Rank tab's highlight stands on
+class RankHighlightProbe : MonoBehaviour
+{
+	void OnApplicationQuit()
+	{
+		GameObject social = GameObject.Find("Screen_Social(Clone)");
+		if (social == null)
+			return;
+		Screen_Social screen = social.GetComponent<Screen_Social>();
+		Widget_Ranks ranks = ((System.Collections.Generic.List<Widget>)Field(screen, "m_tabWidgets")).OfType<Widget_Ranks>().First();
+		Rect highlight = ((ui.Image)Field(ranks, "m_highlight")).rect;
+		ui.Layer layer = (ui.Layer)Field(screen, "m_tabLayer2");
+		Console.WriteLine("highlight on: " + string.Join(", ", layer.controls.OfType<ui.StaticText>().Where(t => highlight.Contains(t.rect.center)).Select(t => (string)Field(t, "m_text"))));
 	}
 }

@@ -43,7 +43,6 @@ namespace ui
 		private Event m_event;
 		private bool m_onTouch;
 		private bool m_onButton;
-		private bool m_visible = true;
 		private bool m_enabled = true;
 
 		//------------------------------------------------------------------------------------------
@@ -119,7 +118,6 @@ namespace ui
 				{
 					AbortTouch();
 				}
-				m_visible = value;
 
 				if (m_quad != null) m_quad.visible = value;
 				if (m_text != null) m_text.visible = value;
@@ -187,8 +185,6 @@ namespace ui
 		//------------------------------------------------------------------------------------------
 		private bool Pick(int x, int y)
 		{
-			if (!m_visible) return false;
-
 			return m_touchRect.Contains(new Vector2((float)x, (float)y));
 		}
 
