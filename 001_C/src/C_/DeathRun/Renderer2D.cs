@@ -199,7 +199,7 @@ public class Renderer2D
     ////////////////////////////////////////////////////////////////////////////////
     internal void SetPosition( int x, int y )
     {
-      m_GameObject.transform.position = new Vector3( x, -y, 0 );
+      m_GameObject.transform.position = m_GameObject.transform.parent.position + new Vector3( x, -y, 0 );
     }
 
     ////////////////////////////////////////////////////////////////////////////////
