@@ -82,7 +82,7 @@ namespace Game.Track
 			}
 			UpdateDailyCounters();
 			double elapsed = (System.DateTime.UtcNow - sessionStart).TotalSeconds;
-			if (elapsed < sessionTimeout)
+			if (elapsed > sessionTimeout)
 			{
 				StartSession();
 			}
