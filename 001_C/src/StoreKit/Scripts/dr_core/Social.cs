@@ -118,7 +118,7 @@ namespace evvevan {
             }
             public long TotalScore
             {
-                get { return m_completedScore + m_reportedScore; }
+                get { return m_increasesOnly ? m_completedScore + m_reportedScore : m_completedScore; }
             }
             public evvevan.Leaderboard.LeaderboardType Type
             {
