@@ -731,6 +731,11 @@ namespace evvevan {
                 {
                     bi.source.mute = mute;
                 }
+
+                foreach (Game3DSound s in m_playingSounds)
+                {
+                    s.source.mute = mute;
+                }
             }
 
             public void Update(float dt)
