@@ -253,7 +253,7 @@ namespace dr
             else
             {
                 _animation.SampleDeathPose();
-                _capsuleCenterDead = _transform.worldToLocalMatrix * centerObject.transform.position;
+                _capsuleCenterDead = _transform.worldToLocalMatrix.MultiplyPoint3x4(centerObject.transform.position);
                 _capsuleCenterDead.y = _capsuleCenter.y * 0.5f;
             }
             {
