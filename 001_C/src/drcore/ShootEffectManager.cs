@@ -145,6 +145,11 @@ public class ShootEffectManager
 			_Container = null;
 		}
 
+		_FreeEffects.Clear();
+		_BusyEffects.Clear();
+		_FreeRicochets.Clear();
+		_BusyRicochets.Clear();
+
 		inited = false;
 	}
 
