@@ -255,6 +255,19 @@ public class RunTests : IDisposable
 		});
 	}
 
+	// a reload with less ammo left than a clip holds: the clip takes what is left, never more
+	[Fact]
+	public void Inventory_ReloadWithLessThanAClipLeft_ClipTakesWhatIsLeft()
+	{
+		PlayerInventory inventory = new GameObject("inventory").AddComponent<PlayerInventory>();
+		inventory.Reset(15, 10, 0, 0, 0);		// a clip and a half, the first clip loaded
+		for (int i = 0; i < 6; i++)
+			inventory.GetAmmoFromClip();
+		inventory.Reload();
+		Assert.Equal(9, inventory.ammoInClip);
+		Object.Destroy(inventory.gameObject);
+	}
+
 	// through the finish: the stage's reward in the saved account, the results screen, then the map with 2 energy more
 	[Fact]
 	public void Run_Finish_Reward_Results_MapWithEnergy()

@@ -173,8 +173,7 @@ public class PlayerInventory : Inventory
 
 	public void Reload()
 	{
-		int remainder = m_clipSize - m_ammoInClip;
-		m_ammoInClip = (remainder <= m_totalAmmo) ? m_clipSize : m_totalAmmo;		
+		m_ammoInClip = (m_clipSize <= m_totalAmmo) ? m_clipSize : m_totalAmmo;		
 	}
 
 	public bool GetAmmoFromClip()
