@@ -521,8 +521,8 @@ public class Renderer2D
 		private int m_order;
 		private bool m_isResourceTexture;
 
-		private float xShift = Renderer2D.m_width * 0.5f;
-		private float yShift = Renderer2D.m_height * 0.5f;
+		private float xShift = 0.0f;
+		private float yShift = 0.0f;
 		private float m_z = 0.5f;
 		private float m_alpha = 1.0f;
 
@@ -615,7 +615,7 @@ public class Renderer2D
 		
 		internal void SetXY (int x, int y)
 			{
-			m_gameObject.transform.position = new Vector3(x, -y, 0.0f);
+			m_gameObject.transform.position = m_gameObject.transform.parent.position + new Vector3(x, -y, 0.0f);
 			}
 			
 		internal void SetVisible (bool visible)
@@ -641,8 +641,8 @@ public class Renderer2D
 				
 			int vertexIndex = index * 4;
 
-			r.x -= xShift;
-			r.y = yShift - r.y;
+			r.x -= Renderer2D.m_width * 0.5f + xShift;
+			r.y = Renderer2D.m_height * 0.5f + yShift - r.y;
 			
 			 // up left
 			m_vertices[vertexIndex] = new Vector3(r.x, r.y, m_z);
