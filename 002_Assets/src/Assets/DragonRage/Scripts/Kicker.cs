@@ -8,6 +8,7 @@ namespace dr
         private float m_impulse;
         private Vector3 m_center;
         private float m_radius;
+        private float m_height;
 
         //! @cond Doxygen_Suppress
         void Awake()
@@ -30,6 +31,7 @@ namespace dr
             collider.center = center;
             m_center = center;
             m_radius = radius;
+            m_height = height;
         }
 
         public void SetImpulse(float impulse) { m_impulse = impulse; }
@@ -45,7 +47,8 @@ namespace dr
                 return;
 
             RaycastHit wallHit;
-            if (Physics.CapsuleCast(transform.position - m_center, transform.position + m_center,
+            Vector3 halfSegment = Vector3.up * Mathf.Max(m_height * 0.5f - m_radius, 0.0f);
+            if (Physics.CapsuleCast(transform.position + m_center - halfSegment, transform.position + m_center + halfSegment,
                     m_radius, r.velocity.normalized, out wallHit))
             {
                 r.AddForce(-wallHit.normal * m_impulse, ForceMode.Impulse);
