@@ -90,6 +90,8 @@ namespace dr
 
             private static MonoBehaviour m_coroutine = null;
 
+            private class CoroutineHost : MonoBehaviour { }
+
             public string id { get { return m_id; } }
 
             public PlayerName name { get { return m_playerName; } }
@@ -169,7 +171,7 @@ namespace dr
                 if (m_coroutine) return;
                 GameObject go = new GameObject("@facebook");
                 GameObject.DontDestroyOnLoad(go);
-                m_coroutine = go.AddComponent<MonoBehaviour>();
+                m_coroutine = go.AddComponent<CoroutineHost>();
             }
 
             public static implicit operator bool(Player p)
@@ -399,6 +401,7 @@ namespace dr
                         else
                         {
                             Error("picture post error: " + (data != null ? data : string.Empty));
+                            status.SetStatus(ActionStatus.Status.Error);
                             status.SetError("error");
                         }
                     });
