@@ -313,6 +313,7 @@ public class PlayerMotor : MonoBehaviour
 
         m_trackFollower = m_savedTrackFollower;
         m_savedTrackFollower = null;
+        m_noWay = false;
     }
 
     public void StopDeathMove()
