@@ -678,7 +678,7 @@ namespace dr
                     {
                         UpdateSectorDistances(m_currentSector, m_currentDistance);
 
-                        float prevDistance = m_currentSector.pointDistances[(int)newSide];
+                        float prevDistance = m_currentSector.pointDistances[(int)Side.Up];
                         for(int i=0, ii=onTurnSectorContainer.Count; i<ii; ++i)
                         {
                             SectorDesc desc = onTurnSectorContainer[i];
@@ -1542,6 +1542,11 @@ namespace dr
             {
                 DestroyDynamicObject(sector.nonactiveInteractionObjects[i]);
             }
+            foreach(DynamicObject d in sector.nonactivePhysicObjects)
+            {
+                DestroyDynamicObject(d);
+            }
+            sector.nonactivePhysicObjects.Clear();
 
             sector.sector.SetSectorDesc(null);
             foreach(Pickable p in sector.autoPickables)
@@ -1749,7 +1754,7 @@ namespace dr
                         }
                     }
                 }
-                m_cachedSectors[i] = new SectorsCache();
+                m_cachedSectors[i] = null;
             }
         }
 
