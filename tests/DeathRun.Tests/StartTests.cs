@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -63,5 +64,20 @@ public class StartTests
 
 		Assert.Contains("@renderer2d[watchForReward_window]", After(output, "tap 881 336"));
 		Assert.True(goods() > before);
+	}
+
+	// achievement progress that an earlier launch saved: the next start loads it and reports it as it is to the signed-in
+	// games service
+	[Fact]
+	public void Start_LoadsSavedAchievementProgress()
+	{
+		string data = NewInstall((account, stat) => { });
+		JsonNode file = JsonNode.Parse(File.ReadAllText(PrefsFile(data)));
+		file["prefs.social"] = "{\"achievement\":{\"ach_kill_100\":40}}";
+		File.WriteAllText(PrefsFile(data), file.ToJsonString());
+
+		string output = Run(data, "frames 10\nquit\n");
+
+		Assert.Contains("SubmitAchievement: id=ach_kill_100 percent=40", output);
 	}
 }

@@ -284,7 +284,7 @@ public class Social
             }
         }
 
-        Load();
+        LoadInternal();
 
         m_loginState = LoginState.Initial;
         m_initialized = true;
