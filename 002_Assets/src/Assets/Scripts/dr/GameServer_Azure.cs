@@ -126,6 +126,7 @@ namespace dr
 		private static PlayerPreferences.Prefs m_prefs = null;
 
 		private static WWW m_wwwAuth = null;
+		private static UserToken m_authUserToken = null;
 
 		private static readonly TimeSpan MIN_CONNECTION_INTERVAL = TimeSpan.FromMinutes( 1.0 );
 
@@ -460,7 +461,7 @@ namespace dr
 				} else {
 					m_azureToken = new AzureToken();
 					m_azureToken.token = azureToken;
-					m_azureToken.userToken = m_currentUserToken;
+					m_azureToken.userToken = m_authUserToken;
 				}
 			}
 
@@ -533,7 +534,8 @@ namespace dr
 				}
 
 				foreach ( var kv in request.m_tournamentScores ) {
-					if ( !m_tournamentScores.ContainsKey( kv.Key ) )
+					int currentScore;
+					if ( !m_tournamentScores.TryGetValue( kv.Key, out currentScore ) || currentScore != kv.Value )
 						continue;
 					m_tournamentScores.Remove( kv.Key );
 				}
@@ -725,6 +727,7 @@ namespace dr
 			headers.Add("Content-Type", "application/json");
 			headers.Add("Content-Length", bytes.Length.ToString() );
 			var url = SERVER_URL + "/login/" + m_currentUserToken.provider;
+			m_authUserToken = m_currentUserToken;
 			m_wwwAuth = new WWW( url, bytes, headers );
 		}
 
