@@ -192,6 +192,12 @@ namespace pellavel.ads
 
 		void OnDismissInterstitial(CBLocation location)
 		{
+			if(m_onVideo)
+			{
+				m_onVideo = false;
+				dr.Sound.musicEnabled = m_musicEnabled;
+			}
+
 			if(m_dismissCallback != null)
 				m_dismissCallback();
 		}
