@@ -202,7 +202,7 @@ public class Screen_Rank : Screen
                     }
                 }
                 currentMission = currentMission._NextMission;
-                if (!m_newRankReached)
+                if (!m_newRankReached || !isCurrentRank)
                     continue;
             }
 
@@ -337,7 +337,7 @@ public class Screen_Rank : Screen
                 }
             }
 
-            if (m_newRankEffects.Count >= _NewRankEffectCount)
+            if (m_newRankEffects.Count >= _NewRankEffectCount || (m_uiCreated && m_currentRankIcon == null))
             {
                 if (m_newRankShowDelay >= _NewRankShowDelay)
                 {
