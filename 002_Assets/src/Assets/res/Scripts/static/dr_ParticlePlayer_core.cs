@@ -31,10 +31,11 @@ namespace dr
             for ( int i = m_particles.Count - 1; i >= 0; i-- )
             {
                 var ps = m_particles[i];
-                if ( ps.isPlaying )
+                if ( ps && ps.isPlaying )
                     continue;
 
-                Object.Destroy(ps.gameObject);
+                if ( ps )
+                    Object.Destroy(ps.gameObject);
                 m_particles.RemoveAt(i);
             }
         }
