@@ -150,6 +150,7 @@ public class Widget_EnergyIndicator : Widget
 			}
 			else
 			{
+				m_energyChargeTimer.visible = true;
 				System.TimeSpan ts = dri.App.account.regenEnergyTimer;
 				m_energyChargeTimer.SetText(string.Format("{0:d2}:{1:d2}", ts.Minutes, ts.Seconds));
 			}
