@@ -108,7 +108,7 @@ namespace dr
 			{
 				UpdateDate();
 
-				if( ( dri.App.timeUTC - m_sessionStartTime ).TotalSeconds < MAX_SESSION_TIMEOUT )
+				if( ( dri.App.timeUTC - m_sessionStartTime ).TotalSeconds > MAX_SESSION_TIMEOUT )
 					RestartSession();
 
 				foreach( dr.stat.IStatisticsSystem s in m_systems )
