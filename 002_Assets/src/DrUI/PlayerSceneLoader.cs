@@ -128,7 +128,7 @@ public class PlayerSceneLoader
             pos.x,
             pos.y,
             ortho ? 0.0f : m_player.transform.position.z - m_playerCameraInitialPos.z);
-        d = m_playerCamera.ScreenToWorldPoint(d) - m_playerCamera.ScreenToWorldPoint(Vector3.zero);
+        d = m_playerCamera.ScreenToWorldPoint(d) - m_playerCamera.ScreenToWorldPoint(new Vector3(0.0f, 0.0f, d.z));
         d = m_playerCameraInitialPos - d;
         if (!ortho)
         {
