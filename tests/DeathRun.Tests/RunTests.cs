@@ -226,12 +226,15 @@ public class RunTests : IDisposable
 	}
 
 	// a zombie ahead on the player's line and a tap on the screen: the pistol (less than 100 a hit) kills a normal zombie,
-	// counted in the level's states; a fat one takes no headshot
+	// counted in the level's states; a fat one takes no headshot; a player with no grenade equipped has the pistol's clips
 	[Theory]
-	[InlineData(Enemy.EnemyType.Normal, 1, 1)]
-	[InlineData(Enemy.EnemyType.Fat, 100, 0)]
-	public void Run_TapShootsZombie(Enemy.EnemyType type, int health, int kills)
+	[InlineData(Enemy.EnemyType.Normal, 1, 1, true)]
+	[InlineData(Enemy.EnemyType.Fat, 100, 0, true)]
+	[InlineData(Enemy.EnemyType.Normal, 1, 1, false)]
+	public void Run_TapShootsZombie(Enemy.EnemyType type, int health, int kills, bool grenade)
 	{
+		if (!grenade)
+			m_game.LoadGame(new string[0], a => a.SetString(string.Empty, "equippedGrenade"));
 		Run("City_1", () =>
 		{
 			UnityPlayer.Frames(10);

@@ -295,7 +295,7 @@ public class Player : MonoBehaviour
 		}
 
 		//init player inventory
-		if(weaponState && grenade != null)
+		if(weaponState)
 		{
 			int  clipSize		= (int)weaponState.GetParamValueByType(WeaponState.ParamType.Clip);
 			int  totalAmmo		= initialClipCount * clipSize;
@@ -312,7 +312,7 @@ public class Player : MonoBehaviour
 			{
 				m_playerInventory.Reset(totalAmmo, 
 										clipSize,
-										dri.App.account.equippedGrenade.count,
+										(grenade != null ? dri.App.account.equippedGrenade.count : 0),
 										dri.App.account.firstAidKit,
 										dri.App.account.batteries);
 			}
@@ -368,9 +368,9 @@ public class Player : MonoBehaviour
 
 					foreach(SceneSettings.Effect effect in sceneSettings._Effects)
 					{
-						if(effect == null && !effect._Effect || (effect._MinRepeatTime <= 0f || effect._MinDistance < 0f))
+						if(effect == null || !effect._Effect || (effect._MinRepeatTime <= 0f || effect._MinDistance < 0f))
 						{
-							return;
+							continue;
 						}
 
 						//check effect is Animation
