@@ -396,6 +396,7 @@ namespace dr {
 			m_lineSwitchPhaseMultiplier = 1f;
 			m_rollbackLineSwitch = false;
 			m_lineFollower = new TrackLineFollower();
+			m_newLineFollower = null;
 		}
 
 	}
