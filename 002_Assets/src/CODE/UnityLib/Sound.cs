@@ -357,6 +357,10 @@ namespace dr
 				{
 					s.source.mute = mute;
 				}
+				foreach( Game3DSound s in m_game3DSounds )
+				{
+					s.source.mute = mute;
+				}
 			}
 
 			public void ManualUpdate( float dt )
