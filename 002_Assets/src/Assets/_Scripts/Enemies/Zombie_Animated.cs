@@ -278,7 +278,7 @@ namespace dr
 			{
 				m_zombieAnimation.SetDeadPose();
 
-				m_deadCapsuleColliderCenter = m_transform.worldToLocalMatrix * spine.transform.position;
+				m_deadCapsuleColliderCenter = m_transform.worldToLocalMatrix.MultiplyPoint(spine.transform.position);
 				m_deadCapsuleColliderCenter.y = m_initialCapsuleColliderCenter.y * 0.5f;
 			}
 
