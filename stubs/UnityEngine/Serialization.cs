@@ -66,16 +66,16 @@ namespace UnityEngine
 				return t.GetArrayRank() == 1 && IsElementType(t.GetElementType());
 			if (IsList(t))
 				return IsElementType(t.GetGenericArguments()[0]);
-			return IsValueType(t);
+			return IsSingleValue(t);
 		}
 
 		static bool IsElementType(Type t)
 		{
-			return !t.IsArray && !IsList(t) && IsValueType(t);
+			return !t.IsArray && !IsList(t) && IsSingleValue(t);
 		}
 
 		// a single serializable value (not a collection)
-		static bool IsValueType(Type t)
+		static bool IsSingleValue(Type t)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
 				return true;

@@ -79,7 +79,7 @@ namespace UnityEngine
 
 			if (Time.timeScale > 0f)
 			{
-				foreach (Component c in LiveSnapshot())
+				foreach (Component c in ComponentSnapshot())
 					if (!(c is MonoBehaviour) && IsLive(c))
 						Guard(c.EngineFixedUpdate);
 				CallEnabled("FixedUpdate");
@@ -88,7 +88,7 @@ namespace UnityEngine
 			RunStarts();
 			CallEnabled("Update");
 			RunCoroutines(false);
-			foreach (Component c in LiveSnapshot())
+			foreach (Component c in ComponentSnapshot())
 				if (!(c is MonoBehaviour) && IsLive(c))
 					Guard(c.EngineUpdate);
 			CallEnabled("LateUpdate");
@@ -278,7 +278,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		static Component[] LiveSnapshot()
+		static Component[] ComponentSnapshot()
 		{
 			return s_components.ToArray();
 		}
@@ -394,8 +394,7 @@ namespace UnityEngine
 			}
 			try
 			{
-				object result = m.Invoke(mb, args);
-				IEnumerator routine = result as IEnumerator;
+				IEnumerator routine = m.Invoke(mb, args) as IEnumerator;
 				if (routine != null)
 					StartCoroutine(mb, routine);
 			}
@@ -437,7 +436,7 @@ namespace UnityEngine
 		// to every live script of the active scene objects
 		static void Broadcast(string name, object arg)
 		{
-			foreach (Component c in LiveSnapshot())
+			foreach (Component c in ComponentSnapshot())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb != null && IsLive(mb))
@@ -447,7 +446,7 @@ namespace UnityEngine
 
 		static void CallEnabled(string name)
 		{
-			foreach (Component c in LiveSnapshot())
+			foreach (Component c in ComponentSnapshot())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb != null && mb.m_started && mb.enabled && IsLive(mb))
