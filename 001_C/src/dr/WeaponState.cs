@@ -11,7 +11,7 @@ namespace dr
 		public enum ParamType { Damage, Accuracy, Range, Clip, None }
 		public static readonly WeaponState EMPTY = new WeaponState((Weapon)null, null);
 		private UID m_prefabUID = UID.EMPTY;
-		private int[] m_currentUpgrades = new int[4];
+		private int[] m_currentUpgrades = new int[(int)ParamType.None];
 		private Weapon.Param m_damage, m_accuracy, m_range, m_clip;
 		private Dictionary<WeaponUpgrade.Type, UID> m_upgrades;
 		private bool m_valid = false;
@@ -21,10 +21,10 @@ namespace dr
 			if (w)
 			{
 				m_prefabUID = w.prefabUID;
-				m_currentUpgrades[0] = w._Damage._InitialUpgrade;
-				m_currentUpgrades[1] = w._Accuracy._InitialUpgrade;
-				m_currentUpgrades[2] = w._Range._InitialUpgrade;
-				m_currentUpgrades[3] = w._Clip._InitialUpgrade;
+				m_currentUpgrades[(int)ParamType.Damage] = w._Damage._InitialUpgrade;
+				m_currentUpgrades[(int)ParamType.Accuracy] = w._Accuracy._InitialUpgrade;
+				m_currentUpgrades[(int)ParamType.Range] = w._Range._InitialUpgrade;
+				m_currentUpgrades[(int)ParamType.Clip] = w._Clip._InitialUpgrade;
 				m_damage = w._Damage;
 				m_accuracy = w._Accuracy;
 				m_range = w._Range;
@@ -63,10 +63,10 @@ namespace dr
 		public bool valid { get { return m_valid; } }
 		public UID	uid { get { return m_prefabUID; } }
 		public Weapon weapon { get { return dri.App.globalParams.GetWeaponByUID(m_prefabUID); } }
-		public int damage { get { return m_currentUpgrades[0]; } }
-		public int accuracy { get { return m_currentUpgrades[1]; } }
-		public int range { get { return m_currentUpgrades[2]; } }
-		public int clip { get { return m_currentUpgrades[3]; } }
+		public int damage { get { return m_currentUpgrades[(int)ParamType.Damage]; } }
+		public int accuracy { get { return m_currentUpgrades[(int)ParamType.Accuracy]; } }
+		public int range { get { return m_currentUpgrades[(int)ParamType.Range]; } }
+		public int clip { get { return m_currentUpgrades[(int)ParamType.Clip]; } }
 		public int[] upgrades { get { return m_currentUpgrades; } }
 
 		public int GetCurrentUpgradeIndex(ParamType type)
