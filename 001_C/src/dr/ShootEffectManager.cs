@@ -38,7 +38,7 @@ public class ShootEffectManager
 	class LineState
 	{
 		public Transform lineTransform;
-		public Vector3 direction2;
+		public Vector3 direction;
 		public float elapsed;
 		
 		public bool hasHit;
@@ -58,7 +58,7 @@ public class ShootEffectManager
 
 	float _LifeTime;
 	float _SpeedMultiplier; //if 0, animation is off
-	float _Speed;
+	float _InvSpeed;
 
 	List<LineState> _FreeEffects = new List<LineState>();
 	List<LineState> _BusyEffects = new List<LineState>();
@@ -68,7 +68,7 @@ public class ShootEffectManager
 	
 	float _MaxRicochetDistance;
 
-	int _Layer = 1 << LayerMask.NameToLayer("Default");
+	int _LayerMask = 1 << LayerMask.NameToLayer("Default");
 	
 	ParticleEmitter _RicochetParticles;
 
@@ -88,7 +88,7 @@ public class ShootEffectManager
 		
 		_LifeTime = effectPrefab._LifeTime;
 		_SpeedMultiplier = effectPrefab._LineAnimation ? effectPrefab._Speed : 0.0f;
-		_Speed = effectPrefab._Speed > 0 ? 1.0f / effectPrefab._Speed : 0.0f;
+		_InvSpeed = effectPrefab._Speed > 0 ? 1.0f / effectPrefab._Speed : 0.0f;
 		
 		_MaxRicochetDistance = effectPrefab._MaxRicochetDistance;
 		_ToTarget = effectPrefab._ToTarget;
@@ -176,16 +176,16 @@ public class ShootEffectManager
 
 		effect.lineTransform.gameObject.SetActive(true);
 
-		effect.direction2 = e.direction;
+		effect.direction = e.direction;
 		effect.elapsed = 0.0f;
 
 		effect.hasHit = false;
 
 		RaycastHit hit;
-		if (_RicochetParticles && Physics.Raycast(e.point, e.direction, out hit, _MaxRicochetDistance, _Layer))
+		if (_RicochetParticles && Physics.Raycast(e.point, e.direction, out hit, _MaxRicochetDistance, _LayerMask))
 		{
 			effect.hasHit = true;
-			effect.hitTime = (hit.point - e.point).magnitude * _Speed;
+			effect.hitTime = (hit.point - e.point).magnitude * _InvSpeed;
 			effect.hitPoint = hit.point;
 			effect.reflectDirection = Vector3.Reflect(e.direction, hit.normal);
 		}
@@ -271,7 +271,7 @@ public class ShootEffectManager
 			}
 			else
 			{
-				effect.lineTransform.position += effect.direction2 * (dt * _SpeedMultiplier);
+				effect.lineTransform.position += effect.direction * (dt * _SpeedMultiplier);
 			}
 		}
 
