@@ -28,8 +28,7 @@ public class SlerpQuaternion
 		_To = to;
 		if (speed <= 0.0f)
 			speed = 1.0f;
-		float a = Quaternion.Angle(from, to);
-		_Duration = a / speed;
+		_Duration = Quaternion.Angle(from, to) / speed;
 		_DurationInv = _Duration > 0.0f ? 1/_Duration : 1.0f;
 		_T = 0.0f;
 		_Value = _From;

@@ -20,28 +20,27 @@ namespace Game.Track
 			{
 				return;
 			}
-			SkinnedMeshRenderer componentInChildren = gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
-			if (!componentInChildren)
+			SkinnedMeshRenderer skinnedRenderer = gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
+			if (!skinnedRenderer)
 			{
 				GameLog.LogError(StringTable.GetString93() + gameObject.name + StringTable.GetString94());
 			}
-			else if (!componentInChildren.sharedMesh)
+			else if (!skinnedRenderer.sharedMesh)
 			{
 				GameLog.LogError(StringTable.GetString93() + gameObject.name + StringTable.GetString95());
 			}
-			else if (componentInChildren.sharedMesh != mesh)
+			else if (skinnedRenderer.sharedMesh != mesh)
 			{
 				GameLog.LogError(StringTable.GetString93() + gameObject.name + StringTable.GetString96());
 			}
 			else
 			{
-				List<string> list = new List<string>(componentInChildren.bones.Length);
-				Transform[] bones = componentInChildren.bones;
-				foreach (Transform transform in bones)
+				List<string> names = new List<string>(skinnedRenderer.bones.Length);
+				foreach (Transform bone in skinnedRenderer.bones)
 				{
-					list.Add(transform.name);
+					names.Add(bone.name);
 				}
-				boneNames[mesh] = list;
+				boneNames[mesh] = names;
 			}
 			Object.Destroy(gameObject);
 		}
@@ -51,12 +50,12 @@ namespace Game.Track
 			{
 				return null;
 			}
-			List<string> value;
-			if (!boneNames.TryGetValue(mesh, out value))
+			List<string> names;
+			if (!boneNames.TryGetValue(mesh, out names))
 			{
 				return null;
 			}
-			return value.ToArray();
+			return names.ToArray();
 		}
 		private static Dictionary<Mesh, List<string>> boneNames = new Dictionary<Mesh, List<string>>();
 	}
