@@ -81,44 +81,44 @@ public class Widget_RecordsSurvivalFB : Widget
 				list.Add(new PlayerScore(pair.Value.name, null, levelScore));
 			}
 		}
-		bool flag = list.Count != 0;
+		bool hasOtherScores = list.Count != 0;
 		PlayerName name = App.scores.playerName;
-		Texture texture2 = null;
+		Texture myPicture = null;
 		if (dr.Facebook.hasPlayer)
 		{
 			name = dr.Facebook.player.name;
-			texture2 = dr.Facebook.player.picture;
+			myPicture = dr.Facebook.player.picture;
 		}
-		if (!flag)
+		if (!hasOtherScores)
 		{
-			foreach (int levelScore2 in App.scores.GetLevelScores(level._LevelID))
+			foreach (int myScore in App.scores.GetLevelScores(level._LevelID))
 			{
-				list.Add(new PlayerScore(name, texture2, levelScore2, true));
+				list.Add(new PlayerScore(name, myPicture, myScore, true));
 			}
 		}
 		else
 		{
-			int num = App.scores.GetLevelScore(level._LevelID);
-			if (num > 0)
+			int myBestScore = App.scores.GetLevelScore(level._LevelID);
+			if (myBestScore > 0)
 			{
-				list.Add(new PlayerScore(name, texture2, num, true));
+				list.Add(new PlayerScore(name, myPicture, myBestScore, true));
 			}
 		}
-		int num2 = -1;
+		int runScore = -1;
 		if (lstates != null)
 		{
-			num2 = LevelProgressHelper.GetSurvivalValue(LevelProgressHelper.GetProgress(level), lstates);
-			if (num2 >= 0 && flag && num2 != App.scores.GetLevelScore(level._LevelID))
+			runScore = LevelProgressHelper.GetSurvivalValue(LevelProgressHelper.GetProgress(level), lstates);
+			if (runScore >= 0 && hasOtherScores && runScore != App.scores.GetLevelScore(level._LevelID))
 			{
-				list.Add(new PlayerScore(name, texture2, num2, true));
+				list.Add(new PlayerScore(name, myPicture, runScore, true));
 			}
 		}
 		list.Sort(new System.Comparison<PlayerScore>(PlayerSorter));
-		int num3 = Mathf.Min(list.Count, 100);
-		bool flag2 = false;
-		int num4 = 0;
-		int num5 = 0;
-		for (int i = 0; i < num3; i++)
+		int rowCount = Mathf.Min(list.Count, 100);
+		bool meHighlighted = false;
+		int extraRows = 0;
+		int meRow = 0;
+		for (int i = 0; i < rowCount; i++)
 		{
 			_FirstRowPlaceNumber._Text = (i + 1).ToString();
 			m_widgetRect.CreateText(_FirstRowPlaceNumber, layer);
@@ -126,40 +126,39 @@ public class Widget_RecordsSurvivalFB : Widget
 			_FirstRowPlayerName._Text = playerScore.playerName.GetName(_MaxPlayerNameLength);
 			m_widgetRect.CreateText(_FirstRowPlayerName, layer);
 			m_widgetRect.CreateNumber(playerScore.score, _FirstRowPlayerValue, layer);
-			if ((bool)playerScore.playerPicture)
+			if (playerScore.playerPicture)
 			{
-				Texture texture3 = playerScore.playerPicture;
-				m_widgetRect.CreateImage(texture3, _FirstRowPicture, new Rect(0f, 0f, (float)texture3.width, (float)texture3.height), layer);
+				Texture picture = playerScore.playerPicture;
+				m_widgetRect.CreateImage(picture, _FirstRowPicture, new Rect(0f, 0f, picture.width, picture.height), layer);
 			}
-			if (!flag2 && playerScore.thePlayer && (playerScore.score == num2 || num2 == -1))
+			if (!meHighlighted && playerScore.thePlayer && (playerScore.score == runScore || runScore == -1))
 			{
-				num5 = i;
-				if (flag || lstates != null)
+				meRow = i;
+				if (hasOtherScores || lstates != null)
 				{
 					HightlightLine(i, layer);
 				}
-				flag2 = true;
+				meHighlighted = true;
 			}
 			_FirstRowPlaceNumber._Pos._Y += _RowDistance;
 			_FirstRowPlayerName._Pos._Y += _RowDistance;
 			_FirstRowPlayerValue._Pos._Y += _RowDistance;
 			_FirstRowPicture.rect.y += _RowDistance;
 		}
-		int num6 = (int)UI.CalcRect(new Rect(0f, 0f, 0f, (float)_RowDistance), _FirstRowPicture.HAlign, _FirstRowPicture.VAlign, _FirstRowPicture._Scale).height;
-		Rect rect2 = new Rect(0f, 0f, m_widgetRect.rect.width, (float)(num6 * (num3 + num4)));
+		int rowHeight = (int)UI.CalcRect(new Rect(0f, 0f, 0f, _RowDistance), _FirstRowPicture.HAlign, _FirstRowPicture.VAlign, _FirstRowPicture._Scale).height;
+		Rect scrollRect = new Rect(0f, 0f, m_widgetRect.rect.width, rowHeight * (rowCount + extraRows));
 		m_layerScroller = new LayerScroller();
-		m_layerScroller.Init(rect2, rect, 0.4f, layer);
-		if (num5 < 3)
+		m_layerScroller.Init(scrollRect, rect, 0.4f, layer);
+		if (meRow < 3)
 		{
-			num5 = 0;
+			meRow = 0;
 		}
-		m_layerScroller.SetXY(0, -num5 * _RowDistance);
-		float height = UI.CalcRect(new Rect(0f, 0f, 0f, (float)_FadeHeight), placement._HAlign, placement._VAlign, placement._Scale).height;
-		Rect rect3 = rect;
-		float num7 = 1f / UI.screenRect.height;
-		float num8 = UI.screenRect.height / height;
-		Vector4 vector = new Vector4((rect3.y - height) * num7, num8, (rect3.y + rect3.height) * num7, num8);
-		layer.SetMaterialProperty("_FadeEdges", vector);
+		m_layerScroller.SetXY(0, -meRow * _RowDistance);
+		float height = UI.CalcRect(new Rect(0f, 0f, 0f, _FadeHeight), placement._HAlign, placement._VAlign, placement._Scale).height;
+		float invScreenHeight = 1f / UI.screenRect.height;
+		float fadeScale = UI.screenRect.height / height;
+		Vector4 fadeEdges = new Vector4((rect.y - height) * invScreenHeight, fadeScale, (rect.y + rect.height) * invScreenHeight, fadeScale);
+		layer.SetMaterialProperty("_FadeEdges", fadeEdges);
 	}
 	
 	public override void ManualUpdate()
@@ -229,7 +228,7 @@ public class Widget_RecordsTournament : Widget
 	private LayerScroller m_layerScroller;
 	private RectHelper m_widgetRect;
 	
-	public void Init(Multiplayer.Tournament t, InspectorPos placement, Rect relative, Layer layer)
+	public void Init(Multiplayer.Tournament tournament, InspectorPos placement, Rect relative, Layer layer)
 	{
 		if (layer == null)
 		{
@@ -239,14 +238,14 @@ public class Widget_RecordsTournament : Widget
 		m_widgetRect.Init(placement, _Width, _Height, relative);
 		Rect rect = m_widgetRect.rect;
 		m_widgetRect.MoveToOrigin();
-		if (t == null)
+		if (tournament == null)
 		{
 			return;
 		}
-		List<Multiplayer.Player> sortedPlayers = t.GetSortedPlayers();
+		List<Multiplayer.Player> sortedPlayers = tournament.GetSortedPlayers();
 		int count = sortedPlayers.Count;
-		bool flag = false;
-		int num = 0;
+		bool meHighlighted = false;
+		int meRow = 0;
 		for (int i = 0; i < count; i++)
 		{
 			Multiplayer.Player player = sortedPlayers[i];
@@ -255,37 +254,36 @@ public class Widget_RecordsTournament : Widget
 			_FirstRowPlayerName._Text = player.name.GetName(_MaxPlayerNameLength);
 			m_widgetRect.CreateText(_FirstRowPlayerName, layer);
 			m_widgetRect.CreateNumber(player.score, _FirstRowPlayerValue, layer);
-			if ((bool)player.picture)
+			if (player.picture)
 			{
 				Texture texture = player.picture;
-				m_widgetRect.CreateImage(texture, _FirstRowPicture, new Rect(0f, 0f, (float)texture.width, (float)texture.height), layer);
+				m_widgetRect.CreateImage(texture, _FirstRowPicture, new Rect(0f, 0f, texture.width, texture.height), layer);
 			}
-			if (!flag && player.me)
+			if (!meHighlighted && player.me)
 			{
-				num = i;
+				meRow = i;
 				HightlightLine(i, layer);
-				flag = true;
+				meHighlighted = true;
 			}
 			_FirstRowPlaceNumber._Pos._Y += _RowDistance;
 			_FirstRowPlayerName._Pos._Y += _RowDistance;
 			_FirstRowPlayerValue._Pos._Y += _RowDistance;
 			_FirstRowPicture.rect.y += _RowDistance;
 		}
-		int num2 = (int)UI.CalcRect(new Rect(0f, 0f, 0f, (float)_RowDistance), _FirstRowPicture.HAlign, _FirstRowPicture.VAlign, _FirstRowPicture._Scale).height;
-		Rect rect2 = new Rect(0f, 0f, m_widgetRect.rect.width, (float)(num2 * count));
+		int rowHeight = (int)UI.CalcRect(new Rect(0f, 0f, 0f, _RowDistance), _FirstRowPicture.HAlign, _FirstRowPicture.VAlign, _FirstRowPicture._Scale).height;
+		Rect scrollRect = new Rect(0f, 0f, m_widgetRect.rect.width, rowHeight * count);
 		m_layerScroller = new LayerScroller();
-		m_layerScroller.Init(rect2, rect, 0.4f, layer);
-		if (num < 3)
+		m_layerScroller.Init(scrollRect, rect, 0.4f, layer);
+		if (meRow < 3)
 		{
-			num = 0;
+			meRow = 0;
 		}
-		m_layerScroller.SetXY(0, -num * _RowDistance);
-		float height = UI.CalcRect(new Rect(0f, 0f, 0f, (float)_FadeHeight), placement._HAlign, placement._VAlign, placement._Scale).height;
-		Rect rect3 = rect;
-		float num3 = 1f / UI.screenRect.height;
-		float num4 = UI.screenRect.height / height;
-		Vector4 vector = new Vector4((rect3.y - height) * num3, num4, (rect3.y + rect3.height) * num3, num4);
-		layer.SetMaterialProperty("_FadeEdges", vector);
+		m_layerScroller.SetXY(0, -meRow * _RowDistance);
+		float height = UI.CalcRect(new Rect(0f, 0f, 0f, _FadeHeight), placement._HAlign, placement._VAlign, placement._Scale).height;
+		float invScreenHeight = 1f / UI.screenRect.height;
+		float fadeScale = UI.screenRect.height / height;
+		Vector4 fadeEdges = new Vector4((rect.y - height) * invScreenHeight, fadeScale, (rect.y + rect.height) * invScreenHeight, fadeScale);
+		layer.SetMaterialProperty("_FadeEdges", fadeEdges);
 	}
 	
 	public override void ManualUpdate()
@@ -370,15 +368,15 @@ public class Widget_Resurrect : Widget
 		m_widgetRect = new RectHelper();
 		m_widgetRect.Init(placement, _Width, _Height, relative);
 		m_layer = layer;
-		m_time = (float)countDownTime;
+		m_time = countDownTime;
 		if (!item || !item.valid)
 		{
 			return;
 		}
 		m_widgetRect.CreateImage(_Background, layer);
-		foreach (UI_ImageGroup placement2 in _ImageGroups)
+		foreach (UI_ImageGroup group in _ImageGroups)
 		{
-			m_widgetRect.CreateImageGroup(placement2, layer);
+			m_widgetRect.CreateImageGroup(group, layer);
 		}
 		m_widgetRect.CreateImage(item.shopIcon, _ItemIconPos, layer);
 		if (ShopHelpers.IsSingleItem(item) && ShopHelpers.GetType(item.GetItemUID(0)) == ShopHelpers.ItemType.Adrenaline)
@@ -422,10 +420,10 @@ public class Widget_Resurrect : Widget
 			m_resurrectButton.enabled = false;
 			m_resurrectButton.visible = false;
 			m_resurrectButton = null;
-			TextButton textButton = m_widgetRect.CreateButton(_ButtonResurrectTimeOut, null, m_layer);
-			if (textButton != null)
+			TextButton timeOutButton = m_widgetRect.CreateButton(_ButtonResurrectTimeOut, null, m_layer);
+			if (timeOutButton != null)
 			{
-				textButton.enabled = false;
+				timeOutButton.enabled = false;
 			}
 			if (m_box != null)
 			{
@@ -443,11 +441,11 @@ public class Widget_Resurrect : Widget
 		if (m_box != null)
 		{
 			Rect boxRect = m_boxRect;
-			float num = Mathf.Abs(Mathf.Sin(m_time * Mathf.PI * _RandomBoxFreq)) * _RandomBoxAmp * UI.GetScaleH(_RandomBoxImage._Position._Scale);
-			boxRect.x += num;
-			boxRect.y += num;
-			boxRect.width += -num * 2f;
-			boxRect.height += -num * 2f;
+			float pulse = Mathf.Abs(Mathf.Sin(m_time * Mathf.PI * _RandomBoxFreq)) * _RandomBoxAmp * UI.GetScaleH(_RandomBoxImage._Position._Scale);
+			boxRect.x += pulse;
+			boxRect.y += pulse;
+			boxRect.width += -pulse * 2f;
+			boxRect.height += -pulse * 2f;
 			m_box.SetRect(boxRect);
 		}
 		if (m_timer != null)
@@ -510,22 +508,22 @@ public class Widget_Rewards : Widget
 		m_widgetRect = new RectHelper();
 		m_widgetRect.Init(placement, _Width, _Height, relative);
 		m_widgetRect.CreateImage((!reward.itemIcon || reward.itemCount <= 0) ? _DefaultIcon : reward.itemIcon, _ItemIconPos, layer);
-		bool flag = reward.itemType == Reward.ItemType.ShopItem;
-		int num = 0;
-		if (reward.itemCount > 0 && !flag)
+		bool isShopItemReward = reward.itemType == Reward.ItemType.ShopItem;
+		int lineCount = 0;
+		if (reward.itemCount > 0 && !isShopItemReward)
 		{
-			num++;
+			lineCount++;
 		}
 		if (reward.money.cash > 0)
 		{
-			num++;
+			lineCount++;
 		}
 		if (reward.money.coins > 0)
 		{
-			num++;
+			lineCount++;
 		}
-		int num2 = 0;
-		if (flag)
+		int lineIndex = 0;
+		if (isShopItemReward)
 		{
 			if (reward.itemCount > 0)
 			{
@@ -534,24 +532,24 @@ public class Widget_Rewards : Widget
 		}
 		else if (reward.itemCount > 0)
 		{
-			Widget_Rewards.Line line = _Lines[(num <= 1) ? 1 : 0];
+			Widget_Rewards.Line line = _Lines[(lineCount <= 1) ? 1 : 0];
 			m_widgetRect.CreateText(reward.itemName, line._TextPos, layer);
-			Number.InspectorParams @params = new Number.InspectorParams();
-			@params._Pos = line._NumberPos;
-			@params._Style = _NumberStyle;
-			m_widgetRect.CreateNumber(reward.itemCount, @params, layer);
-			num2++;
+			Number.InspectorParams numberParams = new Number.InspectorParams();
+			numberParams._Pos = line._NumberPos;
+			numberParams._Style = _NumberStyle;
+			m_widgetRect.CreateNumber(reward.itemCount, numberParams, layer);
+			lineIndex++;
 		}
 		if (reward.money.cash > 0)
 		{
-			Widget_Rewards.Line line2 = _Lines[(num <= 1) ? 1 : num2];
+			Widget_Rewards.Line line2 = _Lines[(lineCount <= 1) ? 1 : lineIndex];
 			m_widgetRect.CreateText("CASH BONUS", line2._TextPos, layer);
 			m_widgetRect.CreateMoney(reward.money.cash, false, ui.MoneyControl.InspectorParams.Type.Cash, GlobalParams.MoneyStyles.Style.Default, line2._NumberPos, layer);
-			num2++;
+			lineIndex++;
 		}
 		if (reward.money.coins > 0)
 		{
-			Widget_Rewards.Line line3 = _Lines[(num <= 1) ? 1 : num2];
+			Widget_Rewards.Line line3 = _Lines[(lineCount <= 1) ? 1 : lineIndex];
 			m_widgetRect.CreateText("COINS BONUS", line3._TextPos, layer);
 			m_widgetRect.CreateMoney(reward.money.coins, false, ui.MoneyControl.InspectorParams.Type.Coins, GlobalParams.MoneyStyles.Style.Default, line3._NumberPos, layer);
 		}
@@ -643,7 +641,7 @@ public class Widget_RewardsSurvivial : Widget
 		int survivalValue = LevelProgressHelper.GetSurvivalValue(progress, lstates);
 		Reward reward = new Reward(null);
 		LevelProgress_Survivial.CheckPoint reachedSurvivalCheckPoint = LevelProgressHelper.GetReachedSurvivalCheckPoint(progress, survivalValue);
-		dr.ui.Style_Image style_Image = null;
+		dr.ui.Style_Image locationBanner = null;
 		if (reachedSurvivalCheckPoint != null)
 		{
 			switch (progress.levelType)
@@ -669,13 +667,13 @@ public class Widget_RewardsSurvivial : Widget
 				break;
 			}
 			reward = new Reward(reachedSurvivalCheckPoint._Reward);
-			if ((bool)reachedSurvivalCheckPoint._Item)
+			if (reachedSurvivalCheckPoint._Item)
 			{
 				ShopItemBase item = ShopHelpers.GetItem(reachedSurvivalCheckPoint._Item.prefabUID);
-				if ((bool)item && ShopHelpers.GetType(reachedSurvivalCheckPoint._Item.prefabUID) == ShopHelpers.ItemType.Location)
+				if (item && ShopHelpers.GetType(reachedSurvivalCheckPoint._Item.prefabUID) == ShopHelpers.ItemType.Location)
 				{
-					style_Image = item.shopBanner;
-					if ((bool)App.account.lastUnlockedLocation)
+					locationBanner = item.shopBanner;
+					if (App.account.lastUnlockedLocation)
 					{
 						App.account.ClearLastUnlockedLocation();
 					}
@@ -684,30 +682,30 @@ public class Widget_RewardsSurvivial : Widget
 		}
 		if (_Lines.Length >= 3)
 		{
-			int num = 0;
+			int lineIndex = 0;
 			if (reward.money.cash > 0)
 			{
 				Widget_RewardsSurvivial.Line line = _Lines[0];
 				m_widgetRect.CreateText("CASH BONUS", line._TextPos, layer);
 				m_widgetRect.CreateMoney(reward.money.cash, false, ui.MoneyControl.InspectorParams.Type.Cash, GlobalParams.MoneyStyles.Style.Default, line._NumberPos, layer);
-				num++;
+				lineIndex++;
 			}
 			if (reward.money.coins > 0)
 			{
-				Widget_RewardsSurvivial.Line line2 = _Lines[num];
+				Widget_RewardsSurvivial.Line line2 = _Lines[lineIndex];
 				m_widgetRect.CreateText("COINS BONUS", line2._TextPos, layer);
 				m_widgetRect.CreateMoney(reward.money.coins, false, ui.MoneyControl.InspectorParams.Type.Coins, GlobalParams.MoneyStyles.Style.Default, line2._NumberPos, layer);
-				num++;
+				lineIndex++;
 			}
 			if (reward.itemCount > 0)
 			{
-				Widget_RewardsSurvivial.Line line3 = _Lines[num];
+				Widget_RewardsSurvivial.Line line3 = _Lines[lineIndex];
 				m_widgetRect.CreateText(reward.itemName, line3._TextPos, layer);
-				Number.InspectorParams @params = new Number.InspectorParams();
-				@params._Pos = line3._NumberPos;
-				@params._Style = _NumberStyle;
-				m_widgetRect.CreateNumber(reward.itemCount, @params, layer);
-				num++;
+				Number.InspectorParams numberParams = new Number.InspectorParams();
+				numberParams._Pos = line3._NumberPos;
+				numberParams._Style = _NumberStyle;
+				m_widgetRect.CreateNumber(reward.itemCount, numberParams, layer);
+				lineIndex++;
 			}
 		}
 		int cupNumber = LevelProgressHelper.GetCupNumber(progress, survivalValue);
@@ -726,7 +724,7 @@ public class Widget_RewardsSurvivial : Widget
 			break;
 			
 		default:
-			m_widgetRect.CreateImage((!style_Image) ? ((!reward.itemIcon) ? _NoCupImage : reward.itemIcon) : style_Image, _CupPos, layer);
+			m_widgetRect.CreateImage((!locationBanner) ? ((!reward.itemIcon) ? _NoCupImage : reward.itemIcon) : locationBanner, _CupPos, layer);
 			break;
 		}
 	}
