@@ -574,40 +574,40 @@ public static class DR_STAT
 			levelObjectProps.AddProperty(StringTable.GetString257(), lstates.cashPickedCount);
 			levelObjectProps.AddProperty(StringTable.GetString258(), lstates.randomBoxPicked);
 
-			var rw = lstates.GetRewards();
-			levelObjectProps.AddProperty(StringTable.GetString259(), rw.zombieKilled);
-			levelObjectProps.AddProperty(StringTable.GetString260(), rw.zombieKilled_Headshot);
-			levelObjectProps.AddProperty(StringTable.GetString261(), rw.zombieKilled_Grenade);
-			levelObjectProps.AddProperty(StringTable.GetString262(), rw.cashPicked);
-			levelObjectProps.AddProperty(StringTable.GetString263(), rw.total);
+			var lReward = lstates.GetRewards();
+			levelObjectProps.AddProperty(StringTable.GetString259(), lReward.zombieKilled);
+			levelObjectProps.AddProperty(StringTable.GetString260(), lReward.zombieKilled_Headshot);
+			levelObjectProps.AddProperty(StringTable.GetString261(), lReward.zombieKilled_Grenade);
+			levelObjectProps.AddProperty(StringTable.GetString262(), lReward.cashPicked);
+			levelObjectProps.AddProperty(StringTable.GetString263(), lReward.total);
 
-			var ris = lstates.randomItems;
-			if (ris != null)
+			var items = lstates.randomItems;
+			if (items != null)
 			{
-				var ri_m = new dr.Money(0, 0);
-				int ri_gnum = 0, ri_fanum = 0, ri_egnum = 0; // grenades
+				var moneySum = new dr.Money(0, 0);
+				int nGrenades = 0, nMedkits = 0, nBatteries = 0; // grenades
 
-				foreach (var ri in ris)
+				foreach (var item in items)
 				{
-					if (!ri)
+					if (!item)
 						continue;
 
-					ri_m += ri.money;
+					moneySum += item.money;
 
-					var anum = ri.GetItemAmount(0);
-					switch (dr.ShopHelpers.GetType(ri.GetItemUID(0)))
+					var amount = item.GetItemAmount(0);
+					switch (dr.ShopHelpers.GetType(item.GetItemUID(0)))
 					{
-						case dr.ShopHelpers.ItemType.Grenade: ri_gnum += anum; break;
-						case dr.ShopHelpers.ItemType.Medkit: ri_fanum += anum; break;
-						case dr.ShopHelpers.ItemType.Battery: ri_egnum += anum; break;
+						case dr.ShopHelpers.ItemType.Grenade: nGrenades += amount; break;
+						case dr.ShopHelpers.ItemType.Medkit: nMedkits += amount; break;
+						case dr.ShopHelpers.ItemType.Battery: nBatteries += amount; break;
 					}
 				}
 
-				levelObjectProps.AddProperty(StringTable.GetString264(), ri_m.cash);
-				levelObjectProps.AddProperty(StringTable.GetString265(), ri_m.coins);
-				levelObjectProps.AddProperty(StringTable.GetString266(), ri_gnum);
-				levelObjectProps.AddProperty(StringTable.GetString267(), ri_fanum);
-				levelObjectProps.AddProperty(StringTable.GetString268(), ri_egnum);
+				levelObjectProps.AddProperty(StringTable.GetString264(), moneySum.cash);
+				levelObjectProps.AddProperty(StringTable.GetString265(), moneySum.coins);
+				levelObjectProps.AddProperty(StringTable.GetString266(), nGrenades);
+				levelObjectProps.AddProperty(StringTable.GetString267(), nMedkits);
+				levelObjectProps.AddProperty(StringTable.GetString268(), nBatteries);
 			}
 		}
 

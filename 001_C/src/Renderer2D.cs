@@ -149,7 +149,7 @@ public class Renderer2D
       m_Texture = texture;
       m_IsResourceTexture = isResourceTexture;
       if( isResourceTexture )
-        Renderer2D.IncUC( m_Texture );
+        Renderer2D.AddTextureRef( m_Texture );
     }
 
     ////////////////////////////////////////////////////////////////////////////////
@@ -173,7 +173,7 @@ public class Renderer2D
       }
       m_Materials.Clear();
 
-      if( m_IsResourceTexture && Renderer2D.DecUC( m_Texture ) == 0 )
+      if( m_IsResourceTexture && Renderer2D.ReleaseTextureRef( m_Texture ) == 0 )
         TextureCache.Release( m_Texture );
     }
 
@@ -203,14 +203,14 @@ public class Renderer2D
     }
 
     ////////////////////////////////////////////////////////////////////////////////
-    internal void SetVisible2( bool visible )
+    internal void SetVisible( bool visible )
     {
       if( m_MeshRenderer )
         m_MeshRenderer.enabled = visible;
     }
 
     ////////////////////////////////////////////////////////////////////////////////
-    internal void SetAlpha2( float alpha )
+    internal void SetAlpha( float alpha )
     {
       if( m_Alpha == alpha )
         return;
@@ -541,7 +541,7 @@ private static Camera[] cameras = null;
     m_Visible = visible;
 
     foreach( var mesh in m_Meshes )
-      mesh.SetVisible2( visible );
+      mesh.SetVisible( visible );
   }
 
   ////////////////////////////////////////////////////////////////////////////////
@@ -554,7 +554,7 @@ private static Camera[] cameras = null;
     m_Alpha = alpha;
 
     foreach( var mesh in m_Meshes )
-      mesh.SetAlpha2( alpha );
+      mesh.SetAlpha( alpha );
   }
 
   ////////////////////////////////////////////////////////////////////////////////
@@ -630,8 +630,8 @@ private static Camera[] cameras = null;
       
       mesh = new TextureBatch( texture, isResoruceTexture, m_SharedMaterial, m_Renderer );
       meshIndex = m_Meshes.Count;
-      mesh.SetVisible2( m_Visible );
-      mesh.SetAlpha2( m_Alpha );
+      mesh.SetVisible( m_Visible );
+      mesh.SetAlpha( m_Alpha );
       float s = ( m_Scale - 1.0f ) * 0.5f;
       mesh.SetPosition( Mathf.RoundToInt( cameraWidth * s ), Mathf.RoundToInt( cameraHeight * s ) );
       mesh.SetLayerOrder( m_Order );
@@ -695,7 +695,7 @@ private static Camera[] cameras = null;
     int first = 0;
     int count = 0;
 
-    for( int i = 0, cou3 = m_Quads.Count; i < cou3; ++i )
+    for( int i = 0, quadCount = m_Quads.Count; i < quadCount; ++i )
       {
       if( m_Quads[ i ].batchIndex == usedMaterial )
       {
@@ -725,7 +725,7 @@ private static Camera[] cameras = null;
     }
   }
 
-  private static void IncUC( Texture t )
+  private static void AddTextureRef( Texture t )
   {
     if( t == null )
       return;
@@ -738,7 +738,7 @@ private static Camera[] cameras = null;
     ms_UsageStats[ t.name ] = stat;
   }
   
-  private static int DecUC( Texture t )
+  private static int ReleaseTextureRef( Texture t )
   {
     if( t == null )
       return 0;

@@ -25,20 +25,20 @@ namespace Game.Track
 			{
 				return;
 			}
-			storedPrefs = AppRoot.PlayerPrefs().GetPrefs(StringTable.GetString111());
+			storedPrefs = AppRoot.Prefs().GetPrefs(StringTable.GetString111());
 			initialized = true;
 			LoadPrefs();
 		}
 
 		public static void TrackFirstLaunch()
 		{
-			dr.PlayerPreferences.Prefs prefs = AppRoot.PlayerPrefs().GetPrefs(StringTable.GetString111());
+			dr.PlayerPreferences.Prefs prefs = AppRoot.Prefs().GetPrefs(StringTable.GetString111());
 			if (prefs.GetBool(StringTable.GetString112()))
 			{
 				return;
 			}
 			prefs.SetBool(true, StringTable.GetString112());
-			AppRoot.PlayerPrefs().Save();
+			AppRoot.Prefs().Save();
 			SendEvent(StringTable.GetString113(), null);
 		}
 
@@ -47,8 +47,8 @@ namespace Game.Track
 			userId = storedPrefs.GetString(StringTable.GetString114());
 			consecutiveDays = storedPrefs.GetInt(StringTable.GetString115());
 			totalDays = storedPrefs.GetInt(StringTable.GetString116());
-			playerStatus = storedPrefs.GetString(StringTable.GetString117());
-			System.DateTime firstVersionTime = AppRoot.PlayerPrefs().firstVersionTime;
+			lastPlayedLevelID = storedPrefs.GetString(StringTable.GetString117());
+			System.DateTime firstVersionTime = AppRoot.Prefs().firstVersionTime;
 			firstVersionDate = firstVersionTime.Day + StringTable.GetString118() + firstVersionTime.Month + StringTable.GetString118()
 				+ firstVersionTime.Year;
 			if (userId.Length == 0)
@@ -60,9 +60,9 @@ namespace Game.Track
 			UpdateDailyCounters();
 		}
 
-		internal static void SetPlayerStatus(string status)
+		internal static void SetLastPlayedLevelID(string status)
 		{
-			playerStatus = status;
+			lastPlayedLevelID = status;
 		}
 
 		internal static void OnPause(bool paused)
@@ -135,7 +135,7 @@ namespace Game.Track
 				properties = new EventPropertyCollection();
 			}
 			properties.AddSubproperties(StringTable.GetString121(), commonProperties);
-			properties.AddProperty(StringTable.GetString117(), playerStatus);
+			properties.AddProperty(StringTable.GetString117(), lastPlayedLevelID);
 			properties.AddProperty(StringTable.GetString115(), consecutiveDays);
 			properties.AddProperty(StringTable.GetString116(), totalDays);
 			properties.AddProperty(StringTable.GetString122(), firstVersionDate);
@@ -152,7 +152,7 @@ namespace Game.Track
 				return;
 			}
 
-			System.DateTime today = AppRoot.ServerTime().ToLocalTime();
+			System.DateTime today = AppRoot.TimeUTC().ToLocalTime();
 			today = new System.DateTime(today.Year, today.Month, today.Day);
 
 			System.DateTime lastSessionDay;
@@ -233,7 +233,7 @@ namespace Game.Track
 			storedPrefs.SetString(userId, StringTable.GetString114());
 			storedPrefs.SetInt(consecutiveDays, StringTable.GetString115());
 			storedPrefs.SetInt(totalDays, StringTable.GetString116());
-			storedPrefs.SetString(playerStatus, StringTable.GetString117());
+			storedPrefs.SetString(lastPlayedLevelID, StringTable.GetString117());
 		}
 
 		private static string GenerateId()
@@ -268,7 +268,7 @@ namespace Game.Track
 
 		private static string userId = "";
 
-		private static string playerStatus = "none";
+		private static string lastPlayedLevelID = "none";
 
 		private static List<IStatisticsSystem> systems = new List<IStatisticsSystem>();
 

@@ -16,24 +16,24 @@ namespace Game.Track {
 
             //---- Internal Systems ----//
 
-            Layers.A();
-            if (!preferences.b()) {
+            Layers.Init();
+            if (!preferences.Load()) {
                 preferences.Save();
             }
 
-            clock.C();
+            clock.Init();
 
             globalParams = Resources.Load(StringTable.GetString272(), typeof(GlobalParams)) as GlobalParams;
             if (globalParams) {
-                globalParams.A();
+                globalParams.Init();
             } else {
                 var objGlobalParams = new GameObject(StringTable.GetString273());
                 globalParams = objGlobalParams.AddComponent<GlobalParams>();
-                globalParams.a();
+                globalParams.Reset();
             }
 
             Analytics.Initialize();
-            Quality.A(data.lowQuality);
+            Quality.Init(data.lowQuality);
             Sound.Initialize();
 
             if (globalParams._Fonts) {
@@ -46,7 +46,7 @@ namespace Game.Track {
             social.Init();
         }
 
-        protected static void AuthenticateSocial2() {
+        protected static void AuthenticateSocial() {
             social.Authenticate();
         }
 
@@ -62,7 +62,7 @@ namespace Game.Track {
             return globalParams;
         }
 
-        public static dr.PlayerPreferences PlayerPrefs() {
+        public static dr.PlayerPreferences Prefs() {
             return preferences;
         }
 
@@ -94,12 +94,12 @@ namespace Game.Track {
             return sessionTime;
         }
 
-        public static DateTime ServerTime() {
-            return clock.A();
+        public static DateTime TimeUTC() {
+            return clock.timeUTC;
         }
 
         public static bool IsClockReady() {
-            return clock.b();
+            return clock.onTimeSynk;
         }
 
         public static bool IsPaused() {
@@ -110,17 +110,17 @@ namespace Game.Track {
             account = new Account(false);
         }
 
-        public static bool LoadAccount(string accountName) {
-            if (!preferences.A(accountName)) {
+        public static bool Reload(string data) {
+            if (!preferences.LoadFromServer(data)) {
                 return false;
             }
 
             Analytics.LoadPrefs();
 
-            clock = new global::a.SessionClock();
-            clock.C();
+            clock = new dr.Time();
+            clock.Init();
 
-            lastServerMinute = -1;
+            lastTimePassport = -1;
 
             account = new Account(true);
             account.Save();
@@ -132,10 +132,10 @@ namespace Game.Track {
         }
 
         protected static void UpdateTimers() {
-            clock.c();
-            var serverTimeMinutes = clock.a();
-            if (serverTimeMinutes != lastServerMinute) {
-                lastServerMinute = serverTimeMinutes;
+            clock.ManualUpdate();
+            var timePassport = clock.passport;
+            if (timePassport != lastTimePassport) {
+                lastTimePassport = timePassport;
                 Analytics.UpdateDailyCounters();
             }
 
@@ -150,24 +150,24 @@ namespace Game.Track {
             sessionTime += frameDelta;
 
             switch (timeEvent) {
-                case Account.LocalSettings.R.dX: //~ zero
+                case Account.LocalSettings.TimeEvent.Sent_None: //~ zero
                     if (cumulativeSessionTime + sessionTime >= 900f) {
                         DR_STAT.OnTimeEvent_15();
-                        timeEvent = Account.LocalSettings.R.dx;
+                        timeEvent = Account.LocalSettings.TimeEvent.Sent_15;
                         SaveSessionTime();
                     }
                     break;
-                case Account.LocalSettings.R.dx: //~ after 15 min
+                case Account.LocalSettings.TimeEvent.Sent_15: //~ after 15 min
                     if (cumulativeSessionTime + sessionTime >= 1800f) {
                         DR_STAT.OnTimeEvent_30();
-                        timeEvent = Account.LocalSettings.R.dY;
+                        timeEvent = Account.LocalSettings.TimeEvent.Sent_30;
                         SaveSessionTime();
                     }
                     break;
-                case Account.LocalSettings.R.dY: //~ after 30 min
+                case Account.LocalSettings.TimeEvent.Sent_30: //~ after 30 min
                     if (cumulativeSessionTime + sessionTime >= 3600f) {
                         DR_STAT.OnTimeEvent_60();
-                        timeEvent = Account.LocalSettings.R.dy;
+                        timeEvent = Account.LocalSettings.TimeEvent.Sent_60;
                         SaveSessionTime();
                     }
                     break;
@@ -200,8 +200,8 @@ namespace Game.Track {
             Sound.Update(deltaTime, frameDelta);
         }
 
-        protected static void OnApplicationPause2(bool pause) {
-            clock.A(pause);
+        protected static void OnApplicationPause(bool pause) {
+            clock.OnPause(pause);
 
             if (pause) {
                 SaveSessionTime();
@@ -215,7 +215,7 @@ namespace Game.Track {
             }
         }
 
-        protected static void OnApplicationQuit2() {
+        protected static void OnApplicationQuit() {
             Analytics.OnQuit();
         }
 
@@ -276,7 +276,7 @@ namespace Game.Track {
             return sectorsStorage;
         }
 
-        protected static void CollectGarbage2() {
+        protected static void CollectGarbage() {
             GC.Collect();
             Resources.UnloadUnusedAssets();
             GC.Collect();
@@ -306,7 +306,7 @@ namespace Game.Track {
             Sound.PlayMusic(music, false, fadeTime);
         }
 
-        protected static void StopMusic2() {
+        protected static void StopMusic() {
             Sound.StopMusic();
         }
 
@@ -328,17 +328,17 @@ namespace Game.Track {
         private static string deviceModel = "";
         private static string bundleVersion = "";
 
-        private static dr.PlayerPreferences preferences = dr.PlayerPreferences.A();
-        private static global::a.SessionClock clock = new global::a.SessionClock();
+        private static dr.PlayerPreferences preferences = dr.PlayerPreferences.instance;
+        private static dr.Time clock = new dr.Time();
 
         private static Account account = null;
         private static GlobalParams globalParams = null;
         private static dr.Social social = new dr.Social();
 
         private static int lastMusicIndex = -1;
-        private static int lastServerMinute = -1;
+        private static int lastTimePassport = -1;
 
-        private static Account.LocalSettings.R timeEvent = Account.LocalSettings.R.dX;
+        private static Account.LocalSettings.TimeEvent timeEvent = Account.LocalSettings.TimeEvent.Sent_None;
 
         #endregion
     }
