@@ -16,9 +16,9 @@ namespace evvevan {
 
             public AchievementEntry(Achievement achievementAsset)
             {
-                m_achievementID = achievementAsset.A();
-                m_targetCompletionNum = achievementAsset.B();
-                m_achievementType = achievementAsset.a();
+                m_achievementID = achievementAsset.achievementID;
+                m_targetCompletionNum = achievementAsset.achievementValue;
+                m_achievementType = achievementAsset.achievementType;
                 m_completedPercentage = 0;
                 m_reportedPercentage = 0;
             }
@@ -96,12 +96,12 @@ namespace evvevan {
             Leaderboard.LeaderboardType m_leaderboardType;
             bool m_increasesOnly;
 
-            public LeaderboardEntry(evvevan.Leaderboard leaderboardAsset)
+            public LeaderboardEntry(dr.Leaderboard leaderboardAsset)
             {
-                m_leaderboardID = leaderboardAsset.A();
-                m_leaderboardType = leaderboardAsset.a();
+                m_leaderboardID = leaderboardAsset.leaderboardID;
+                m_leaderboardType = leaderboardAsset.leaderboardtType;
                 m_completedScore = 0;
-                m_increasesOnly = evvevan.Leaderboard.A(m_leaderboardType);
+                m_increasesOnly = dr.Leaderboard.IsCumulativeType(m_leaderboardType);
             }
 
             public string Id
@@ -120,7 +120,7 @@ namespace evvevan {
             {
                 get { return m_increasesOnly ? m_completedScore + m_reportedScore : m_completedScore; }
             }
-            public evvevan.Leaderboard.LeaderboardType Type
+            public dr.Leaderboard.LeaderboardType Type
             {
                 get { return m_leaderboardType; }
             }
@@ -213,7 +213,7 @@ namespace evvevan {
 
             if (m_initialized) return;
 
-            m_userPref = AppRoot.PlayerPrefs.GetPrefs(PlayerPreferences.Group.SOCIAL);
+            m_userPref = AppRoot.Prefs.GetPrefs(PlayerPreferences.Group.SOCIAL);
 
             UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform.ShowDefaultAchievementCompletionBanner(true);
 
@@ -222,30 +222,30 @@ namespace evvevan {
 
                 if (assetRef)
                 {
-                    if (m_achievements.ContainsKey(assetRef.A()))
+                    if (m_achievements.ContainsKey(assetRef.achievementID))
                     {
-                        DebugLog.LogError("Achievement [" + assetRef.A() + "] duplicated!");
+                        DebugLog.LogError("Achievement [" + assetRef.achievementID + "] duplicated!");
                     }
                     else
                     {
                         AchievementEntry achievement = new AchievementEntry(assetRef);
-                        m_achievements.Add(assetRef.A(), achievement);
+                        m_achievements.Add(assetRef.achievementID, achievement);
                     }
                 }
             }
 
             //read leaderboards from asset
-            foreach (evvevan.Leaderboard leaderboardAsset in AppRoot.GlobalParameters._Leaderboards){
+            foreach (dr.Leaderboard leaderboardAsset in AppRoot.GlobalParameters._Leaderboards){
                 if (leaderboardAsset)
                 {
-                    if (m_leaderboards.ContainsKey(leaderboardAsset.A()))
+                    if (m_leaderboards.ContainsKey(leaderboardAsset.leaderboardID))
                     {
-                        DebugLog.LogError("Leaderboard [" + leaderboardAsset.A() + "] duplicated!");
+                        DebugLog.LogError("Leaderboard [" + leaderboardAsset.leaderboardID + "] duplicated!");
                     }
                     else
                     {
                         LeaderboardEntry leaderboard = new LeaderboardEntry(leaderboardAsset);
-                        m_leaderboards.Add(leaderboardAsset.A(), leaderboard);
+                        m_leaderboards.Add(leaderboardAsset.leaderboardID, leaderboard);
                     }
                 }
             }

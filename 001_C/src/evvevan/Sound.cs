@@ -133,10 +133,10 @@ namespace evvevan {
             sound.time = 0;
             sound.loop = loop;
 
-            Game3DSound asp = new Game3DSound();
-            asp.source = sound;
-            asp.priority = priority;
-            sound3DWaitingToPlay.Add(asp);
+            Game3DSound entry = new Game3DSound();
+            entry.source = sound;
+            entry.priority = priority;
+            sound3DWaitingToPlay.Add(entry);
         }
 
         public static void Stop3D(AudioSource sound)
@@ -336,14 +336,14 @@ namespace evvevan {
 
                     if (maxPriorityIndex == -1) break;
 
-                    Game3DSound founded = sound3DWaitingToPlay[maxPriorityIndex];
+                    Game3DSound new3Dsound = sound3DWaitingToPlay[maxPriorityIndex];
 
                     RemoveFromWaitingSoundListAt(maxPriorityIndex);
 
                     //is space enough?
                     if (m_playingSounds.Count < m_max3DSounds)
                     {
-                        AddPlayingSoundToList(founded, 1f, 0);//to loud
+                        AddPlayingSoundToList(new3Dsound, 1f, 0);//to loud
                     }
                     else
                     {
@@ -367,8 +367,8 @@ namespace evvevan {
 
                         //try to replace 
                         FadeSound(currMaxPrioritySound.source, m_fadeOutAs3DSound);
-                        currMaxPrioritySound.priority = founded.priority;
-                        currMaxPrioritySound.source = founded.source;
+                        currMaxPrioritySound.priority = new3Dsound.priority;
+                        currMaxPrioritySound.source = new3Dsound.source;
                         m_backgroundController.AddToCrossFader(currMaxPrioritySound.source, 1f, 0f);//to loud
                         currMaxPrioritySound = null;
                     }
@@ -727,9 +727,9 @@ namespace evvevan {
             {
                 m_mute = mute;
 
-                foreach (FadeTrack bi in m_fader)
+                foreach (FadeTrack track in m_fader)
                 {
-                    bi.source.mute = mute;
+                    track.source.mute = mute;
                 }
 
                 foreach (Game3DSound s in m_playingSounds)

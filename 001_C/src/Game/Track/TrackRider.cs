@@ -13,7 +13,7 @@ namespace Game.Track
 		private bool started;
 
 		private bool blending;
-		private BlendCurve blend = new BlendCurve();
+		private RoundTurner blend = new RoundTurner();
 
 		private int laneCount;
 		private float laneSpacing;
@@ -34,10 +34,10 @@ namespace Game.Track
 			}
 			if ((laneCount & 1) != 0)
 			{
-				return state.Segment.A(distance, laneCount >> 1);
+				return state.Segment.GetPos(distance, laneCount >> 1);
 			}
-			Vector3 first = state.Segment.A(distance, 0);
-			Vector3 last = state.Segment.A(distance, laneCount - 1);
+			Vector3 first = state.Segment.GetPos(distance, 0);
+			Vector3 last = state.Segment.GetPos(distance, laneCount - 1);
 			return (first + last) * 0.5f;
 		}
 		public Vector3 Position()
@@ -48,9 +48,9 @@ namespace Game.Track
 			}
 			if (!blending)
 			{
-				return state.Segment.A(distance, state.Index);
+				return state.Segment.GetPos(distance, state.Index);
 			}
-			return blend.B();
+			return blend.Pos;
 		}
 		public Vector3 Forward()
 		{
@@ -60,9 +60,9 @@ namespace Game.Track
 			}
 			if (!blending)
 			{
-				return state.Segment.B();
+				return state.Segment.Direction;
 			}
-			return blend.a();
+			return blend.Dir;
 		}
 		public float Distance()
 		{
@@ -90,7 +90,7 @@ namespace Game.Track
 			{
 				return 0.0f;
 			}
-			return Mathf.Clamp01(distance / blend.A());
+			return Mathf.Clamp01(distance / blend.TurnLength);
 		}
 		public int PointIndex()
 		{
@@ -121,7 +121,7 @@ namespace Game.Track
 			halfWidth = (count - 1) / 2.0f * spacing;
 			Vector3 end = point.position + side * halfWidth;
 			state = new TrackState();
-			if (!state.Segment.A(origin, end, count, spacing))
+			if (!state.Segment.Reset(origin, end, count, spacing))
 			{
 				return false;
 			}
@@ -153,7 +153,7 @@ namespace Game.Track
 
 			TrackRider neighbor = new TrackRider();
 			TrackState current = state;
-			if (!neighbor.Start(current.Segment.A(), current.Segment.B(),
+			if (!neighbor.Start(current.Segment.From, current.Segment.Direction,
 				current.Point, index, laneCount, laneSpacing, dr.TrackFollower.NextPointSelector.forward, turnLength))
 			{
 				return null;
@@ -164,12 +164,12 @@ namespace Game.Track
 					|| (current.PreviousSelector == dr.TrackFollower.NextPointSelector.left && index > current.Index))
 				{
 					neighbor.blending = true;
-					neighbor.blend.A(previousState.Segment, current.Segment, index, turnLength);
+					neighbor.blend.Reset(previousState.Segment, current.Segment, index, turnLength);
 					neighbor.distance = distance;
 				}
 				else
 				{
-					neighbor.distance = distance * (turnLength / blend.A());
+					neighbor.distance = distance * (turnLength / blend.TurnLength);
 				}
 			}
 			else
@@ -197,7 +197,7 @@ namespace Game.Track
 			{
 				return true;
 			}
-			if (distance >= state.Segment.b() - turnLength)
+			if (distance >= state.Segment.Distance - turnLength)
 			{
 				return false;
 			}
@@ -253,7 +253,7 @@ namespace Game.Track
 			{
 				return 0;
 			}
-			float limit = state.Segment.b() - turnLength * laneCount;
+			float limit = state.Segment.Distance - turnLength * laneCount;
 			return limit - distance;
 		}
 
@@ -271,7 +271,7 @@ namespace Game.Track
 			{
 				return false;
 			}
-			return state.Segment.b() - distance >= turnLength;
+			return state.Segment.Distance - distance >= turnLength;
 		}
 
 		public bool CanGoRight()
@@ -288,7 +288,7 @@ namespace Game.Track
 			{
 				return false;
 			}
-			return state.Segment.b() - distance >= turnLength;
+			return state.Segment.Distance - distance >= turnLength;
 		}
 
 		public bool HasReachedEnd()
@@ -340,43 +340,43 @@ namespace Game.Track
 			}
 			if (reachedEnd)
 			{
-				return state.Segment.A(distance, state.Index);
+				return state.Segment.GetPos(distance, state.Index);
 			}
 
 			distance += step;
 			if (blending)
 			{
-				if (distance < blend.A())
+				if (distance < blend.TurnLength)
 				{
-					blend.a(distance);
-					return blend.B();
+					blend.Update(distance);
+					return blend.Pos;
 				}
 				blending = false;
-				distance = distance - blend.A() + turnLength;
+				distance = distance - blend.TurnLength + turnLength;
 			}
 
 			if (state.Selector != dr.TrackFollower.NextPointSelector.forward)
 			{
 				if (distance < state.SegmentEnd - turnLength)
 				{
-					return state.Segment.A(distance, state.Index);
+					return state.Segment.GetPos(distance, state.Index);
 				}
 				float overshoot = distance - (state.SegmentEnd - turnLength);
 				TrackSegment turnSegment = BuildNextSegment(state, laneCount, laneSpacing, halfWidth);
 				if (turnSegment == null)
 				{
 					reachedEnd = true;
-					return state.Segment.A(distance, state.Index);
+					return state.Segment.GetPos(distance, state.Index);
 				}
-				if (overshoot < BlendCurve.A(turnLength))
+				if (overshoot < RoundTurner.GetTurnLength(turnLength))
 				{
-					if (!blend.A(state.Segment, turnSegment, targetIndex, turnLength))
+					if (!blend.Reset(state.Segment, turnSegment, targetIndex, turnLength))
 					{
 						reachedEnd = true;
-						return state.Segment.A(distance, targetIndex);
+						return state.Segment.GetPos(distance, targetIndex);
 					}
 					distance = overshoot;
-					blend.a(distance);
+					blend.Update(distance);
 					blending = true;
 				}
 
@@ -384,7 +384,7 @@ namespace Game.Track
 				if (nextPoint == null)
 				{
 					reachedEnd = true;
-					return state.Segment.A(distance, state.Index);
+					return state.Segment.GetPos(distance, state.Index);
 				}
 				previousState = state;
 				state = new TrackState();
@@ -397,28 +397,28 @@ namespace Game.Track
 				UpdateSegmentEnd();
 				if (blending)
 				{
-					return blend.B();
+					return blend.Pos;
 				}
-				distance = overshoot - BlendCurve.A(turnLength) + turnLength;
-				return state.Segment.A(distance, state.Index);
+				distance = overshoot - RoundTurner.GetTurnLength(turnLength) + turnLength;
+				return state.Segment.GetPos(distance, state.Index);
 			}
 
 			if (distance < state.SegmentEnd)
 			{
-				return state.Segment.A(distance, state.Index);
+				return state.Segment.GetPos(distance, state.Index);
 			}
 
 			TrackSegment forwardSegment = BuildNextSegment(state, laneCount, laneSpacing, halfWidth);
 			if (forwardSegment == null)
 			{
 				reachedEnd = true;
-				return state.Segment.A(distance, state.Index);
+				return state.Segment.GetPos(distance, state.Index);
 			}
 			LevelTrackPoint forwardPoint = NextPoint(state);
 			if (forwardPoint == null)
 			{
 				reachedEnd = true;
-				return state.Segment.A(distance, state.Index);
+				return state.Segment.GetPos(distance, state.Index);
 			}
 			distance -= state.SegmentEnd;
 			previousState = state;
@@ -429,7 +429,7 @@ namespace Game.Track
 			state.Index = previousState.Index;
 
 			UpdateSegmentEnd();
-			return state.Segment.A(distance, state.Index);
+			return state.Segment.GetPos(distance, state.Index);
 		}
 
 		private static TrackSegment BuildNextSegment(TrackState trackState, int count,
@@ -450,11 +450,11 @@ namespace Game.Track
 			Vector3 direction = nextPoint.position - origin;
 			direction.Normalize();
 			Vector3 end = nextPoint.position + direction * width;
-			Vector3 lastPosition = trackState.Segment.A(trackState.SegmentEnd, trackState.Index);
+			Vector3 lastPosition = trackState.Segment.GetPos(trackState.SegmentEnd, trackState.Index);
 			Vector3 offset = lastPosition - origin;
 			offset = Vector3.Project(offset, direction);
 			Vector3 start = origin + offset;
-			if (!segment.A(start, end, count, spacing))
+			if (!segment.Reset(start, end, count, spacing))
 			{
 				return null;
 			}
@@ -470,14 +470,14 @@ namespace Game.Track
 			switch (state.Selector)
 			{
 				case dr.TrackFollower.NextPointSelector.forward:
-					state.SegmentEnd = state.Segment.b();
+					state.SegmentEnd = state.Segment.Distance;
 					targetIndex = state.Index;
 					return true;
 
 				case dr.TrackFollower.NextPointSelector.right:
 				case dr.TrackFollower.NextPointSelector.left:
 				{
-					float length = state.Segment.b();
+					float length = state.Segment.Distance;
 					for (int lane = laneCount - 1; lane >= 0; lane--)
 					{
 						float end = length - lane * laneSpacing;
