@@ -272,7 +272,7 @@ public class Screen_Results : Screen
             if (levelProgress && levelProgress.levelType != LevelProgress.LevelType.Backpack_Survival)
             {
                 Screen_Map.ShowBlinkCharging(App.account.energy);
-                App.account.ChargeEnergy(2);
+                App.account.ChargeEnergy(GlobalParams.levelEnergyReward);
                 App.account.Save();
             }
         }

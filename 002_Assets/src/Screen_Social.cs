@@ -252,7 +252,7 @@ public class Screen_Social : ui.Screen
 				Widget_Ranks w = GetRanksWidget();
 				if(w && w.CollectReward(e.param))
 				{
-					dri.App.account.AddMoney(new dr.Money(0, 5));
+					dri.App.account.AddMoney(new dr.Money(0, dr.GlobalParams.SOCIAL_REWARD_COINS));
 					dri.App.account.Save();
 					CreateRewardCoinsDialog(new ui.Event("rewardCollected_socialScreen"));					
 				}

@@ -2565,7 +2565,7 @@ public class Account
 		{
 			m_prefs.SetString(level.Key.GetAsString(), "level", i.ToString(), "uid");
 			m_prefs.SetInt((int)level.Value.state, "level", i.ToString(), "state");
-			m_prefs.SetInt((int)level.Value.missionNumber, "level", i.ToString(), "missionNumber");
+			m_prefs.SetInt(level.Value.missionNumber, "level", i.ToString(), "missionNumber");
 			++i;
 		}
 	}
@@ -3003,25 +3003,25 @@ public class Account
 			UID remapedWeapon;
 			if(m_weaponRemap.TryGetValue(uid, out remapedWeapon)) uid = remapedWeapon;
 				
-			int[] upgrades = new int[4];
+			int[] upgrades = new int[(int)WeaponState.ParamType.None];
 			for(int j = 0; j < upgrades.Length; ++j) upgrades[j] = m_prefs.GetInt("weapon", n, "upgrade", j.ToString());
 			
 			Weapon weaponParams = DR_APP.globalParams.GetWeaponByUID(uid);
 			if(weaponParams)
 			{
-				if(upgrades[0] >= weaponParams._Damage._UpgradeCount) upgrades[0] = weaponParams._Damage._UpgradeCount - 1;
-				if(upgrades[0] < weaponParams._Damage._InitialUpgrade) upgrades[0] = weaponParams._Damage._InitialUpgrade;
+				if(upgrades[(int)WeaponState.ParamType.Damage] >= weaponParams._Damage._UpgradeCount) upgrades[(int)WeaponState.ParamType.Damage] = weaponParams._Damage._UpgradeCount - 1;
+				if(upgrades[(int)WeaponState.ParamType.Damage] < weaponParams._Damage._InitialUpgrade) upgrades[(int)WeaponState.ParamType.Damage] = weaponParams._Damage._InitialUpgrade;
 
-				if(upgrades[1] >= weaponParams._Accuracy._UpgradeCount && weaponParams._Accuracy._UpgradeCount != 0)
-					upgrades[1] = weaponParams._Accuracy._UpgradeCount != 0 ? weaponParams._Accuracy._UpgradeCount - 1 : weaponParams._Accuracy._UpgradeCount;
+				if(upgrades[(int)WeaponState.ParamType.Accuracy] >= weaponParams._Accuracy._UpgradeCount && weaponParams._Accuracy._UpgradeCount != 0)
+					upgrades[(int)WeaponState.ParamType.Accuracy] = weaponParams._Accuracy._UpgradeCount != 0 ? weaponParams._Accuracy._UpgradeCount - 1 : weaponParams._Accuracy._UpgradeCount;
 				// CAN BE INTIAL UPGRADES == -1 (then it is the same like = 0)
-				if(upgrades[1] < weaponParams._Accuracy._InitialUpgrade) upgrades[1] = weaponParams._Accuracy._InitialUpgrade;
+				if(upgrades[(int)WeaponState.ParamType.Accuracy] < weaponParams._Accuracy._InitialUpgrade) upgrades[(int)WeaponState.ParamType.Accuracy] = weaponParams._Accuracy._InitialUpgrade;
 
-				if(upgrades[2] >= weaponParams._Range._UpgradeCount) upgrades[2] = weaponParams._Range._UpgradeCount;
-				if(upgrades[2] < weaponParams._Range._InitialUpgrade) upgrades[2] = weaponParams._Range._InitialUpgrade;
+				if(upgrades[(int)WeaponState.ParamType.Range] >= weaponParams._Range._UpgradeCount) upgrades[(int)WeaponState.ParamType.Range] = weaponParams._Range._UpgradeCount;
+				if(upgrades[(int)WeaponState.ParamType.Range] < weaponParams._Range._InitialUpgrade) upgrades[(int)WeaponState.ParamType.Range] = weaponParams._Range._InitialUpgrade;
 
-				if(upgrades[3] >= weaponParams._Clip._UpgradeCount) upgrades[3] = weaponParams._Clip._UpgradeCount;
-				if(upgrades[3] < weaponParams._Clip._InitialUpgrade) upgrades[3] = weaponParams._Clip._InitialUpgrade;
+				if(upgrades[(int)WeaponState.ParamType.Clip] >= weaponParams._Clip._UpgradeCount) upgrades[(int)WeaponState.ParamType.Clip] = weaponParams._Clip._UpgradeCount;
+				if(upgrades[(int)WeaponState.ParamType.Clip] < weaponParams._Clip._InitialUpgrade) upgrades[(int)WeaponState.ParamType.Clip] = weaponParams._Clip._InitialUpgrade;
 			}
 			
 			m_weapons[uid] = new WeaponState(uid, upgrades);

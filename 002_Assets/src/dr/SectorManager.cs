@@ -662,10 +662,10 @@ namespace dr
                         }
                     }
 
-                    m_sectors[0].Add(m_currentSector);
+                    m_sectors[(int)Side.Down].Add(m_currentSector);
                     m_currentSector = onTurnSectorContainer[0];
                     onTurnSectorContainer.RemoveAt(0);
-                    m_sectors[2] = onTurnSectorContainer;
+                    m_sectors[(int)Side.Up] = onTurnSectorContainer;
                     ActivatePhysicObjects(m_currentSector);
 
                     m_lastSetcorsID.Add(m_currentSector.sectorID);
@@ -691,7 +691,7 @@ namespace dr
                 }
             }
 
-            List<SectorDesc> prevSectors = m_sectors[0];
+            List<SectorDesc> prevSectors = m_sectors[(int)Side.Down];
             if(prevSectors.Count>0)
             {
                 if(prevSectors[0].bounds.SqrDistance(m_cameraPos)>=m_unloadDistanceSq)
@@ -707,14 +707,14 @@ namespace dr
                 if(m_onTurn!=Side.None)
                 {
                     //destroy previous sectors as they never be reused currently
-                    List<SectorDesc> prevSectors2 = m_sectors[0];
+                    List<SectorDesc> prevSectors2 = m_sectors[(int)Side.Down];
                     if(prevSectors2.Count>0)
                     {
                         AddToDestroy(prevSectors2);
                     }
 
                     //destroy up sectors as wrong road has been choosen
-                    List<SectorDesc> currentSectors = m_sectors[2];
+                    List<SectorDesc> currentSectors = m_sectors[(int)Side.Up];
                     if(currentSectors.Count>0)
                     {
                         AddToDestroy(currentSectors);
@@ -1047,7 +1047,7 @@ namespace dr
 
             if(m_showFinishSector==ShowFinishSector.InMeters)
             {
-                for(int i=0; i<4; ++i)
+                for(int i=0; i<(int)Side.None; ++i)
                 {
                     float dist = newSectorDesc.pointDistances[i]+5.0f;
                     if(dist<m_finishDistance)
@@ -1408,7 +1408,7 @@ namespace dr
             }
             s.pointDistances[(int)Side.Down] = downPointDistance;
             Vector3 startPosition = s.points[(int)Side.Down].connectionPoint.transform.position;
-            for(int j=1; j<4; ++j)
+            for(int j=1; j<(int)Side.None; ++j)
             {
                 Sector.Point p = s.points[j];
                 if(null==p)
@@ -1522,7 +1522,7 @@ namespace dr
             {
                 Log.Error("fractional sector transfrom. degree="+degree);
             }
-            real %= 4;
+            real %= (int)Transformation.None;
 
             return (Transformation)real;
         }
