@@ -683,16 +683,16 @@ public class PlayerAttack : MonoBehaviour
             Vector3 targetPos = m_currentTarget.position;
 			Vector3 target = targetPos - m_transform.position;
 			target.y = 0f;
-            float distSq = target.magnitude;
-			if( distSq < _MinPreferHandDistance )
+            float targetDist = target.magnitude;
+			if( targetDist < _MinPreferHandDistance )
 			{
-				target /= distSq;
+				target /= targetDist;
                 float cosAngle = Vector3.Dot( target, App.LStates.Player_Direction );
 				if( cosAngle < m_minPreferHandCosAngle )
 				{
 					cosAngle = Mathf.Acos( Mathf.Clamp( cosAngle, -1f, 1f ) ) * Mathf.Rad2Deg;
 					Vector3 n = Vector3.Cross( App.LStates.Player_Direction, target );
-                    if( distSq > _InvertPreferHandDistance )
+                    if( targetDist > _InvertPreferHandDistance )
 					{
 						preferableHand = n.y < 0f ? PlayerAnimation.ShootHand.Left : PlayerAnimation.ShootHand.Right;
 					}
@@ -1073,12 +1073,12 @@ public class PlayerAttack : MonoBehaviour
         if( !currentTarget ) return null;
 
 		playerPosition += new Vector3( 0, 1.6f, 0);
-        Vector3 dst = currentTarget.headPosition - playerPosition;
-		float aimAngle = dst.magnitude;
-		dst /= aimAngle;
-		if( ! m_raycastTargets || ( ! Physics.Raycast( playerPosition, dst, aimAngle, 1 ) ) )
+        Vector3 headDir = currentTarget.headPosition - playerPosition;
+		float headDist = headDir.magnitude;
+		headDir /= headDist;
+		if( ! m_raycastTargets || ( ! Physics.Raycast( playerPosition, headDir, headDist, 1 ) ) )
 		{
-			targetDist = aimAngle;
+			targetDist = headDist;
 			return currentTarget;
 		}
 		
@@ -1088,11 +1088,11 @@ public class PlayerAttack : MonoBehaviour
         while( enumerator2.MoveNext() )
         {
             AimTarget t = enumerator2.Current;
-			dst = t.target.headPosition - playerPosition;
-			aimAngle = dst.magnitude;
-			dst /= aimAngle;
-			if( Physics.Raycast( playerPosition, dst, aimAngle, 1 ) ) continue;
-			targetDist = aimAngle;
+			headDir = t.target.headPosition - playerPosition;
+			headDist = headDir.magnitude;
+			headDir /= headDist;
+			if( Physics.Raycast( playerPosition, headDir, headDist, 1 ) ) continue;
+			targetDist = headDist;
 			return t.target;
 		}
 		return null;

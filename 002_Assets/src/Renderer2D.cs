@@ -33,8 +33,7 @@ public class Renderer2D
 		m_gameObject.name = "@renderer2d[" + name + "]";
 		GameObject.DontDestroyOnLoad(m_gameObject);
 
-		int layer_mask = dr.Layers.gui((int)layer);
-		m_gameObject.layer = layer_mask;
+		m_gameObject.layer = dr.Layers.gui((int)layer);
 
 		CreateCameras();
 		}
@@ -46,8 +45,7 @@ public class Renderer2D
 		m_gameObject.name = "@renderer2d[" + name + "]";
 		GameObject.DontDestroyOnLoad(m_gameObject);
 
-		int layer_mask = dr.Layers.gui((int)layer);
-		m_gameObject.layer = layer_mask;
+		m_gameObject.layer = dr.Layers.gui((int)layer);
 
 		CreateCameras();
 		}
@@ -83,8 +81,8 @@ public class Renderer2D
 		for(int i = 0; i < m_cameras.Length; i ++)
 			{
 			GameObject go = new GameObject("@camera" + i);
-			int layer_mask = LayerMask.NameToLayer("gui" + i);
-			go.layer = layer_mask;
+			int guiLayer = LayerMask.NameToLayer("gui" + i);
+			go.layer = guiLayer;
 
 			go.transform.parent = root.transform;
 			
@@ -95,7 +93,7 @@ public class Renderer2D
 			cam.clearFlags = CameraClearFlags.Nothing;
 			cam.transparencySortMode = TransparencySortMode.Orthographic;
 			cam.useOcclusionCulling = false;
-			cam.cullingMask = 1 << layer_mask;
+			cam.cullingMask = 1 << guiLayer;
 			cam.depth = 10 + i * 10;
 
 			m_cameras[i] = cam;
@@ -122,8 +120,8 @@ public class Renderer2D
 
 		for(int i = 0; i < 4; i ++)
 			{
-			int layer_mask = LayerMask.NameToLayer("gui" + i);
-			mask |= 1 << layer_mask;
+			int guiLayer = LayerMask.NameToLayer("gui" + i);
+			mask |= 1 << guiLayer;
 			}
 
 		return mask;

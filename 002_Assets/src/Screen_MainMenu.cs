@@ -45,8 +45,8 @@ public class Screen_MainMenu : ui.Screen
 	public ui.Image.InspectorParams2 _NewDiscountBadge;
 	#endregion
 
-	Widget_Badge m_newsCount;
-	Widget_Badge m_facebookCount;
+	Widget_Badge m_newsBadge;
+	Widget_Badge m_facebookBadge;
 
 	private SpecialOfferShopItem m_offer;
 	private Widget_TimerButton m_specialOfferButton;
@@ -97,15 +97,15 @@ public class Screen_MainMenu : ui.Screen
 		{
 			if (App.unreadNewsCount > 0)
 			{
-				m_newsCount = InstantiateGui<Widget_Badge>(_BageWidget);
-				if (m_newsCount)
-					m_newsCount.Init(App.unreadNewsCount, _NewsNumberPos, ui.UI.screenRect, m_layer);
+				m_newsBadge = InstantiateGui<Widget_Badge>(_BageWidget);
+				if (m_newsBadge)
+					m_newsBadge.Init(App.unreadNewsCount, _NewsNumberPos, ui.UI.screenRect, m_layer);
 			}
 			if (App.unreadFacebookCount > 0)
 			{
-				m_facebookCount = InstantiateGui<Widget_Badge>(_BageWidget);
-				if (m_facebookCount)
-					m_facebookCount.Init(App.unreadFacebookCount, _FacebookNumberPos, ui.UI.screenRect, m_layer);
+				m_facebookBadge = InstantiateGui<Widget_Badge>(_BageWidget);
+				if (m_facebookBadge)
+					m_facebookBadge.Init(App.unreadFacebookCount, _FacebookNumberPos, ui.UI.screenRect, m_layer);
 			}
 			int changesCount = Widget_Ranks.GetChangesCount();
 			if (changesCount > 0)
@@ -188,12 +188,12 @@ public class Screen_MainMenu : ui.Screen
 				break;
 			case "mainMenuScreen_jalrodexPage":
 				App.ResetUnreadNews();
-				if (m_newsCount) m_newsCount.visible = false;
+				if (m_newsBadge) m_newsBadge.visible = false;
 				pellavel.Url.Open(dr.Constants.galreNex_MobileSiteUrl);
 				break;
 			case "like_mainMenuScreen":
 				App.ResetUnreadFacebook();
-				if (m_facebookCount) m_facebookCount.visible = false;
+				if (m_facebookBadge) m_facebookBadge.visible = false;
 				OpenjalroDexFacebookPage();
 				break;
 			case "specialOffer_mainMenuScreen":

@@ -93,7 +93,7 @@ public class Widget_Ranks : Widget
 			}
 			
 			bool isMe = p.playerID == myPlayerID;
-			bool collected = false;
+			bool rewardPending = false;
 			if (isMe)
 			{
 				m_meIndex = i;
@@ -110,7 +110,7 @@ public class Widget_Ranks : Widget
 					reward.id = p.playerID;
 					reward.image = m_widgetRect.CreateImage(_Reward, layer);
 					reward.button = m_widgetRect.CreateButton(_ButtonCollectReward, new ui.Event("collectReward_ranksWidget", reward), layer);
-					collected = true;
+					rewardPending = true;
 				}
 			}
 
@@ -130,7 +130,7 @@ public class Widget_Ranks : Widget
 			{
 				for (int j = 0; j < 3; ++j)
 				{
-					if (!collected)
+					if (!rewardPending)
 					{
 						int pl = p.places[j];
 						if (pl == 0) m_widgetRect.CreateImage(_PlaceZero[j], layer);
@@ -150,7 +150,7 @@ public class Widget_Ranks : Widget
 			{
 				for (int j = 0; j < 3; ++j)
 				{
-					if (!collected)
+					if (!rewardPending)
 					{
 						int cup = p.cups[j];
 						if (cup == 0) m_widgetRect.CreateImage(_CupZero[j], layer);

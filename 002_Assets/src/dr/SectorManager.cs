@@ -985,12 +985,12 @@ namespace dr
                 return null;
             }
 
-            Transformation newSectorTransform = Transformation.None;
+            Transformation newPlayerTransform = Transformation.None;
             switch(side)
             {
-                case Side.Up: newSectorTransform = fromSector.playerTransform; break;
-                case Side.Left: newSectorTransform = CombineTransforms(fromSector.playerTransform, Transformation._90); break;
-                case Side.Right: newSectorTransform = CombineTransforms(fromSector.playerTransform, Transformation._270); break;
+                case Side.Up: newPlayerTransform = fromSector.playerTransform; break;
+                case Side.Left: newPlayerTransform = CombineTransforms(fromSector.playerTransform, Transformation._90); break;
+                case Side.Right: newPlayerTransform = CombineTransforms(fromSector.playerTransform, Transformation._270); break;
                 default:
                     Log.Error("unable to calculate new player transformation. sector="+fromSector.sector.name
                                 +" player transfrom="+fromSector.playerTransform+" side="+side);
@@ -998,7 +998,7 @@ namespace dr
             }
 
             Sector newSectorPrefab = null;
-            Transformation newSectorTransform2 = Transformation.None;
+            Transformation newSectorTransform = Transformation.None;
             SectorsCache.CachedSector cachedSect = null;
             List<SectorDesc> lastSectors = new List<SectorDesc>(prevSectors.Count+1);
             if(m_currentSector!=null)
@@ -1006,7 +1006,7 @@ namespace dr
                 lastSectors.Add(m_currentSector);
             }
             lastSectors.AddRange(prevSectors);
-            if(!GetNextSector(fromSector, side, lastSectors, out cachedSect, out newSectorTransform2))
+            if(!GetNextSector(fromSector, side, lastSectors, out cachedSect, out newSectorTransform))
             {
                 Log.Error("unbale to get next sector prefab");
                 return null;
@@ -1015,14 +1015,14 @@ namespace dr
             newSectorPrefab = cachedSect.sector;
             Vector3 prefabPos = cachedSect.initialPos;
 
-            Sector.Point prefabStartPoint = GetSectorPoint(newSectorPrefab, newSectorTransform2, newSectorTransform, Side.Down); //sector is disabled now, so we calculate with sector\player transformations
+            Sector.Point prefabStartPoint = GetSectorPoint(newSectorPrefab, newSectorTransform, newPlayerTransform, Side.Down); //sector is disabled now, so we calculate with sector\player transformations
             if(null==prefabStartPoint)
             {
-                Log.Error("unable to get start(down) sector point. "+newSectorTransform+" "+newSectorTransform2);
+                Log.Error("unable to get start(down) sector point. "+newPlayerTransform+" "+newSectorTransform);
                 return null;
             }
             Vector3 newPosition = prefabPos-prefabStartPoint.connectionPoint.transform.position;
-            Quaternion newRotation = Quaternion.AngleAxis(-ToDegree(newSectorTransform2), Vector3.up);
+            Quaternion newRotation = Quaternion.AngleAxis(-ToDegree(newSectorTransform), Vector3.up);
             newPosition = newRotation*newPosition;
             Vector3 newSectorPos = fromSectorPoint.connectionPoint.transform.position+newPosition;
 
@@ -1033,8 +1033,8 @@ namespace dr
             newSector.gameObject.SetActive(true);
 
             SectorDesc newSectorDesc = CreateSectorDesc(newSector,
-                                                        newSectorTransform2,
                                                         newSectorTransform,
+                                                        newPlayerTransform,
                                                         fromSector.pointDistances[(int)side],
                                                         prefabPos,
                                                         fromSector,

@@ -54,11 +54,11 @@ namespace dr
 
 		static public void SendCheckedInstall()
 		{
-			PlayerPreferences.Prefs localization = DR_APP.prefs.GetPrefs( "stat" );
-			if( localization.GetBool( new string[]{ "installSend" } ) )
+			PlayerPreferences.Prefs statPrefs = DR_APP.prefs.GetPrefs( "stat" );
+			if( statPrefs.GetBool( new string[]{ "installSend" } ) )
 				return;
 
-			localization.SetBool( true, new string[]{ "installSend" } );
+			statPrefs.SetBool( true, new string[]{ "installSend" } );
 			DR_APP.prefs.Save();
 
 			SendEvent( "install", null );

@@ -221,7 +221,7 @@ namespace dr
 					else
 					{
 						List<Transform> bonesList = new List<Transform>(names.Length);
-						bool ok = false;
+						bool boneMissing = false;
 						foreach (string name in names)
 						{
 							bool found = false;
@@ -237,12 +237,12 @@ namespace dr
 
 							if (!found)
 							{
-								ok = true;
+								boneMissing = true;
 								Log.Error("unable to find bone " + name + " in enemy " + this.name);
 								break;
 							}
 						}
-						if (!ok)
+						if (!boneMissing)
 						{
 							m_noHeadBones = bonesList.ToArray();
 						}

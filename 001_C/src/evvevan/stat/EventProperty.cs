@@ -12,30 +12,30 @@ namespace evvevan.stat
         Vector3 m_vector3Value = Vector3.zero;
         ValueType m_type;
 
-        public EventProperty(string eventName, string value)
+        public EventProperty(string propertyName, string value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_stringValue = value;
             m_type = ValueType.String;
         }
 
-        public EventProperty(string eventName, float value)
+        public EventProperty(string propertyName, float value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_floatValue = value;
             m_type = ValueType.Float;
         }
 
-        public EventProperty(string eventName, int value)
+        public EventProperty(string propertyName, int value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_intValue = value;
             m_type = ValueType.Int;
         }
 
-        public EventProperty(string eventName, bool value)
+        public EventProperty(string propertyName, bool value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_boolValue = value;
             m_type = ValueType.Bool;
         }

@@ -22,37 +22,37 @@ namespace dr.stat
 		private UnityEngine.Vector3 m_vector3 = UnityEngine.Vector3.zero;
 		private ValueType	m_valueType;
 
-		public EventProperty( string eventName, string value )
+		public EventProperty( string propertyName, string value )
 		{
-			m_name			= eventName;
+			m_name			= propertyName;
 			m_stringValue	= value;
 			m_valueType		= ValueType.String;
 		}
 
-		public EventProperty( string eventName, float value )
+		public EventProperty( string propertyName, float value )
 		{
-			m_name			= eventName;
+			m_name			= propertyName;
 			m_floatValue	= value;
 			m_valueType		= ValueType.Float;
 		}
 
-		public EventProperty( string eventName, int value )
+		public EventProperty( string propertyName, int value )
 		{
-			m_name			= eventName;
+			m_name			= propertyName;
 			m_intValue		= value;
 			m_valueType		= ValueType.Int;
 		}
 
-		public EventProperty( string eventName, bool value )
+		public EventProperty( string propertyName, bool value )
 		{
-			m_name			= eventName;
+			m_name			= propertyName;
 			m_boolValue		= value;
 			m_valueType		= ValueType.Bool;
 		}
 
-		public EventProperty( string eventName, UnityEngine.Vector3 value )
+		public EventProperty( string propertyName, UnityEngine.Vector3 value )
 		{
-			m_name			= eventName;
+			m_name			= propertyName;
 			m_vector3		= value;
 			m_valueType		= ValueType.Vector3;
 		}
