@@ -8,8 +8,6 @@ public class DR_Weapon : dr.Weapon
         if(wID == "stakeGun_hc"){ wID = "stakeGun"; }
 
         string path = "Weapons/" + wID;
-        Weapon weapon = Resources.Load<Weapon>(path);
-
-        return weapon;
+        return Resources.Load<Weapon>(path);
     }
 }

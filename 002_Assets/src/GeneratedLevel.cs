@@ -621,8 +621,7 @@ public class GeneratedLevel : dr.GeneratedLevel
 		Vector3 p0				= fp + cc.center + Vector3.up * (-height * 0.5f);
 		Vector3 p1				= p0 + Vector3.up * height;
 		
-		bool res				= !Physics.CapsuleCast(p0, p1, cc.radius + 0.01f, direction, UNLOAD_DISTANCE, mask);
-		return res;
+		return !Physics.CapsuleCast(p0, p1, cc.radius + 0.01f, direction, UNLOAD_DISTANCE, mask);
 	}
 
 	//----------------------------------------------------------------------------------------------------------------//
@@ -1062,22 +1061,19 @@ public class GeneratedLevel : dr.GeneratedLevel
 			break;
 		case dr.LevelProgress.LevelType.Distance:
 			{
-				dr.LevelProgress_Distance ld	= _LevelProgress.GetComponent<dr.LevelProgress_Distance>();
-				_SectorManager.SetShowFinishSectorInMeters(ld.distance);
+				_SectorManager.SetShowFinishSectorInMeters(_LevelProgress.GetComponent<dr.LevelProgress_Distance>().distance);
 				_LevelWithFinishSector	= true;
 			}
 			break;
 		case dr.LevelProgress.LevelType.Sweep:
 			{
-				dr.LevelProgress_Sweep ls	= _LevelProgress.GetComponent<dr.LevelProgress_Sweep>();
-				_SectorManager.SetShowFinishSectorInMeters(ls.distance);
+				_SectorManager.SetShowFinishSectorInMeters(_LevelProgress.GetComponent<dr.LevelProgress_Sweep>().distance);
 				_LevelWithFinishSector	= true;
 			}
 			break;
 		case dr.LevelProgress.LevelType.Tutorial:
 			{
-				dr.LevelProgress_Tutorial t	= _LevelProgress.GetComponent<dr.LevelProgress_Tutorial>();
-				_SectorManager.SetShowFinishSectorInMeters(t._Distance);
+				_SectorManager.SetShowFinishSectorInMeters(_LevelProgress.GetComponent<dr.LevelProgress_Tutorial>()._Distance);
 				_LevelWithFinishSector		= true;
 			}
 			break;

@@ -150,7 +150,7 @@ public class Screen_MissionComplete: Screen
 
                     foreach(Widget_Post_Rank  widget in _RankPostWidgets)
                     {
-                        if(!(bool)widget)
+                        if(!widget)
 						{ continue; }
 						
 						Screen_PicturePost.Params.WidgetParams  wparams = new Screen_PicturePost.Params.WidgetParams();

@@ -336,7 +336,7 @@ public class Screen_Options: Screen
 
                 foreach(Widget_Post_Image  widget in _GamePostWidgets)
                 {
-                    if(!(bool)widget)
+                    if(!widget)
                     { continue; }
     
                     Screen_PicturePost.Params.WidgetParams  wparams = new Screen_PicturePost.Params.WidgetParams();

@@ -321,14 +321,12 @@ public class Social
 
         foreach (var v in m_achievements)
         {
-            float x = m_prefs.GetFloat("achievement", v.Key);
-            v.Value.ResetProgress(x);
+            v.Value.ResetProgress(m_prefs.GetFloat("achievement", v.Key));
         }
 
         foreach (var v in m_leaderboards)
         {
-            long x = m_prefs.GetInt64("leaderboard", v.Key);
-            v.Value.Reset(x);
+            v.Value.Reset(m_prefs.GetInt64("leaderboard", v.Key));
         }
     }
 

@@ -27,9 +27,7 @@ namespace dr
 		public SuitData LoadSuitData()
 		{
 			string path = "Suits/" + _SuitID;
-			SuitData suitData = Resources.Load<global::SuitData>(path);
-
-			return suitData;
+			return Resources.Load<global::SuitData>(path);
 		}
 	}
 }

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-using num = System.Single;
-
 namespace ui
 {
 	public class Slider : Progress {
