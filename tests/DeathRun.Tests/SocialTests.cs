@@ -159,7 +159,7 @@ public class SocialTests
 			string output = Run(data, "frames 1900\ntap 602 75\ntap 833 426\nquit\n", url);
 
 			Assert.Contains("@renderer2d[window_dialogOk]", After(output, "tap 833 426"));
-			Assert.Equal(coins + 5, (int)Prefs(data, "account")["money"]["coins"]);
+			Assert.Equal(coins + dr.GlobalParams.SOCIAL_REWARD_COINS, (int)Prefs(data, "account")["money"]["coins"]);
 			Assert.True((bool)Prefs(data, "rankWidget")["rewardCollected"]["200"]);
 		}
 		finally
