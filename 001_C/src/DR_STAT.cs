@@ -560,7 +560,7 @@ public static class DR_STAT
 			levelObjectProps.AddProperty(StringTable.GetString76(), lstates.Player_Death);
 			levelObjectProps.AddProperty(StringTable.GetString244(), lstates.safePlaceReached);
 			levelObjectProps.AddProperty(StringTable.GetString245(), lstates.usedGrenadeCount);
-			levelObjectProps.AddProperty(StringTable.GetString246(), lstates.usedGrenadeCount);
+			levelObjectProps.AddProperty(StringTable.GetString246(), lstates.usedMedkitCount);
 			levelObjectProps.AddProperty(StringTable.GetString247(), lstates.Player_Resurrect);
 			levelObjectProps.AddProperty(StringTable.GetString248(), lstates.metersRunned);
 			levelObjectProps.AddProperty(StringTable.GetString249(), lstates.maxExplodedZombies);

@@ -577,7 +577,7 @@ public static class DR_STAT
 			subPropLevel.AddProperty("death", lstates.Player_Death);
 			subPropLevel.AddProperty("safePlaceReached", lstates.safePlaceReached);
 			subPropLevel.AddProperty("grenadesUsed", lstates.usedGrenadeCount);
-			subPropLevel.AddProperty("medicUsed", lstates.usedGrenadeCount);
+			subPropLevel.AddProperty("medicUsed", lstates.usedMedkitCount);
 			subPropLevel.AddProperty("resurrecCount", lstates.Player_Resurrect);
 			subPropLevel.AddProperty("metersRunned", lstates.metersRunned);
 			subPropLevel.AddProperty("maxExplodedZombies", lstates.maxExplodedZombies);

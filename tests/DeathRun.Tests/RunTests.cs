@@ -165,7 +165,7 @@ public class RunTests : IDisposable
 		});
 	}
 
-	// hurt, then the medkit button: healed, one medkit spent
+	// hurt, then the medkit button: healed, one medkit spent; the level's statistics count it as used (none thrown)
 	[Fact]
 	public void Run_MedkitFromHud_Heals()
 	{
@@ -178,6 +178,10 @@ public class RunTests : IDisposable
 			TapHud("firstAidKit");
 			Assert.Equal(player.Health.maxHealth, player.Health.health);
 			Assert.Equal(0, player.Inventory.firstAidKit);
+			TapHud("pause");
+			TapHud("map_pauseWindow");
+			string log = m_game.Log(() => TapHud("go_map"));
+			Assert.Contains("grenadesUsed=0 medicUsed=1", log);
 		});
 	}
 
