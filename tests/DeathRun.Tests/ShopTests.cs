@@ -66,6 +66,23 @@ public class ShopTests
 		Assert.NotNull(m_game.Layer("window_dialogYesNo"));
 	}
 
+	// shotgun shells bought (the shotgun owned): the account's ammo is saved with it, and the saved account loaded again has it
+	[Fact]
+	public void Shop_BuysAmmo_Saved()
+	{
+		dr.UID shells = Resources.Load<dr.ShopItemBase>("Shop/Ammo_Shotgun").GetItemUID(0);
+		App.account.AddShopItem(Resources.Load<dr.ShopItemBase>("Shop/Weapon_Shotgun"));
+		SetMoney(1000, 0);
+		int ammo = App.account.GetAmmoCount(shells);
+		m_game.Fire("screen_shop");
+		m_game.TapControl("inventory_tab");
+
+		TapItem("buy_item", "ammo_shotgun");
+		Assert.Equal(ammo + 20, App.account.GetAmmoCount(shells));
+		App.Reload(App.prefs.data);
+		Assert.Equal(ammo + 20, App.account.GetAmmoCount(shells));
+	}
+
 	[Fact]
 	public void Shop_EquipUnequip_Saved()
 	{

@@ -511,6 +511,7 @@ public class Account
 		LoadStatistics();
 		LoadCurrentMission();
 		LoadWeapons();
+		LoadAmmo();
 
 		UID equippedWeapon = new UID(m_prefs.GetString("equippedWeapon"));
 		UID remapedWeapon;
@@ -578,6 +579,7 @@ public class Account
 		
 		SaveCurrentMission();
 		SaveWeapons();
+		SaveAmmo();
 		m_prefs.SetString(m_equippedWeapon.GetAsString(), "equippedWeapon");
 		SaveGrenades();
 		m_prefs.SetString(m_equippedGrenade.GetAsString(), "equippedGrenade");
@@ -2895,6 +2897,32 @@ public class Account
 	{
 		int value;
 		return m_ammo.TryGetValue(uid, out value) ? value : 0;
+	}
+
+	void LoadAmmo()
+	{
+		m_ammo.Clear();
+		int count = m_prefs.GetInt("ammoCount");
+		for(int i = 0; i < count; ++i)
+		{
+			string n = i.ToString();
+			UID uid = new UID(m_prefs.GetString("ammo", n, "uid"));
+			if(!uid) continue;
+			m_ammo[uid] = m_prefs.GetInt("ammo", n, "count");
+		}
+	}
+
+	void SaveAmmo()
+	{
+		m_prefs.SetInt(m_ammo.Count, "ammoCount");
+		int i = 0;
+		foreach(KeyValuePair<UID, int> pair in m_ammo)
+		{
+			string n = i.ToString();
+			m_prefs.SetString(pair.Key.GetAsString(), "ammo", n, "uid");
+			m_prefs.SetInt(pair.Value, "ammo", n, "count");
+			++i;
+		}
 	}
 
 	public bool IsWeaponEquipped(UID uid)
